@@ -1,0 +1,74 @@
+namespace App.Measures.EquipmentRepair {
+    [System.Serializable]
+    public class MeasureEquipmentRepairEntity : global::Measures.Equipment.MeasureEquipmentEntity {
+        /// <summary>
+        /// The default constructor binds this entity to the GALMEMEX.MEASURE_EQUIPMENT_REPAIR data
+        /// name. Subclasses pass their own name through the protected overload.
+        /// </summary>
+        public MeasureEquipmentRepairEntity() : base("GALMEMEX.MEASURE_EQUIPMENT_REPAIR") {
+        }
+
+        protected MeasureEquipmentRepairEntity(string DataName) : base(DataName) {
+        }
+
+        protected MeasureEquipmentRepairEntity(ObjectDefinition od, Partition apartment, object pkValue) : base(od, apartment, pkValue) {
+        }
+
+        protected MeasureEquipmentRepairEntity(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : base(info, context) {
+        }
+
+        /// <summary>
+        /// Overridden so that rows loaded through the base lookup come back as this repair type
+        /// rather than the plain equipment measure.
+        /// </summary>
+        protected override EntityNamespace.EntityLookup Create(ObjectDefinition od, Partition apartment, object pkValue) {
+            return new MeasureEquipmentRepairEntity(od, apartment, pkValue);
+        }
+
+
+        /// <summary>
+        /// Reuses the current data name, so an empty copy of a subclass keeps that subclass's name
+        /// instead of the default one.
+        /// </summary>
+        protected override EntityNamespace.EntityLookup CloneEmpty() {
+            return new MeasureEquipmentRepairEntity(base.GetDataName());
+        }
+
+        [System.Runtime.CompilerServices.SpecialName]
+        public DateValue ServiceEntryDate() {
+            // Each key string must stay equal to the matching EntityKey below. Scalar getters
+            // return the field object itself, not its value.
+            return (DateValue)(object)base.GetFields()["ServiceEntryDate"];
+        }
+
+        [System.Runtime.CompilerServices.SpecialName]
+        public CodeValue ProduceDate() {
+            return (CodeValue)(object)base.GetFields()["ProduceDate"];
+        }
+
+        [System.Runtime.CompilerServices.SpecialName]
+        public DateValue AccountEntryDate() {
+            return (DateValue)(object)base.GetFields()["AccountEntryDate"];
+        }
+
+        [System.Runtime.CompilerServices.SpecialName]
+        public DateValue BreakageDate() {
+            return (DateValue)(object)base.GetFields()["BreakageDate"];
+        }
+
+        [System.Runtime.CompilerServices.SpecialName]
+        public DateValue WarrantyDate() {
+            return (DateValue)(object)base.GetFields()["WarrantyDate"];
+        }
+
+        public static readonly EntityKey ServiceEntryDateName = new EntityKey("ServiceEntryDate");
+
+        public static readonly EntityKey ProduceDateName = new EntityKey("ProduceDate");
+
+        public static readonly EntityKey AccountEntryDateName = new EntityKey("AccountEntryDate");
+
+        public static readonly EntityKey BreakageDateName = new EntityKey("BreakageDate");
+
+        public static readonly EntityKey WarrantyDateName = new EntityKey("WarrantyDate");
+    }
+}

@@ -1,0 +1,64 @@
+namespace App.Measures.EquipmentStandard {
+    [System.Serializable]
+    public class MeasureEquipmentStandardEntity : Entities.EntityBase {
+        public MeasureEquipmentStandardEntity() : base("GALMEMEX.MEASURE_EQUIPMENT_STANDARD") {
+        }
+
+        protected MeasureEquipmentStandardEntity(string DataName) : base(DataName) {
+        }
+
+        protected MeasureEquipmentStandardEntity(ObjectDefinition od, Partition apartment, object pkValue) : base(od, apartment, pkValue) {
+        }
+
+        protected MeasureEquipmentStandardEntity(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : base(info, context) {
+        }
+
+        /// <summary>
+        /// Returns this type, so entities created by the base come back as standard links.
+        /// </summary>
+        protected override EntityNamespace.EntityLookup CreateEntity(ObjectDefinition od, Partition apartment, object pkValue) {
+            return new MeasureEquipmentStandardEntity(od, apartment, pkValue);
+        }
+
+        protected override EntityNamespace.EntityLookup CreateEmpty() {
+            return new MeasureEquipmentStandardEntity(base.GetDataName());
+        }
+
+        [System.Runtime.CompilerServices.SpecialName]
+        public EntityId MeasureEquipmentStandardId() {
+            // The key spells ID in capitals, as MeasureEquipmentStandardIdName does. The lookup
+            // uses the stored spelling, not the method name.
+            return (EntityId)(object)base.GetFields()["MeasureEquipmentStandardID"];
+        }
+
+        [System.Runtime.CompilerServices.SpecialName]
+        public global::Measures.Equipment.MeasureEquipmentEntity get_MeasureEquipment() {
+            // Reference fields are read through Value and cast to the linked entity type. A value
+            // of another type throws InvalidCastException, while a null Value yields null.
+            return (global::Measures.Equipment.MeasureEquipmentEntity)(object)base.GetFields()["MeasureEquipment"].Value;
+        }
+
+        [System.Runtime.CompilerServices.SpecialName]
+        public void set_MeasureEquipment(global::Measures.Equipment.MeasureEquipmentEntity value) {
+            // Writes go through SetValue on the existing field, so the field object held in
+            // GetFields is not replaced.
+            base.GetFields()["MeasureEquipment"].SetValue((object)value);
+        }
+
+        [System.Runtime.CompilerServices.SpecialName]
+        public EquipmentStandardModel.EquipmentStandardEntity get_EquipmentStandard() {
+            return (EquipmentStandardModel.EquipmentStandardEntity)(object)base.GetFields()["EquipmentStandard"].Value;
+        }
+
+        [System.Runtime.CompilerServices.SpecialName]
+        public void set_EquipmentStandard(EquipmentStandardModel.EquipmentStandardEntity value) {
+            base.GetFields()["EquipmentStandard"].SetValue((object)value);
+        }
+
+        public static readonly EntityKey MeasureEquipmentStandardIdName = new EntityKey("MeasureEquipmentStandardID");
+
+        public static readonly EntityKey MeasureEquipmentName = new EntityKey("MeasureEquipment");
+
+        public static readonly EntityKey EquipmentStandardName = new EntityKey("EquipmentStandard");
+    }
+}

@@ -1,0 +1,138 @@
+using Entities;
+using EntityNamespace;
+using ServerTime;
+using System;
+using System.Runtime.Serialization;
+
+namespace Measures
+{
+    /// <summary>
+    /// Base measure record stored under "GALMEMEX.MEASURE". Each variant passes its own data name
+    /// and must override Create and CloneEmpty, or lookups would build plain MeasureEntity objects.
+    /// </summary>
+    [Serializable()]
+    public class MeasureEntity : EntityBase
+    {
+        public MeasureEntity() : base("GALMEMEX.MEASURE") { }
+
+        /// <summary>
+        /// Lets subclasses supply their own data name instead of "GALMEMEX.MEASURE".
+        /// </summary>
+        protected MeasureEntity(string DataName) : base(DataName)
+        {
+
+        }
+
+        protected MeasureEntity(ObjectDefinition od, Partition apartment, object pkValue)
+            : base(od, apartment, pkValue)
+        {
+
+        }
+
+        /// <summary>
+        /// Deserialization constructor; every serializable subclass keeps one that chains to this.
+        /// </summary>
+        protected MeasureEntity(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+
+        }
+
+        static public readonly EntityKey MeasureIdName = new EntityKey("MeasureID");
+        static public readonly EntityKey RegistrationDateName = new EntityKey("RegistrationDate");
+        static public readonly EntityKey QuantityName = new EntityKey("Quantity");
+        static public readonly EntityKey CostName = new EntityKey("Cost");
+        static public readonly EntityKey IsFinishedName = new EntityKey("IsFinished");
+        static public readonly EntityKey NoteName = new EntityKey("Note");
+
+        /// <summary>
+        /// The attribute name is "Mo", not "Link"; the Link getter and SetLink use the same
+        /// literal, so change all three together.
+        /// </summary>
+        static public readonly EntityKey LinkName = new EntityKey("Mo");
+
+        static public readonly EntityKey BaseUsersName = new EntityKey("BaseUsers");
+        static public readonly EntityKey CurrentProcessStageName = new EntityKey("CurrentProcessStage");
+        static public readonly EntityKey StartStageTemplateName = new EntityKey("StartStageTemplate");
+        static public readonly EntityKey ProcessStageMeasureName = new EntityKey("ProcessStageMeasure");
+        static public readonly EntityKey ProcessStageMeasuresName = new EntityKey("ProcessStageMeasures");
+        static public readonly EntityKey MeasureAttachmentsName = new EntityKey("MeasureAttachments");
+
+        protected override EntityLookup Create(ObjectDefinition od, Partition apartment, object pkValue)
+        {
+            return new MeasureEntity(od, apartment, pkValue);
+        }
+
+        protected override EntityLookup CloneEmpty()
+        {
+            // Reuses this instance's data name, so the empty clone maps to the same stored data.
+            return new MeasureEntity(base.DataName);
+        }
+
+        public EntityId MeasureId
+        {
+            get { return (EntityId)Attributes["MeasureID"]; }
+        }
+
+        public DateValue RegistrationDate
+        {
+            get { return (DateValue)Attributes["RegistrationDate"]; }
+        }
+
+        public CodeValue Quantity
+        {
+            get { return (CodeValue)Attributes["Quantity"]; }
+        }
+
+        public CostValue Cost
+        {
+            get { return (CostValue)Attributes["Cost"]; }
+        }
+
+        public FlagValue IsFinished
+        {
+            get { return (FlagValue)Attributes["IsFinished"]; }
+        }
+
+        public TextValue Note
+        {
+            get { return (TextValue)Attributes["Note"]; }
+        }
+
+        /// <summary>
+        /// Reference attribute: the entity sits in the attribute's Value. The property has no
+        /// setter, so SetLink is how it is changed.
+        /// </summary>
+        public MoEntity Link
+        {
+            get { return (MoEntity)Attributes["Mo"].Value; }
+        }
+
+        public void SetLink(MoEntity value)
+        {
+            Attributes["Mo"].Value = value;
+        }
+
+        public EntityCollection ProcessStageMeasures
+        {
+            get { return (EntityCollection)Attributes["ProcessStageMeasures"]; }
+        }
+
+        public EntityCollection MeasureAttachments
+        {
+            get { return (EntityCollection)Attributes["MeasureAttachments"]; }
+        }
+
+        protected override void SetDefaults()
+        {
+            // Base defaults run first so the values set below override them.
+            base.SetDefaults();
+
+            // Taken from the server clock with the time of day dropped, so new records get a date
+            // that does not depend on the local clock.
+            RegistrationDate.Value = ServerClock.GetServerTime().Date;
+            Quantity.Value = 1;
+            IsFinished.Value = false;
+        }
+    }
+}

@@ -1,0 +1,38 @@
+namespace Reporting
+{
+  using System;
+
+  
+  [Serializable()]
+  public class ReportCreateFile : DataObject
+  {
+  public ReportCreateFile () : base ("GALMEMEX.REPORT_CREATE_FILE") {}
+  protected ReportCreateFile (string DataName) : base(DataName) {}
+  protected ReportCreateFile(ObjectDefinition od, Partition apartment, object pkValue) : base(od, apartment, pkValue) {}
+  /// <summary>
+  /// Deserialization of a Serializable type calls this constructor.
+  /// </summary>
+  protected ReportCreateFile(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : base(info, context){}
+
+  /// <summary>
+  /// The base type calls this factory when loading rows, so each loaded instance is a
+  /// ReportCreateFile rather than the base type.
+  /// </summary>
+  protected override EntityNamespace.EntityLookup CreateObject(ObjectDefinition a, Partition b, object c) { return new ReportCreateFile(a, b, c); }
+  protected override EntityNamespace.EntityLookup CreateCopy() { return new ReportCreateFile(this.GetObjectDefinition()); }
+  public ReportCreateHistoryEntity ReportCreateHistory()
+    {
+    // The cast throws InvalidCastException if the relation holds any other type. A null value
+    // passes through as null.
+    return (ReportCreateHistoryEntity)this.relations()["ReportCreateHistory"].Value;
+    }
+  public void SetReportCreateHistory(ReportCreateHistoryEntity value)
+    {
+    this.relations()["ReportCreateHistory"].Value = value;
+    }
+          /// <summary>
+          /// This key's name must stay equal to the relation name used by the accessors.
+          /// </summary>
+          public static readonly EntityKey ReportCreateHistoryKey = new EntityKey("ReportCreateHistory");
+  }
+}
