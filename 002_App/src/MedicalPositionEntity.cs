@@ -24,12 +24,12 @@ public class MedicalPositionEntity : EntityBase
     /// Records the framework materializes come back as MedicalPositionEntity, which the cast in
     /// Position() depends on.
     /// </summary>
-    protected override EntityNamespace.EntityLookup CreateEntity(ObjectDefinition od, Partition apartment, object pkValue)
+    protected override EntityNamespace.EntityLookup CreateInstance(ObjectDefinition od, Partition apartment, object pkValue)
     { return new MedicalPositionEntity(od, apartment, pkValue); }
     /// <summary>
     /// The clone keeps this instance's data name rather than the default one.
     /// </summary>
-    protected override EntityNamespace.EntityLookup CloneEntity()
+    protected override EntityNamespace.EntityLookup CloneEmpty()
     { return new MedicalPositionEntity(base.GetDataName()); }
 
     #region Proprieties declared by entity metainfo.
@@ -41,13 +41,13 @@ public class MedicalPositionEntity : EntityBase
     /// </summary>
     public MedicalPositionEntity Position()
 	{
-		return (MedicalPositionEntity)this.Properties()["MedicalPosition"].Value;
+		return (MedicalPositionEntity)this.Fields()["MedicalPosition"].Value;
 	}
 	
 	
 	public void SetPosition(MedicalPositionEntity value)
 	{
-		this.Properties()["MedicalPosition"].SetValue(value);
+		this.Fields()["MedicalPosition"].SetValue(value);
 	}
 	
 
@@ -66,25 +66,25 @@ public class MedicalPositionEntity : EntityBase
 
     public EntityId PositionId()
 	{
-		return  (EntityId) this.Properties()["MedicalPositionID"];
+		return  (EntityId) this.Fields()["MedicalPositionID"];
 	}
 
 	 
 	public CodeValue Code()
 	{
-		return  (CodeValue) this.Properties()["Code"];
+		return  (CodeValue) this.Fields()["Code"];
 	}
 
 	 
 	public TextValue Name()
 	{
-		return  (TextValue) this.Properties()["Name"];
+		return  (TextValue) this.Fields()["Name"];
 	}
 
 	 
 	public FlagValue IsActive()
 	{
-		return  (FlagValue) this.Properties()["IsActive"];
+		return  (FlagValue) this.Fields()["IsActive"];
 	}
 
 	 
@@ -93,7 +93,7 @@ public class MedicalPositionEntity : EntityBase
 	/// </summary>
 	public DateValue EndDate()
 	{
-		return  (DateValue) this.Properties()["DateEnd"];
+		return  (DateValue) this.Fields()["DateEnd"];
 	}
 
 	#endregion

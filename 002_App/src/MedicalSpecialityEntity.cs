@@ -24,12 +24,12 @@ public class MedicalSpecialityEntity : EntityBase
     /// Materialized records come back as MedicalSpecialityEntity, so the cast in ParentSpeciality()
     /// holds for parents loaded by the framework.
     /// </summary>
-    protected override EntityNamespace.EntityLookup CreateEntity(ObjectDefinition od, Partition apartment, object pkValue)
+    protected override EntityNamespace.EntityLookup CreateInstance(ObjectDefinition od, Partition apartment, object pkValue)
     { return new MedicalSpecialityEntity(od, apartment, pkValue); }
     /// <summary>
     /// The clone keeps this instance's data name rather than the default one.
     /// </summary>
-    protected override EntityNamespace.EntityLookup CloneEntity()
+    protected override EntityNamespace.EntityLookup CloneEmpty()
     { return new MedicalSpecialityEntity(base.GetDataName()); }
 
     #region Proprieties declared by entity metainfo.
@@ -41,13 +41,13 @@ public class MedicalSpecialityEntity : EntityBase
     /// </summary>
     public MedicalSpecialityEntity ParentSpeciality()
 	{
-		return (MedicalSpecialityEntity)this.Properties()["ParentMedicalSpeciality"].Value;
+		return (MedicalSpecialityEntity)this.Fields()["ParentMedicalSpeciality"].Value;
 	}
 	
 	
 	public void SetParentSpeciality(MedicalSpecialityEntity value)
 	{
-		this.Properties()["ParentMedicalSpeciality"].SetValue(value);
+		this.Fields()["ParentMedicalSpeciality"].SetValue(value);
 	}
 	
 
@@ -66,25 +66,25 @@ public class MedicalSpecialityEntity : EntityBase
 
     public EntityId SpecialityId()
 	{
-		return  (EntityId) this.Properties()["MedicalSpecialityID"];
+		return  (EntityId) this.Fields()["MedicalSpecialityID"];
 	}
 
 	 
 	public CodeValue Code()
 	{
-		return  (CodeValue) this.Properties()["Code"];
+		return  (CodeValue) this.Fields()["Code"];
 	}
 
 	 
 	public TextValue Name()
 	{
-		return  (TextValue) this.Properties()["Name"];
+		return  (TextValue) this.Fields()["Name"];
 	}
 
 	 
 	public FlagValue IsActive()
 	{
-		return  (FlagValue) this.Properties()["IsActive"];
+		return  (FlagValue) this.Fields()["IsActive"];
 	}
 
 	 
@@ -93,7 +93,7 @@ public class MedicalSpecialityEntity : EntityBase
 	/// </summary>
 	public DateValue OutDate()
 	{
-		return  (DateValue) this.Properties()["DateOut"];
+		return  (DateValue) this.Fields()["DateOut"];
 	}
 
 	#endregion

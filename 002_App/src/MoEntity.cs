@@ -23,12 +23,12 @@ public class MoEntity : OrganizationEntity
     /// <summary>
     /// Materialized records come back as MoEntity rather than the base organization type.
     /// </summary>
-    protected override EntityNamespace.EntityLookup CreateRecord(ObjectDefinition od, Partition apartment, object pkValue)
+    protected override EntityNamespace.EntityLookup CreateInstance(ObjectDefinition od, Partition apartment, object pkValue)
     { return new MoEntity(od, apartment, pkValue); }
     /// <summary>
     /// The clone keeps this instance's data name rather than the default one.
     /// </summary>
-    protected override EntityNamespace.EntityLookup CloneRecord()
+    protected override EntityNamespace.EntityLookup CloneEmpty()
     { return new MoEntity(base.GetDataName()); }
 
     #region Proprieties declared by entity metainfo.
@@ -41,7 +41,7 @@ public class MoEntity : OrganizationEntity
 	{
 		// Upper-case keys such as "FAM_RUK" must match the Column fields below exactly; a mismatch
 		// fails only at lookup time.
-		return (TextValue)this.Properties()["FAM_RUK"];
+		return (TextValue)this.Fields()["FAM_RUK"];
 	}
 	
 	
@@ -51,7 +51,7 @@ public class MoEntity : OrganizationEntity
 
     public TextValue ImRuk()
 	{
-		return (TextValue)this.Properties()["IM_RUK"];
+		return (TextValue)this.Fields()["IM_RUK"];
 	}
 	
 	
@@ -61,7 +61,7 @@ public class MoEntity : OrganizationEntity
 
     public TextValue OtRuk()
 	{
-		return (TextValue)this.Properties()["OT_RUK"];
+		return (TextValue)this.Fields()["OT_RUK"];
 	}
 	
 	
@@ -71,7 +71,7 @@ public class MoEntity : OrganizationEntity
 
     public TextValue MoNumber()
 	{
-		return (TextValue)this.Properties()["MO_NUMBER"];
+		return (TextValue)this.Fields()["MO_NUMBER"];
 	}
 	
 	
@@ -81,7 +81,7 @@ public class MoEntity : OrganizationEntity
 
     public TextValue NamMff()
 	{
-		return (TextValue)this.Properties()["NAM_MFF"];
+		return (TextValue)this.Fields()["NAM_MFF"];
 	}
 	
 	
@@ -93,7 +93,7 @@ public class MoEntity : OrganizationEntity
 	{
 		// Returns the property object itself cast to CreateOutcome, not its Value, so the caller
 		// reads or sets the value through it.
-		return (CreateOutcome)this.Properties()["ORG"];
+		return (CreateOutcome)this.Fields()["ORG"];
 	}
 	
 	
@@ -103,13 +103,13 @@ public class MoEntity : OrganizationEntity
 	/// </summary>
 	public TfomsMos.TfomsMoEntity TfomsOrganization()
 	{
-		return (TfomsMos.TfomsMoEntity)this.Properties()["TfomsMo"].Value;
+		return (TfomsMos.TfomsMoEntity)this.Fields()["TfomsMo"].Value;
 	}
 	
 	
 	public void SetTfomsOrganization(TfomsMos.TfomsMoEntity value)
 	{
-		this.Properties()["TfomsMo"].SetValue(value);
+		this.Fields()["TfomsMo"].SetValue(value);
 	}
 	
     #endregion
@@ -121,7 +121,7 @@ public class MoEntity : OrganizationEntity
 	/// </summary>
 	public CreateOutcome OwnershipType()
 	{
-		return  (CreateOutcome) this.Properties()["MoOwnershipType"];
+		return  (CreateOutcome) this.Fields()["MoOwnershipType"];
 	}
 
 	#endregion

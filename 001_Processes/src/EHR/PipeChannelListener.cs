@@ -38,7 +38,7 @@ namespace Ehr
             ConfigurationManager.GetSection("EHR.Server");
             // One RefbookLoader instance serves all three refbook processes, and the type is
             // registered separately under the module's handler name.
-            HandlerRegistry.Register(new HandlerInfo(GetModuleName(), "LoadEHRProcessHandler"), typeof(RefbookLoader));
+            Conveyor.SetDefaultHandler(new HandlerKey(GetModuleName(), "LoadEHRProcessHandler"), typeof(RefbookLoader));
             IProcessHandler handler = new RefbookLoader();
             Registration.Core.ProcessRegistry.AddHandler("GetRefbookList", null, handler);
             Registration.Core.ProcessRegistry.AddHandler("GetVersionList", null, handler);

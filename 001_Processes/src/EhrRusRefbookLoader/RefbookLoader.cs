@@ -270,12 +270,12 @@ namespace EhrRusRefbookLoader
                             // With no code, the refbook entity is cleared and returned instead of
                             // loading anything from the service.
                             Guid g = (Guid)process.GetParameterValue("g");
-                            RefbookEntity refbook = (RefbookEntity)ProcessTargets.DataProcess.ReadEntity("EHR.EHR_RUS_REF_BOOKS", g);
+                            RefbookEntity refbook = (RefbookEntity)EntityNamespace.EntityLookup.ReadEntity("EHR.EHR_RUS_REF_BOOKS", g);
                             refbook.ApplySelection(new ItemFilter());
                             refbook.Fields().Add(RefbookEntity.ItemsField);
-                            refbook.Refresh(true, true);
+                            refbook.Load(true, true);
                             refbook.Content().Clear();
-                            process.Add(ObjectWrapper.Wrap(refbook));
+                            process.Add(ObjectResultFactory.Create(refbook));
                         }
                         else
                         {
@@ -300,7 +300,7 @@ namespace EhrRusRefbookLoader
                                 if (!cri_exists)
                                 {
                                     EntityQuery existingQuery = new EntityQuery(igEntity.GetEntityTypeName());
-                                    existingQuery.SetSelection(new ItemFilter(FieldDescriptor.Identity));
+                                    existingQuery.ApplySelection(new ItemFilter(FieldDescriptor.Identity));
 
                                     foreach (ProcessItem existing in existingQuery.GetItems())
                                     {
@@ -318,16 +318,16 @@ namespace EhrRusRefbookLoader
                                     EntityQuery erb = new EntityQuery("EHR.EHR_RUS_REF_BOOKS");
                                     erb.MaxRows = 1;
                                     EntityFilter csPrsnRefBook = new EntityFilter();
-                                    csPrsnRefBook.Add(new EqualityCondition(RefbookEntity.EntityTypeField, new ConstantValue(igEntity.TypeCode().AsString())));
+                                    csPrsnRefBook.Add(new EqualExpression(RefbookEntity.EntityTypeField, new ConstantExpression(igEntity.TypeCode().AsString())));
                                     erb.Conditions = csPrsnRefBook;
-                                    erb.SetSelection(new ItemFilter());
-                                    erb.Columns().Add(RefbookEntity.CodeField);
-                                    erb.Columns().Add(RefbookEntity.NameField);
-                                    erb.Columns().Add(RefbookEntity.OidField);
-                                    erb.Columns().Add(RefbookEntity.VersionField);
-                                    erb.Columns().Add(RefbookEntity.LoadedAtField);
-                                    erb.Columns().Add(RefbookEntity.EntityTypeField);
-                                    foreach (ProcessTargets.DataProcess found in erb.GetItems())
+                                    erb.ApplySelection(new ItemFilter());
+                                    erb.Fields().Add(RefbookEntity.CodeField);
+                                    erb.Fields().Add(RefbookEntity.NameField);
+                                    erb.Fields().Add(RefbookEntity.OidField);
+                                    erb.Fields().Add(RefbookEntity.VersionField);
+                                    erb.Fields().Add(RefbookEntity.LoadedAtField);
+                                    erb.Fields().Add(RefbookEntity.EntityTypeField);
+                                    foreach (EntityNamespace.EntityLookup found in erb.GetItems())
                                     {
                                         loadProcess = (RefbookEntity)found;
                                         break;
@@ -347,19 +347,19 @@ namespace EhrRusRefbookLoader
                                     // Reuses the refbook record found for this entity type, or
                                     // creates a new one, and stamps it with this load's code,
                                     // version and time.
-                                    RefbookEntity process2 = loadProcess ?? (RefbookEntity)ProcessTargets.DataProcess.CreateEntity("EHR.EHR_RUS_REF_BOOKS", true);
-                                    process2.CodeValue().Set(code);
-                                    process2.NameValue().Set(refbookName);
-                                    process2.OidValue().Set(oid);
-                                    process2.VersionValue().Set(version);
-                                    process2.LoadedAtValue().SetDate(Timestamps.Now());
+                                    RefbookEntity process2 = loadProcess ?? (RefbookEntity)EntityNamespace.EntityLookup.CreateEntity("EHR.EHR_RUS_REF_BOOKS", true);
+                                    process2.CodeValue().SetValue(code);
+                                    process2.NameValue().SetValue(refbookName);
+                                    process2.OidValue().SetValue(oid);
+                                    process2.VersionValue().SetValue(version);
+                                    process2.LoadedAtValue().SetValue(Timestamps.Now());
                                     process2.SetEntity(igEntity);
                                     process.Add(ObjectResultFactory.Create(process2));
 
-                                    EntityNode refBookTypeEntityValue = ProcessTargets.DataProcess.GetEntityNode(igEntity.TypeCode().AsString());
+                                    ObjectDefinition refBookTypeEntityValue = EntityNamespace.EntityLookup.GetEntityNode(igEntity.TypeCode().AsString());
                                     foreach (ws.rosminzdrav.nsi.Map element in nodes)
                                     {
-                                        ProcessItem ep = (ProcessItem)process2.Children.Create(igEntity.TypeCode().AsString(), true);
+                                        ProcessItem ep = (ProcessItem)process2.Context.CreateEntity(igEntity.TypeCode().AsString(), true);
                                         ep.SetOwner(process2);
                                         foreach (ws.rosminzdrav.nsi.Map field in element.children)
                                         {
@@ -417,11 +417,11 @@ namespace EhrRusRefbookLoader
                                                     {
                                                         if ((value == "0") || (value == "false"))
                                                         {
-                                                            ep.SetValue(new AttributeName(typeAttribute.Name()), false);
+                                                            ep.SetValue(new EntityKey(typeAttribute.Name()), false);
                                                         }
                                                         else if ((value == "1") || (value == "true"))
                                                         {
-                                                            ep.SetValue(new AttributeName(typeAttribute.Name()), true);
+                                                            ep.SetValue(new EntityKey(typeAttribute.Name()), true);
                                                         }
                                                         else
                                                         {
@@ -435,7 +435,7 @@ namespace EhrRusRefbookLoader
                                                 // without a data type, gets the raw string or null.
                                                 if (typeAttribute.DataType() != GEst.Common.DataType.DataTypeBool)
                                                 {
-                                                    ep.SetValue(new AttributeName(typeAttribute.Name()), value);
+                                                    ep.SetValue(new EntityKey(typeAttribute.Name()), value);
                                                 }
                                             }
                                         }
@@ -458,7 +458,7 @@ namespace EhrRusRefbookLoader
                                                 // for fields missing from this record.
                                                 if (attrHandle_.Name() != "EhrRusID" && !attrHandle_.IsIdentifier() && !attrHandle_.IsRowCount() && !attrHandle_.IsEntityRef() && !attrHandle_.IsEntityName() && !attrHandle_.IsClassName() && !attrHandle_.IsRowVersion() && !attrHandle_.IsCalculated())
                                                 {
-                                                    AttributeName attribName = new AttributeName(attrHandle_.Name());
+                                                    EntityKey attribName = new EntityKey(attrHandle_.Name());
                                                     eadata.SetValue(attribName, ep.GetValue(attribName));
                                                 }
                                             }
@@ -477,7 +477,7 @@ namespace EhrRusRefbookLoader
                                         process.Add(ObjectResultFactory.Create(ep));
                                     }
 
-                                    EntityNode erb2 = refBookTypeEntityValue;
+                                    ObjectDefinition erb2 = refBookTypeEntityValue;
                                     // Walks up the entity hierarchy. Parent links are rebuilt only
                                     // when the refbook's entity type derives from
                                     // EHR.EHR_RUS_TREE.
@@ -492,14 +492,14 @@ namespace EhrRusRefbookLoader
                                         // This item is only a search key. Its ItemCode is set to
                                         // each parent code so BinarySearch can look up the parent.
                                         // It is still created under process2 like the real items.
-                                        ProcessItem nodeAsRef_ = (ProcessItem)process2.Children.Create(igEntity.TypeCode().AsString(), true);
+                                        ProcessItem nodeAsRef_ = (ProcessItem)process2.Context.CreateEntity(igEntity.TypeCode().AsString(), true);
                                         foreach (ProcessItem existing in existingItems)
                                         {
                                             TreeNode nodeAsRef = (TreeNode)existing;
                                             TreeNode lookup_ref = null;
                                             if (!nodeAsRef.ParentCode().IsEmpty())
                                             {
-                                                nodeAsRef_.ItemCode().SetText(nodeAsRef.ParentCode().AsString());
+                                                nodeAsRef_.ItemCode().SetValue(nodeAsRef.ParentCode().AsString());
                                                 int int_index_ = existingItems.BinarySearch(nodeAsRef_, itemComparer);
                                                 if (int_index_ >= 0)
                                                 {

@@ -12,8 +12,8 @@ using Processing;
 namespace SaveHandlers
 {
     /// <summary>
-    /// Handles the "Save" process; at the Check stage it casts the object to DataProcess, so a
-    /// non-DataProcess object fails the check with an invalid cast.
+    /// Handles the "Save" process; at the Check stage it casts the object to EntityLookup, so a
+    /// non-EntityLookup object fails the check with an invalid cast.
     /// </summary>
     class PersonCardHandler: ProcessHandler
     {
@@ -29,13 +29,13 @@ namespace SaveHandlers
         {
             if (stage == ProcessStage.Check)
             {
-                var v=(DataProcess)callee.Object;
+                var v=(EntityLookup)callee.Object;
                 return;
             }
             // The Completed stage uses an "is" test, so other object types pass through silently.
-            if(stage == ProcessStage.Completed && callee.Object is DataProcess)
+            if(stage == ProcessStage.Completed && callee.Object is EntityLookup)
             {
-                var v = (DataProcess)callee.Object;
+                var v = (EntityLookup)callee.Object;
             }
         }
     }

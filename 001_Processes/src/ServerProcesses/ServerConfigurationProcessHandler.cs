@@ -30,7 +30,7 @@ namespace ServerProcesses
             return result;
         }
 
-        public override void ExecuteProcess(Process callee, ProcessOutput output)
+        public override void Execute(Process callee, ProcessOutput output)
         {
             if (callee.Name == "ServerConfigurationProcess")
             {
@@ -69,9 +69,9 @@ namespace ServerProcesses
                 CancellationToken token;
                 // The command has to run on the enlisted transaction's connection so the number
                 // rolls back with the rest of the work.
-                var transaction = Database.EnlistTransaction(out token);
+                var transaction = Database.GetTransaction(out token);
                
-                using (var cmd = ConnectionFactory.GetFactory().CreateCommand())
+                using (var cmd = ConnectionFactory.GetDefault().CreateCommand())
                 {
                     cmd.Connection = transaction.Connection;
                     cmd.Transaction = transaction;

@@ -84,11 +84,11 @@ namespace VersionHolders
         /// <summary>
         /// After a completed data process, refreshes the stamp of every holder fed by that entity.
         /// </summary>
-        public override void UpdateVersions(ProcessStage stage, Process callee, ProcessOutput output)
+        public override void HandleStage(ProcessStage stage, Process callee, ProcessOutput output)
         {
             if (stage == ProcessStage.Completed)
             {
-                var process = callee.Object as DataProcess;
+                var process = callee.Object as EntityLookup;
                 if (process != null)
                 {
                     string entity = process.GetEntityName();

@@ -7,7 +7,7 @@ namespace DocumentAttachmentEntities
 	/// Вложения для документа (DOCUMENT_ATTACHMENT)
 	/// </summary>
 	[Serializable()]
-	public class DocumentAttachment : DataObject
+	public class DocumentAttachment : EntityLookup
 	{
 		/// <summary>
 		/// Binds the entity to the GALMEMEX.DOCUMENT_ATTACHMENT data name; the same name is registered
@@ -37,7 +37,7 @@ namespace DocumentAttachmentEntities
 		/// Factory hook the base uses to build instances of this exact type, so loaded rows come
 		/// back as DocumentAttachment rather than a base entity.
 		/// </summary>
-		protected override EntityNamespace.EntityLookup CreateEntity(ObjectDefinition a, Partition b, object c)
+		protected override EntityNamespace.EntityLookup CreateInstance(ObjectDefinition a, Partition b, object c)
 		{
 			return new DocumentAttachment(a, b, c);
 		}
@@ -46,9 +46,9 @@ namespace DocumentAttachmentEntities
 		/// Copies are built from this entity's data structure, so subclasses must override to keep
 		/// their own type.
 		/// </summary>
-		protected override EntityNamespace.EntityLookup CreateCopy()
+		protected override EntityNamespace.EntityLookup CloneEmpty()
 		{
-			return new DocumentAttachment(this.GetDataStructure());
+			return new DocumentAttachment(this.GetDataName());
 		}
 
 		/// <summary>
@@ -64,11 +64,11 @@ namespace DocumentAttachmentEntities
 			get
 			{
 				// The cast throws if the stored value is some other entity type.
-				return ((DocumentEntity)(this.FieldValues["Document"].Value));
+				return ((DocumentEntity)(this.Fields()["Document"].Value));
 			}
 			set
 			{
-				this.FieldValues["Document"].Value = value;
+				this.Fields()["Document"].Value = value;
 			}
 		}
 	}

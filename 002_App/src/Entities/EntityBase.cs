@@ -7,7 +7,7 @@ namespace Entities
 	/// definition with key, and by deserialization.
 	/// </summary>
 	[Serializable()]
-	public class EntityBase : DataObjectBase
+	public class EntityBase : EntityLookup
 	{
 		protected EntityBase(string DataName) : 
 				base(DataName)

@@ -98,12 +98,12 @@ namespace EquipmentStandardModel
 		/// Overrides the base factory so instances it builds for existing rows are
 		/// EquipmentStandardEntity, which the typed getters of other entities cast to.
 		/// </summary>
-		protected override EntityNamespace.EntityLookup CreateNew(ObjectDefinition a, Partition b, object c)
+		protected override EntityNamespace.EntityLookup CreateInstance(ObjectDefinition a, Partition b, object c)
 		{
 			return new EquipmentStandardEntity(a, b, c);
 		}
 
-		protected override EntityNamespace.EntityLookup CreateEmpty()
+		protected override EntityNamespace.EntityLookup CloneEmpty()
 		{
 			// Passes GetDataName() rather than the fixed table name, so the empty copy keeps the
 			// data name this instance was built with, including one given through the protected

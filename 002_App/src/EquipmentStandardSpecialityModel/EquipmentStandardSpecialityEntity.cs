@@ -73,12 +73,12 @@ namespace EquipmentStandardSpecialityModel
 		/// Overrides the base factory so instances it builds for existing rows are
 		/// EquipmentStandardSpecialityEntity.
 		/// </summary>
-		protected override EntityNamespace.EntityLookup CreateNew(ObjectDefinition a, Partition b, object c)
+		protected override EntityNamespace.EntityLookup CreateInstance(ObjectDefinition a, Partition b, object c)
 		{
 			return new EquipmentStandardSpecialityEntity(a, b, c);
 		}
 
-		protected override EntityNamespace.EntityLookup CreateEmpty()
+		protected override EntityNamespace.EntityLookup CloneEmpty()
 		{
 			// Passes GetDataName() rather than the fixed table name, so the empty copy keeps this
 			// instance's data name.

@@ -82,12 +82,12 @@ namespace EquipmentTypeModel
 		/// <summary>
 		/// Overrides the base factory so instances built for existing rows are EquipmentTypeEntity.
 		/// </summary>
-		protected override EntityNamespace.EntityLookup CreateNew(ObjectDefinition a, Partition b, object c)
+		protected override EntityNamespace.EntityLookup CreateInstance(ObjectDefinition a, Partition b, object c)
 		{
 			return new EquipmentTypeEntity(a, b, c);
 		}
 
-		protected override EntityNamespace.EntityLookup CreateEmpty()
+		protected override EntityNamespace.EntityLookup CloneEmpty()
 		{
 			// Uses GetDataName() instead of the fixed table name, so the empty copy keeps this
 			// instance's data name.

@@ -83,12 +83,12 @@ namespace HealthcareProtocolModel
 		/// Overrides the base factory so instances built for existing rows are
 		/// HealthcareProtocolEntity.
 		/// </summary>
-		protected override EntityNamespace.EntityLookup CreateNew(ObjectDefinition a, Partition b, object c)
+		protected override EntityNamespace.EntityLookup CreateInstance(ObjectDefinition a, Partition b, object c)
 		{
 			return new HealthcareProtocolEntity(a, b, c);
 		}
 
-		protected override EntityNamespace.EntityLookup CreateEmpty()
+		protected override EntityNamespace.EntityLookup CloneEmpty()
 		{
 			// Uses GetDataName() instead of the fixed table name, so the empty copy keeps this
 			// instance's data name.

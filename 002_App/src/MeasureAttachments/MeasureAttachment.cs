@@ -7,7 +7,7 @@ namespace MeasureAttachments
     /// constructor is what rebuilds an instance during deserialization.
     /// </summary>
     [Serializable]
-    public class MeasureAttachment : DataObject
+    public class MeasureAttachment : EntityLookup
     {
         public static readonly EntityKey MeasureKey = new EntityKey("Measure");
 
@@ -34,15 +34,15 @@ namespace MeasureAttachments
         /// Factory override so the base class creates records of this type rather than a plain
         /// DataObject.
         /// </summary>
-        protected override EntityNamespace.EntityLookup CreateRecord(ObjectDefinition a, Partition b, object c) => new MeasureAttachment(a, b, c);
+        protected override EntityNamespace.EntityLookup CreateInstance(ObjectDefinition a, Partition b, object c) => new MeasureAttachment(a, b, c);
 
-        protected override EntityNamespace.EntityLookup CreateClone() => new MeasureAttachment(f7a22e9d0e9e548f7b8a3316dfe7a0589());
+        protected override EntityNamespace.EntityLookup CloneEmpty() => new MeasureAttachment(GetDataName());
 
         public MeasureEntity Measure
         {
             // Cast throws if the stored "Measure" value is not a MeasureEntity.
-            get { return (MeasureEntity)fe9f20cfbaeda4c7689f9d7ebf5bba8ca()["Measure"].Value; }
-            set { fe9f20cfbaeda4c7689f9d7ebf5bba8ca()["Measure"].f00c4788df9bf41249f83df844bddeb76(value); }
+            get { return (MeasureEntity)Fields()["Measure"].Value; }
+            set { Fields()["Measure"].SetValue(value); }
         }
     }
 }

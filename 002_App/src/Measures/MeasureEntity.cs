@@ -58,7 +58,7 @@ namespace Measures
         static public readonly EntityKey ProcessStageMeasuresName = new EntityKey("ProcessStageMeasures");
         static public readonly EntityKey MeasureAttachmentsName = new EntityKey("MeasureAttachments");
 
-        protected override EntityLookup Create(ObjectDefinition od, Partition apartment, object pkValue)
+        protected override EntityLookup CreateInstance(ObjectDefinition od, Partition apartment, object pkValue)
         {
             return new MeasureEntity(od, apartment, pkValue);
         }
@@ -66,37 +66,37 @@ namespace Measures
         protected override EntityLookup CloneEmpty()
         {
             // Reuses this instance's data name, so the empty clone maps to the same stored data.
-            return new MeasureEntity(base.DataName);
+            return new MeasureEntity(base.GetDataName());
         }
 
         public EntityId MeasureId
         {
-            get { return (EntityId)Attributes["MeasureID"]; }
+            get { return (EntityId)Fields()["MeasureID"]; }
         }
 
         public DateValue RegistrationDate
         {
-            get { return (DateValue)Attributes["RegistrationDate"]; }
+            get { return (DateValue)Fields()["RegistrationDate"]; }
         }
 
         public CodeValue Quantity
         {
-            get { return (CodeValue)Attributes["Quantity"]; }
+            get { return (CodeValue)Fields()["Quantity"]; }
         }
 
         public CostValue Cost
         {
-            get { return (CostValue)Attributes["Cost"]; }
+            get { return (CostValue)Fields()["Cost"]; }
         }
 
         public FlagValue IsFinished
         {
-            get { return (FlagValue)Attributes["IsFinished"]; }
+            get { return (FlagValue)Fields()["IsFinished"]; }
         }
 
         public TextValue Note
         {
-            get { return (TextValue)Attributes["Note"]; }
+            get { return (TextValue)Fields()["Note"]; }
         }
 
         /// <summary>
@@ -105,22 +105,22 @@ namespace Measures
         /// </summary>
         public MoEntity Link
         {
-            get { return (MoEntity)Attributes["Mo"].Value; }
+            get { return (MoEntity)Fields()["Mo"].Value; }
         }
 
         public void SetLink(MoEntity value)
         {
-            Attributes["Mo"].Value = value;
+            Fields()["Mo"].Value = value;
         }
 
         public EntityCollection ProcessStageMeasures
         {
-            get { return (EntityCollection)Attributes["ProcessStageMeasures"]; }
+            get { return (EntityCollection)Fields()["ProcessStageMeasures"]; }
         }
 
         public EntityCollection MeasureAttachments
         {
-            get { return (EntityCollection)Attributes["MeasureAttachments"]; }
+            get { return (EntityCollection)Fields()["MeasureAttachments"]; }
         }
 
         protected override void SetDefaults()

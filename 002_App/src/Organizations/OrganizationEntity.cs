@@ -34,11 +34,11 @@ namespace Organizations {
         /// Each subclass overrides this so a record built from a definition keeps its concrete type
         /// rather than falling back to this base type.
         /// </summary>
-        protected override EntityLookup CreateRecord(ObjectDefinition od, Partition apartment, object pkValue) {
+        protected override EntityLookup CreateInstance(ObjectDefinition od, Partition apartment, object pkValue) {
             return new OrganizationEntity(od, apartment, pkValue);
         }
         
-        protected override EntityLookup CloneRecord() {
+        protected override EntityLookup CloneEmpty() {
             // Uses the instance's own data name, so a clone of a subclass record keeps that
             // subclass's name, for example "GALMEMEX.TFOMS".
             return new OrganizationEntity(this.GetDataName());
@@ -47,7 +47,7 @@ namespace Organizations {
         public EntityId OrganizationId() {
             // Every accessor looks its field up by this exact string and casts it. A field stored
             // under another value type fails the cast at run time.
-            return ((EntityId)(this.GetFields()["OrganizationID"]));
+            return ((EntityId)(this.Fields()["OrganizationID"]));
         }
         
         /// <summary>
@@ -55,78 +55,78 @@ namespace Organizations {
         /// changes.
         /// </summary>
         public CodeValue LeftIndex() {
-            return ((CodeValue)(this.GetFields()["LeftIndex"]));
+            return ((CodeValue)(this.Fields()["LeftIndex"]));
         }
         
         public CodeValue RightIndex() {
-            return ((CodeValue)(this.GetFields()["RightIndex"]));
+            return ((CodeValue)(this.Fields()["RightIndex"]));
         }
         
         public CodeValue TreeLevel() {
-            return ((CodeValue)(this.GetFields()["TreeLevel"]));
+            return ((CodeValue)(this.Fields()["TreeLevel"]));
         }
         
         public FlagValue IsJur() {
-            return ((FlagValue)(this.GetFields()["IsJur"]));
+            return ((FlagValue)(this.Fields()["IsJur"]));
         }
         
         public TextValue NameShort() {
-            return ((TextValue)(this.GetFields()["NameShort"]));
+            return ((TextValue)(this.Fields()["NameShort"]));
         }
         
         public TextValue NameFull() {
-            return ((TextValue)(this.GetFields()["NameFull"]));
+            return ((TextValue)(this.Fields()["NameFull"]));
         }
         
         public TextValue Code() {
-            return ((TextValue)(this.GetFields()["Code"]));
+            return ((TextValue)(this.Fields()["Code"]));
         }
         
         public TextValue Inn() {
-            return ((TextValue)(this.GetFields()["Inn"]));
+            return ((TextValue)(this.Fields()["Inn"]));
         }
         
         public TextValue Ogrn() {
-            return ((TextValue)(this.GetFields()["Ogrn"]));
+            return ((TextValue)(this.Fields()["Ogrn"]));
         }
         
         public TextValue Kpp() {
-            return ((TextValue)(this.GetFields()["Kpp"]));
+            return ((TextValue)(this.Fields()["Kpp"]));
         }
         
         public TextValue IndexJ() {
-            return ((TextValue)(this.GetFields()["IndexJ"]));
+            return ((TextValue)(this.Fields()["IndexJ"]));
         }
         
         public TextValue AddrJ() {
-            return ((TextValue)(this.GetFields()["AddrJ"]));
+            return ((TextValue)(this.Fields()["AddrJ"]));
         }
         
         public FlagValue IsActive() {
-            return ((FlagValue)(this.GetFields()["IsActive"]));
+            return ((FlagValue)(this.Fields()["IsActive"]));
         }
         
         public DateValue LastEditDateTime() {
-            return ((DateValue)(this.GetFields()["LastEditDateTime"]));
+            return ((DateValue)(this.Fields()["LastEditDateTime"]));
         }
         
         public OrganizationEntity Parent() {
             // Returns the linked record itself rather than the field wrapper. The result is null
             // when no parent is set.
-            return ((OrganizationEntity)(this.GetFields()["ParentID"].Value));
+            return ((OrganizationEntity)(this.Fields()["ParentID"].Value));
         }
         
         public void SetParent(OrganizationEntity value) {
-            this.GetFields()["ParentID"].SetValue(value);
+            this.Fields()["ParentID"].SetValue(value);
         }
         
         public EntityCollection Children() {
-            return ((EntityCollection)(this.GetFields()["Children"]));
+            return ((EntityCollection)(this.Fields()["Children"]));
         }
         
-        protected override void SetDefaultValues() {
+        protected override void SetDefaults() {
             // Base defaults run first so the values below override anything the base assigns.
-            base.SetDefaultValues();
+            base.SetDefaults();
             this.IsJur().SetValue(false);
             this.IsActive().SetValue(true);
             // The timestamp is taken from the server clock, not the local machine clock.

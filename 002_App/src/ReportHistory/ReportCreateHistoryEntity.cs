@@ -47,7 +47,7 @@ namespace ReportHistory
             return new ReportCreateHistoryEntity(od, apartment, pkValue);
         }
 
-        protected override EntityNamespace.EntityLookup Clone()
+        protected override EntityNamespace.EntityLookup CloneEmpty()
         {
             // Only the data name is passed to the new instance.
             return new ReportCreateHistoryEntity(base.GetDataName());

@@ -4,7 +4,7 @@ namespace Reporting
 
   
   [Serializable()]
-  public class ReportCreateFile : DataObject
+  public class ReportCreateFile : EntityLookup
   {
   public ReportCreateFile () : base ("GALMEMEX.REPORT_CREATE_FILE") {}
   protected ReportCreateFile (string DataName) : base(DataName) {}
@@ -18,17 +18,17 @@ namespace Reporting
   /// The base type calls this factory when loading rows, so each loaded instance is a
   /// ReportCreateFile rather than the base type.
   /// </summary>
-  protected override EntityNamespace.EntityLookup CreateObject(ObjectDefinition a, Partition b, object c) { return new ReportCreateFile(a, b, c); }
-  protected override EntityNamespace.EntityLookup CreateCopy() { return new ReportCreateFile(this.GetObjectDefinition()); }
+  protected override EntityNamespace.EntityLookup CreateInstance(ObjectDefinition a, Partition b, object c) { return new ReportCreateFile(a, b, c); }
+  protected override EntityNamespace.EntityLookup CloneEmpty() { return new ReportCreateFile(this.GetDataName()); }
   public ReportCreateHistoryEntity ReportCreateHistory()
     {
     // The cast throws InvalidCastException if the relation holds any other type. A null value
     // passes through as null.
-    return (ReportCreateHistoryEntity)this.relations()["ReportCreateHistory"].Value;
+    return (ReportCreateHistoryEntity)this.Fields()["ReportCreateHistory"].Value;
     }
   public void SetReportCreateHistory(ReportCreateHistoryEntity value)
     {
-    this.relations()["ReportCreateHistory"].Value = value;
+    this.Fields()["ReportCreateHistory"].Value = value;
     }
           /// <summary>
           /// This key's name must stay equal to the relation name used by the accessors.

@@ -53,7 +53,7 @@ namespace ServerTime
 			// only its id.
 			var query = new EntityQuery("GALMEMEX.MO", new EqualExpression(OrganizationEntity.CodeKey, new FunctionExpression(new EntityKey("CURRENT_MO"))));
 			query.MaxRows = 1;
-			query.OutputColumn = OrganizationEntity.IdKey;
+			query.OutputColumn = OrganizationEntity.OrganizationIdKey;
 			var q = query.Execute();
 			return q.Count > 0 ? (Guid?)(Guid)q.GetValue(0, 0) : null;
 		});

@@ -37,7 +37,7 @@ namespace StageTemplates
             return new StageTemplateEntity(od, apartment, pkValue);
         }
 
-        protected override EntityNamespace.EntityLookup Clone()
+        protected override EntityNamespace.EntityLookup CloneEmpty()
         {
             // Only the data name is carried over, as in the stage entity.
             return new StageTemplateEntity(base.GetDataName());

@@ -50,7 +50,7 @@ namespace Stages
             return new StageEntity(od, apartment, pkValue);
         }
 
-        protected override EntityNamespace.EntityLookup Clone()
+        protected override EntityNamespace.EntityLookup CloneEmpty()
         {
             // Only the data name is passed on, so the result is a new entity bound to the same
             // source.

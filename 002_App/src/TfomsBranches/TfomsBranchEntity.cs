@@ -26,11 +26,11 @@ namespace TfomsBranches {
                 base(info, context) {
         }
         
-        protected override EntityLookup CreateRecord(ObjectDefinition od, Partition apartment, object pkValue) {
+        protected override EntityLookup CreateInstance(ObjectDefinition od, Partition apartment, object pkValue) {
             return new TfomsBranchEntity(od, apartment, pkValue);
         }
         
-        protected override EntityLookup CloneRecord() {
+        protected override EntityLookup CloneEmpty() {
             return new TfomsBranchEntity(this.GetDataName());
         }
         

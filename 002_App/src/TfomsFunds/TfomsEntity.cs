@@ -26,11 +26,11 @@ namespace TfomsFunds {
                 base(info, context) {
         }
         
-        protected override EntityLookup CreateRecord(ObjectDefinition od, Partition apartment, object pkValue) {
+        protected override EntityLookup CreateInstance(ObjectDefinition od, Partition apartment, object pkValue) {
             return new TfomsEntity(od, apartment, pkValue);
         }
         
-        protected override EntityLookup CloneRecord() {
+        protected override EntityLookup CloneEmpty() {
             return new TfomsEntity(this.GetDataName());
         }
         
@@ -39,21 +39,21 @@ namespace TfomsFunds {
         /// requires either one.
         /// </summary>
         public DateValue DateAdd() {
-            return ((DateValue)(this.GetFields()["DateAdd"]));
+            return ((DateValue)(this.Fields()["DateAdd"]));
         }
         
         public DateValue DateRemove() {
-            return ((DateValue)(this.GetFields()["DateRemove"]));
+            return ((DateValue)(this.Fields()["DateRemove"]));
         }
         
         public TextValue RegistryPhones() {
-            return ((TextValue)(this.GetFields()["RegistryPhones"]));
+            return ((TextValue)(this.Fields()["RegistryPhones"]));
         }
         
         public EntityCollection TfomsMos() {
             // Collection of fund-to-medical-organization link records, read by the "TfomsMos"
             // field name.
-            return ((EntityCollection)(this.GetFields()["TfomsMos"]));
+            return ((EntityCollection)(this.Fields()["TfomsMos"]));
         }
         
         public static readonly EntityKey DateAddKey = new EntityKey("DateAdd");

@@ -26,35 +26,35 @@ namespace TfomsMos {
                 base(info, context) {
         }
         
-        protected override EntityLookup CreateRecord(ObjectDefinition od, Partition apartment, object pkValue) {
+        protected override EntityLookup CreateInstance(ObjectDefinition od, Partition apartment, object pkValue) {
             return new TfomsMoEntity(od, apartment, pkValue);
         }
         
-        protected override EntityLookup CloneRecord() {
+        protected override EntityLookup CloneEmpty() {
             return new TfomsMoEntity(this.GetDataName());
         }
         
         public EntityId TfomsMoId() {
-            return ((EntityId)(this.GetFields()["TfomsMoID"]));
+            return ((EntityId)(this.Fields()["TfomsMoID"]));
         }
         
         public TfomsFunds.TfomsEntity ParentFund() {
             // The parent fund is stored under the "Tfoms" field. Callers must use ParentFundKey,
             // whose string differs from this method's name.
-            return ((TfomsFunds.TfomsEntity)(this.GetFields()["Tfoms"].Value));
+            return ((TfomsFunds.TfomsEntity)(this.Fields()["Tfoms"].Value));
         }
         
         public void SetParentFund(TfomsFunds.TfomsEntity value) {
-            this.GetFields()["Tfoms"].SetValue(value);
+            this.Fields()["Tfoms"].SetValue(value);
         }
         
         public MoEntity Mo() {
             // Returns the linked record itself. The result is null when no link is set.
-            return ((MoEntity)(this.GetFields()["Mo"].Value));
+            return ((MoEntity)(this.Fields()["Mo"].Value));
         }
         
         public void SetMo(MoEntity value) {
-            this.GetFields()["Mo"].SetValue(value);
+            this.Fields()["Mo"].SetValue(value);
         }
         
         public static readonly EntityKey TfomsMoIdKey = new EntityKey("TfomsMoID");

@@ -7,15 +7,15 @@ namespace Processes.Deletion
 {
 	internal class DeleteProcessPlugin : Processing.ProcessHandler
 	{
-		public override List<ProcessModel.CommandInfo> GetWatchedProcesses()
+		public override List<ProcessModel.CommandInfo> GetProcesses()
 		{
-			List<ProcessModel.CommandInfo> list = base.GetWatchedProcesses();
+			List<ProcessModel.CommandInfo> list = base.GetProcesses();
 			// Adds "Delete" to the base list of watched processes; the stage handler below does
 			// nothing with it.
 			list.Add(new ProcessModel.CommandInfo("Delete", null));
 			return list;
 		}
-		public override void OnProcessStage(ProcessEvents.ProcessStage stage, Process process, ProcessOutput output)
+		public override void HandleStage(ProcessEvents.ProcessStage stage, Process process, ProcessOutput output)
 		{
 		}
 	}

@@ -16,9 +16,9 @@ namespace Processes.Versioning
 		/// <summary>
 		/// Получить описание собственных процедур
 		/// </summary>
-		public override List<ProcessModel.CommandInfo> GetOwnProcesses()
+		public override List<ProcessModel.CommandInfo> GetProcesses()
 		{
-			List<ProcessModel.CommandInfo> descriptions = base.GetOwnProcesses();
+			List<ProcessModel.CommandInfo> descriptions = base.GetProcesses();
 			// BLANK_PROCESS is registered here and skipped in BeforeExecute, so it runs without
 			// requesting a transaction.
 			descriptions.Add(new ProcessModel.CommandInfo("GetServerVersion", null));
@@ -46,12 +46,12 @@ namespace Processes.Versioning
 		public override void Execute(Process process, ProcessOutput output)
 		{
 			var transaction = DataAccess.Database.GetTransaction(out var token);
-			using (IDbCommand command = SqlAccess.ConnectionFactory.GetInstance().CreateCommand())
+			using (IDbCommand command = SqlAccess.ConnectionFactory.GetDefault().CreateCommand())
 			{
 				command.Transaction = transaction;
 				command.Connection = transaction.Connection;
 				command.CommandText = "select top 1 [version] from dbo.t_version";
-				using (IDataReader reader = (IDataReader)CommandRunners.CommandRunner.ExecuteReader(command, ExecutionModes.CommandBehavior.Default, token))
+				using (IDataReader reader = (IDataReader)CommandRunners.CommandRunner.ExecuteCommand(command, ExecutionModes.CommandBehavior.Default, token))
 				{
 					// The result is the assembly major version, a dot, then the first database
 					// version string; with major 3 and "12.5" it reads "3.12.5". An empty

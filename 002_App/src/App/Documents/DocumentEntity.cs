@@ -45,32 +45,32 @@ namespace App.Documents
 		{
 		// Passes this instance's data name, so a blank copy keeps the storage name it was created
 		// with.
-		return new DocumentEntity(this.dataNameField());
+		return new DocumentEntity(this.GetDataName());
 		}
 		public  EntityId DocumentId
 		{
 		  get{
 			// Returns the stored field object, not its Value. The cast through object defers type
 			// checking to run time, so the key must name a field of this type.
-			return (EntityId)(object)this.FieldsApartment["DocumentID"];
+			return (EntityId)(object)this.Fields()["DocumentID"];
 		  }
 		}
 		public  TextValue Number
 		{
 		  get{
-			return (TextValue)(object)this.FieldsApartment["Number"];
+			return (TextValue)(object)this.Fields()["Number"];
 		  }
 		}
 		public  DateValue DocumentDate
 		{
 		  get{
-			return (DateValue)(object)this.FieldsApartment["DocumentDate"];
+			return (DateValue)(object)this.Fields()["DocumentDate"];
 		  }
 		}
 		public  EntityCollection DocumentAttachments
 		{
 		  get{
-			return (EntityCollection)(object)this.FieldsApartment["DocumentAttachments"];
+			return (EntityCollection)(object)this.Fields()["DocumentAttachments"];
 		  }
 		}
 	}

@@ -74,7 +74,7 @@ namespace App.People
         {
             get
             {
-                return (EntityId)(base.DataPackage()["PersonID"]);
+                return (EntityId)(base.Fields()["PersonID"]);
             }
         }
 
@@ -86,7 +86,7 @@ namespace App.People
         {
             get
             {
-                return (TextValue)(base.DataPackage()["Surname"]);
+                return (TextValue)(base.Fields()["Surname"]);
             }
         }
 
@@ -94,7 +94,7 @@ namespace App.People
         {
             get
             {
-                return (TextValue)(base.DataPackage()["Forename"]);
+                return (TextValue)(base.Fields()["Forename"]);
             }
         }
 
@@ -102,7 +102,7 @@ namespace App.People
         {
             get
             {
-                return (TextValue)(base.DataPackage()["Patronymic"]);
+                return (TextValue)(base.Fields()["Patronymic"]);
             }
         }
 
@@ -113,7 +113,7 @@ namespace App.People
         {
             get
             {
-                return (DateValue)(base.DataPackage()["Birthday"]);
+                return (DateValue)(base.Fields()["Birthday"]);
             }
         }
 

@@ -43,16 +43,16 @@ namespace App.ProcessStageGroups
         /// Passes the data name of this instance, not the default one, so the copy is bound to the
         /// same definition.
         /// </summary>
-        protected override EntityNamespace.EntityLookup CloneInstance()
+        protected override EntityNamespace.EntityLookup CloneEmpty()
         {
-            return new ProcessStageGroupEntity(base.DataName);
+            return new ProcessStageGroupEntity(base.GetDataName());
         }
 
-        protected override void InitializeDefaults()
+        protected override void SetDefaults()
         {
             // Base defaults run first, so they cannot overwrite the value set below. A new group
             // starts open.
-            base.InitializeDefaults();
+            base.SetDefaults();
             IsClosed.Value = false;
         }
 
@@ -60,37 +60,37 @@ namespace App.ProcessStageGroups
 
         public EntityId ProcessStageGroupId
         {
-            get { return (EntityId)Properties["ProcessStageGroupID"]; }
+            get { return (EntityId)Fields()["ProcessStageGroupID"]; }
         }
 
         public DateValue CreatedDateTime
         {
-            get { return (DateValue)Properties["CreatedDateTime"]; }
+            get { return (DateValue)Fields()["CreatedDateTime"]; }
         }
 
         public TextValue Comment
         {
-            get { return (TextValue)Properties["Comment"]; }
+            get { return (TextValue)Fields()["Comment"]; }
         }
 
         public FlagValue IsClosed
         {
-            get { return (FlagValue)Properties["IsClosed"]; }
+            get { return (FlagValue)Fields()["IsClosed"]; }
         }
 
         public DateValue DateBegin
         {
-            get { return (DateValue)Properties["DateBegin"]; }
+            get { return (DateValue)Fields()["DateBegin"]; }
         }
 
         public DateValue DateEnd
         {
-            get { return (DateValue)Properties["DateEnd"]; }
+            get { return (DateValue)Fields()["DateEnd"]; }
         }
 
         public CreateOutcome Result
         {
-            get { return (CreateOutcome)Properties["Result"]; }
+            get { return (CreateOutcome)Fields()["Result"]; }
         }
 
         /// <summary>
@@ -100,36 +100,36 @@ namespace App.ProcessStageGroups
         /// </summary>
         public StageEntity Stage
         {
-            get { return (StageEntity)Properties["Stage"].Value; }
-            set { Properties["Stage"].SetValue(value); }
+            get { return (StageEntity)Fields()["Stage"].Value; }
+            set { Fields()["Stage"].SetValue(value); }
         }
 
         public UserLink CreatedUser
         {
-            get { return (UserLink)Properties["CreatedUser"].Value; }
-            set { Properties["CreatedUser"].SetValue(value); }
+            get { return (UserLink)Fields()["CreatedUser"].Value; }
+            set { Fields()["CreatedUser"].SetValue(value); }
         }
 
         public DocumentEntity Document
         {
-            get { return (DocumentEntity)Properties["Document"].Value; }
-            set { Properties["Document"].SetValue(value); }
+            get { return (DocumentEntity)Fields()["Document"].Value; }
+            set { Fields()["Document"].SetValue(value); }
         }
 
         public UserLink ClosedUser
         {
-            get { return (UserLink)Properties["ClosedUser"].Value; }
-            set { Properties["ClosedUser"].SetValue(value); }
+            get { return (UserLink)Fields()["ClosedUser"].Value; }
+            set { Fields()["ClosedUser"].SetValue(value); }
         }
 
         public EntityCollection ProcessStages
         {
-            get { return (EntityCollection)Properties["ProcessStages"]; }
+            get { return (EntityCollection)Fields()["ProcessStages"]; }
         }
 
         public EntityCollection ProcessStageMeasures
         {
-            get { return (EntityCollection)Properties["ProcessStageMeasures"]; }
+            get { return (EntityCollection)Fields()["ProcessStageMeasures"]; }
         }
 
 		#endregion

@@ -41,16 +41,16 @@ namespace App.ProcessStageMeasures
         /// <summary>
         /// Keeps the data name of this instance so the copy stays bound to the same definition.
         /// </summary>
-        protected override EntityNamespace.EntityLookup CloneInstance()
+        protected override EntityNamespace.EntityLookup CloneEmpty()
         {
-            return new ProcessStageMeasureEntity(base.DataName);
+            return new ProcessStageMeasureEntity(base.GetDataName());
         }
 
 #region Поля класса
 
         public EntityId ProcessStageMeasureId
         {
-            get { return (EntityId)Properties["ProcessStageMeasureID"]; }
+            get { return (EntityId)Fields()["ProcessStageMeasureID"]; }
         }
 
         /// <summary>
@@ -59,19 +59,19 @@ namespace App.ProcessStageMeasures
         /// </summary>
         public CostValue Cost
         {
-            get { return (CostValue)Properties["Cost"]; }
+            get { return (CostValue)Fields()["Cost"]; }
         }
 
         public ProcessStageEntity ProcessStage
         {
-            get { return (ProcessStageEntity)Properties["ProcessStage"].Value; }
-            set { Properties["ProcessStage"].SetValue(value); }
+            get { return (ProcessStageEntity)Fields()["ProcessStage"].Value; }
+            set { Fields()["ProcessStage"].SetValue(value); }
         }
 
         public MeasureEntity Measure
         {
-            get { return (MeasureEntity)Properties["Measure"].Value; }
-            set { Properties["Measure"].SetValue(value); }
+            get { return (MeasureEntity)Fields()["Measure"].Value; }
+            set { Fields()["Measure"].SetValue(value); }
         }
 
 #endregion

@@ -36,16 +36,16 @@ namespace App.ProcessTemplateMeasures
         /// <summary>
         /// Copies keep the data name of this instance rather than the default one.
         /// </summary>
-        protected override EntityNamespace.EntityLookup CloneInstance()
+        protected override EntityNamespace.EntityLookup CloneEmpty()
         {
-            return new ProcessTemplateMeasureEntity(base.DataName);
+            return new ProcessTemplateMeasureEntity(base.GetDataName());
         }
 
 #region Поля класса
 
         public EntityId ProcessTemplateMeasureId
         {
-            get { return (EntityId)Properties["ProcessTemplateMeasureID"]; }
+            get { return (EntityId)Fields()["ProcessTemplateMeasureID"]; }
         }
 
         /// <summary>
@@ -54,14 +54,14 @@ namespace App.ProcessTemplateMeasures
         /// </summary>
         public ProcessTemplateEntity ProcessTemplate
         {
-            get { return (ProcessTemplateEntity)Properties["ProcessTemplate"].Value; }
-            set { Properties["ProcessTemplate"].SetValue(value); }
+            get { return (ProcessTemplateEntity)Fields()["ProcessTemplate"].Value; }
+            set { Fields()["ProcessTemplate"].SetValue(value); }
         }
 
         public DocumentKind Entities
         {
-            get { return (DocumentKind)Properties["Entities"].Value; }
-            set { Properties["Entities"].SetValue(value); }
+            get { return (DocumentKind)Fields()["Entities"].Value; }
+            set { Fields()["Entities"].SetValue(value); }
         }
 
 #endregion

@@ -39,31 +39,31 @@ namespace App.ProcessTemplates
         /// <summary>
         /// Copies keep the data name of this instance rather than the default one.
         /// </summary>
-        protected override EntityNamespace.EntityLookup CloneInstance()
+        protected override EntityNamespace.EntityLookup CloneEmpty()
         {
-            return new ProcessTemplateEntity(base.DataName);
+            return new ProcessTemplateEntity(base.GetDataName());
         }
 
 #region Поля класса
 
         public EntityId ProcessTemplateId
         {
-            get { return (EntityId)Properties["ProcessTemplateID"]; }
+            get { return (EntityId)Fields()["ProcessTemplateID"]; }
         }
 
         public TextValue Name
         {
-            get { return (TextValue)Properties["Name"]; }
+            get { return (TextValue)Fields()["Name"]; }
         }
 
         public DateValue DateBegin
         {
-            get { return (DateValue)Properties["DateBegin"]; }
+            get { return (DateValue)Fields()["DateBegin"]; }
         }
 
         public DateValue DateEnd
         {
-            get { return (DateValue)Properties["DateEnd"]; }
+            get { return (DateValue)Fields()["DateEnd"]; }
         }
 
         /// <summary>
@@ -72,12 +72,12 @@ namespace App.ProcessTemplates
         /// </summary>
         public EntityCollection ProcessTemplateMeasures
         {
-            get { return (EntityCollection)Properties["ProcessTemplateMeasures"]; }
+            get { return (EntityCollection)Fields()["ProcessTemplateMeasures"]; }
         }
 
         public EntityCollection StageTemplates
         {
-            get { return (EntityCollection)Properties["StageTemplates"]; }
+            get { return (EntityCollection)Fields()["StageTemplates"]; }
         }
 
 #endregion

@@ -75,7 +75,7 @@ namespace App.Staff
         {
             get
             {
-                return (DateValue)(base.DataPackage()["DateBegin"]);
+                return (DateValue)(base.Fields()["DateBegin"]);
             }
         }
 
@@ -83,7 +83,7 @@ namespace App.Staff
         {
             get
             {
-                return (DateValue)(base.DataPackage()["DateEnd"]);
+                return (DateValue)(base.Fields()["DateEnd"]);
             }
         }
 
@@ -91,11 +91,11 @@ namespace App.Staff
         {
             get
             {
-                return (MoEntity)(base.DataPackage()["Mo"].Value);
+                return (MoEntity)(base.Fields()["Mo"].Value);
             }
             set
             {
-                base.DataPackage()["Mo"].Value = (value);
+                base.Fields()["Mo"].Value = (value);
             }
         }
 
@@ -107,7 +107,7 @@ namespace App.Staff
         {
             get
             {
-                return (EntityCollection)(base.DataPackage()["MedicalStaffSpecialitys"]);
+                return (EntityCollection)(base.Fields()["MedicalStaffSpecialitys"]);
             }
         }
 
@@ -115,7 +115,7 @@ namespace App.Staff
         {
             get
             {
-                return (EntityCollection)(base.DataPackage()["MedicalStaffPositions"]);
+                return (EntityCollection)(base.Fields()["MedicalStaffPositions"]);
             }
         }
 
@@ -123,9 +123,9 @@ namespace App.Staff
         /// Runs the base defaults first, so the assignment below comes after them and wins for the
         /// same field.
         /// </summary>
-        protected override void SetDefaultValues()
+        protected override void SetDefaults()
         {
-            base.SetDefaultValues();
+            base.SetDefaults();
 
             // With no current id, nothing is fetched and the reference stays as the base defaults
             // leave it.
@@ -133,7 +133,7 @@ namespace App.Staff
             {
                 // Fetches that row from the owning database and links it, so each new record
                 // starts out pointing at it.
-                this.ModifiedOn = ((MoEntity)(base.OwningDatabase().Fetch("GALMEMEX.MO", ServerTime.ServerClock.CurrentMoId.Value)));
+                this.ModifiedOn = ((MoEntity)(base.Context.Find("GALMEMEX.MO", ServerTime.ServerClock.CurrentMoId.Value)));
             }
         }
 

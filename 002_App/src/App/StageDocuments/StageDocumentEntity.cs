@@ -38,17 +38,17 @@ namespace App.StageDocuments
 		}
 		protected override EntityNamespace.EntityLookup CloneEmpty()
 		{
-		return new StageDocumentEntity(this.dataNameField());
+		return new StageDocumentEntity(this.GetDataName());
 		}
 		public  ProcessStageGroupEntity ProcessStageGroup
 		{
 		  get{
 			// Unlike the inherited getters, this reads the field's Value and casts it to the group
 			// entity.
-			return (ProcessStageGroupEntity)this.FieldsApartment["ProcessStageGroup"].Value;
+			return (ProcessStageGroupEntity)this.Fields()["ProcessStageGroup"].Value;
 		  }
 		  set{
-			this.FieldsApartment["ProcessStageGroup"].Value = value;
+			this.Fields()["ProcessStageGroup"].Value = value;
 		  }
 		}
 	}

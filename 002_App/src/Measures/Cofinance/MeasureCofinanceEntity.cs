@@ -32,7 +32,7 @@ namespace Measures.Cofinance
 
         static public readonly EntityKey PersonalTypeName = new EntityKey("PersonalType");
 
-        protected override EntityLookup Create(ObjectDefinition od, Partition apartment, object pkValue)
+        protected override EntityLookup CreateInstance(ObjectDefinition od, Partition apartment, object pkValue)
         {
             return new MeasureCofinanceEntity(od, apartment, pkValue);
         }
@@ -42,7 +42,7 @@ namespace Measures.Cofinance
         /// </summary>
         protected override EntityLookup CloneEmpty()
         {
-            return new MeasureCofinanceEntity(base.DataName);
+            return new MeasureCofinanceEntity(base.GetDataName());
         }
 
         /// <summary>
@@ -50,7 +50,7 @@ namespace Measures.Cofinance
         /// </summary>
         public CreateOutcome PersonalType
         {
-            get { return (CreateOutcome)Attributes["PersonalType"]; }
+            get { return (CreateOutcome)Fields()["PersonalType"]; }
         }
     }
 }

@@ -42,29 +42,29 @@ namespace Measures.Equipment
         /// Must stay overridden here and in every subclass so that factory calls return the right
         /// type.
         /// </summary>
-        protected override EntityLookup Create(ObjectDefinition od, Partition apartment, object pkValue)
+        protected override EntityLookup CreateInstance(ObjectDefinition od, Partition apartment, object pkValue)
         {
             return new MeasureEquipmentEntity(od, apartment, pkValue);
         }
 
         protected override EntityLookup CloneEmpty()
         {
-            return new MeasureEquipmentEntity(base.DataName);
+            return new MeasureEquipmentEntity(base.GetDataName());
         }
 
         public TextValue Producer
         {
-            get { return (TextValue)Attributes["Producer"]; }
+            get { return (TextValue)Fields()["Producer"]; }
         }
 
         public TextValue TradeMark
         {
-            get { return (TextValue)Attributes["TradeMark"]; }
+            get { return (TextValue)Fields()["TradeMark"]; }
         }
 
         public TextValue Model
         {
-            get { return (TextValue)Attributes["Model"]; }
+            get { return (TextValue)Fields()["Model"]; }
         }
 
         /// <summary>
@@ -73,17 +73,17 @@ namespace Measures.Equipment
         /// </summary>
         public EquipmentTypeEntity EquipmentType
         {
-            get { return (EquipmentTypeEntity)Attributes["EquipmentType"].Value; }
+            get { return (EquipmentTypeEntity)Fields()["EquipmentType"].Value; }
         }
 
         public void SetEquipmentType(EquipmentTypeEntity value)
         {
-            Attributes["EquipmentType"].Value = value;
+            Fields()["EquipmentType"].Value = value;
         }
 
         public EntityCollection MeasureEquipmentStandards
         {
-            get { return (EntityCollection)Attributes["MeasureEquipmentStandards"]; }
+            get { return (EntityCollection)Fields()["MeasureEquipmentStandards"]; }
         }
     }
 }

@@ -41,14 +41,14 @@ namespace Measures.EquipmentBuy
         /// Without these overrides the equipment parent's versions would build
         /// MeasureEquipmentEntity objects, which lack the purchase fields.
         /// </summary>
-        protected override EntityLookup Create(ObjectDefinition od, Partition apartment, object pkValue)
+        protected override EntityLookup CreateInstance(ObjectDefinition od, Partition apartment, object pkValue)
         {
             return new MeasureEquipmentBuyEntity(od, apartment, pkValue);
         }
 
         protected override EntityLookup CloneEmpty()
         {
-            return new MeasureEquipmentBuyEntity(base.DataName);
+            return new MeasureEquipmentBuyEntity(base.GetDataName());
         }
 
         /// <summary>
@@ -56,12 +56,12 @@ namespace Measures.EquipmentBuy
         /// </summary>
         public TextValue RoomsReady
         {
-            get { return (TextValue)Attributes["RoomsReady"]; }
+            get { return (TextValue)Fields()["RoomsReady"]; }
         }
 
         public TextValue Characteristics
         {
-            get { return (TextValue)Attributes["Characteristics"]; }
+            get { return (TextValue)Fields()["Characteristics"]; }
         }
 
         /// <summary>
@@ -70,22 +70,22 @@ namespace Measures.EquipmentBuy
         /// </summary>
         public MedicalSpecialityEntity MedicalSpeciality
         {
-            get { return (MedicalSpecialityEntity)Attributes["MedicalSpeciality"].Value; }
+            get { return (MedicalSpecialityEntity)Fields()["MedicalSpeciality"].Value; }
         }
 
         public void SetMedicalSpeciality(MedicalSpecialityEntity value)
         {
-            Attributes["MedicalSpeciality"].Value = value;
+            Fields()["MedicalSpeciality"].Value = value;
         }
 
         public MedicalPositionEntity MedicalPosition
         {
-            get { return (MedicalPositionEntity)Attributes["MedicalPosition"].Value; }
+            get { return (MedicalPositionEntity)Fields()["MedicalPosition"].Value; }
         }
 
         public void SetMedicalPosition(MedicalPositionEntity value)
         {
-            Attributes["MedicalPosition"].Value = value;
+            Fields()["MedicalPosition"].Value = value;
         }
     }
 }

@@ -21,7 +21,7 @@ namespace App.Measures.EquipmentRepair {
         /// Overridden so that rows loaded through the base lookup come back as this repair type
         /// rather than the plain equipment measure.
         /// </summary>
-        protected override EntityNamespace.EntityLookup Create(ObjectDefinition od, Partition apartment, object pkValue) {
+        protected override EntityNamespace.EntityLookup CreateInstance(ObjectDefinition od, Partition apartment, object pkValue) {
             return new MeasureEquipmentRepairEntity(od, apartment, pkValue);
         }
 
@@ -38,27 +38,27 @@ namespace App.Measures.EquipmentRepair {
         public DateValue ServiceEntryDate() {
             // Each key string must stay equal to the matching EntityKey below. Scalar getters
             // return the field object itself, not its value.
-            return (DateValue)(object)base.GetFields()["ServiceEntryDate"];
+            return (DateValue)(object)base.Fields()["ServiceEntryDate"];
         }
 
         [System.Runtime.CompilerServices.SpecialName]
         public CodeValue ProduceDate() {
-            return (CodeValue)(object)base.GetFields()["ProduceDate"];
+            return (CodeValue)(object)base.Fields()["ProduceDate"];
         }
 
         [System.Runtime.CompilerServices.SpecialName]
         public DateValue AccountEntryDate() {
-            return (DateValue)(object)base.GetFields()["AccountEntryDate"];
+            return (DateValue)(object)base.Fields()["AccountEntryDate"];
         }
 
         [System.Runtime.CompilerServices.SpecialName]
         public DateValue BreakageDate() {
-            return (DateValue)(object)base.GetFields()["BreakageDate"];
+            return (DateValue)(object)base.Fields()["BreakageDate"];
         }
 
         [System.Runtime.CompilerServices.SpecialName]
         public DateValue WarrantyDate() {
-            return (DateValue)(object)base.GetFields()["WarrantyDate"];
+            return (DateValue)(object)base.Fields()["WarrantyDate"];
         }
 
         public static readonly EntityKey ServiceEntryDateName = new EntityKey("ServiceEntryDate");

@@ -16,11 +16,11 @@ namespace App.Measures.EquipmentStandard {
         /// <summary>
         /// Returns this type, so entities created by the base come back as standard links.
         /// </summary>
-        protected override EntityNamespace.EntityLookup CreateEntity(ObjectDefinition od, Partition apartment, object pkValue) {
+        protected override EntityNamespace.EntityLookup CreateInstance(ObjectDefinition od, Partition apartment, object pkValue) {
             return new MeasureEquipmentStandardEntity(od, apartment, pkValue);
         }
 
-        protected override EntityNamespace.EntityLookup CreateEmpty() {
+        protected override EntityNamespace.EntityLookup CloneEmpty() {
             return new MeasureEquipmentStandardEntity(base.GetDataName());
         }
 
@@ -28,31 +28,31 @@ namespace App.Measures.EquipmentStandard {
         public EntityId MeasureEquipmentStandardId() {
             // The key spells ID in capitals, as MeasureEquipmentStandardIdName does. The lookup
             // uses the stored spelling, not the method name.
-            return (EntityId)(object)base.GetFields()["MeasureEquipmentStandardID"];
+            return (EntityId)(object)base.Fields()["MeasureEquipmentStandardID"];
         }
 
         [System.Runtime.CompilerServices.SpecialName]
         public global::Measures.Equipment.MeasureEquipmentEntity get_MeasureEquipment() {
             // Reference fields are read through Value and cast to the linked entity type. A value
             // of another type throws InvalidCastException, while a null Value yields null.
-            return (global::Measures.Equipment.MeasureEquipmentEntity)(object)base.GetFields()["MeasureEquipment"].Value;
+            return (global::Measures.Equipment.MeasureEquipmentEntity)(object)base.Fields()["MeasureEquipment"].Value;
         }
 
         [System.Runtime.CompilerServices.SpecialName]
         public void set_MeasureEquipment(global::Measures.Equipment.MeasureEquipmentEntity value) {
             // Writes go through SetValue on the existing field, so the field object held in
             // GetFields is not replaced.
-            base.GetFields()["MeasureEquipment"].SetValue((object)value);
+            base.Fields()["MeasureEquipment"].SetValue((object)value);
         }
 
         [System.Runtime.CompilerServices.SpecialName]
         public EquipmentStandardModel.EquipmentStandardEntity get_EquipmentStandard() {
-            return (EquipmentStandardModel.EquipmentStandardEntity)(object)base.GetFields()["EquipmentStandard"].Value;
+            return (EquipmentStandardModel.EquipmentStandardEntity)(object)base.Fields()["EquipmentStandard"].Value;
         }
 
         [System.Runtime.CompilerServices.SpecialName]
         public void set_EquipmentStandard(EquipmentStandardModel.EquipmentStandardEntity value) {
-            base.GetFields()["EquipmentStandard"].SetValue((object)value);
+            base.Fields()["EquipmentStandard"].SetValue((object)value);
         }
 
         public static readonly EntityKey MeasureEquipmentStandardIdName = new EntityKey("MeasureEquipmentStandardID");

@@ -16,7 +16,7 @@ namespace App.Measures.PersonnelEducation {
         /// <summary>
         /// Factory override so the base measure lookup produces this education type.
         /// </summary>
-        protected override EntityNamespace.EntityLookup Create(ObjectDefinition od, Partition apartment, object pkValue) {
+        protected override EntityNamespace.EntityLookup CreateInstance(ObjectDefinition od, Partition apartment, object pkValue) {
             return new MeasurePersonnelEducationEntity(od, apartment, pkValue);
         }
 
@@ -32,51 +32,51 @@ namespace App.Measures.PersonnelEducation {
         public TextValue get_EducationProgram() {
             // Scalar getters cast the field object straight from the field collection. A field of
             // another type throws InvalidCastException here.
-            return (TextValue)(object)base.GetFields()["EducationProgram"];
+            return (TextValue)(object)base.Fields()["EducationProgram"];
         }
 
         [System.Runtime.CompilerServices.SpecialName]
         public CodeValue get_EducationProgramDuration() {
-            return (CodeValue)(object)base.GetFields()["EducationProgramDuration"];
+            return (CodeValue)(object)base.Fields()["EducationProgramDuration"];
         }
 
         [System.Runtime.CompilerServices.SpecialName]
         public CreateOutcome get_DurationType() {
-            return (CreateOutcome)(object)base.GetFields()["DurationType"];
+            return (CreateOutcome)(object)base.Fields()["DurationType"];
         }
 
         [System.Runtime.CompilerServices.SpecialName]
         public App.Staff.MedicalStaffEntity get_MedicalStaff() {
             // Linked entities come from the field's Value. If Value is null, the cast yields null
             // rather than throwing.
-            return (App.Staff.MedicalStaffEntity)(object)base.GetFields()["MedicalStaff"].Value;
+            return (App.Staff.MedicalStaffEntity)(object)base.Fields()["MedicalStaff"].Value;
         }
 
         [System.Runtime.CompilerServices.SpecialName]
         public void set_MedicalStaff(App.Staff.MedicalStaffEntity value) {
             // The setter stores through SetValue on the existing field rather than swapping the
             // field entry.
-            base.GetFields()["MedicalStaff"].SetValue((object)value);
+            base.Fields()["MedicalStaff"].SetValue((object)value);
         }
 
         [System.Runtime.CompilerServices.SpecialName]
         public MedicalSpecialityEntity get_NewMedicalSpeciality() {
-            return (MedicalSpecialityEntity)(object)base.GetFields()["NewMedicalSpeciality"].Value;
+            return (MedicalSpecialityEntity)(object)base.Fields()["NewMedicalSpeciality"].Value;
         }
 
         [System.Runtime.CompilerServices.SpecialName]
         public void set_NewMedicalSpeciality(MedicalSpecialityEntity value) {
-            base.GetFields()["NewMedicalSpeciality"].SetValue((object)value);
+            base.Fields()["NewMedicalSpeciality"].SetValue((object)value);
         }
 
         [System.Runtime.CompilerServices.SpecialName]
         public MedicalPositionEntity get_MedicalPosition() {
-            return (MedicalPositionEntity)(object)base.GetFields()["MedicalPosition"].Value;
+            return (MedicalPositionEntity)(object)base.Fields()["MedicalPosition"].Value;
         }
 
         [System.Runtime.CompilerServices.SpecialName]
         public void set_MedicalPosition(MedicalPositionEntity value) {
-            base.GetFields()["MedicalPosition"].SetValue((object)value);
+            base.Fields()["MedicalPosition"].SetValue((object)value);
         }
 
         /// <summary>

@@ -73,7 +73,7 @@ namespace App.Staff.Positions
         {
             get
             {
-                return (EntityId)(base.DataPackage()["MedicalStaffPositionID"]);
+                return (EntityId)(base.Fields()["MedicalStaffPositionID"]);
             }
         }
 
@@ -87,11 +87,11 @@ namespace App.Staff.Positions
             {
                 // A null reference casts to null, but a value of another entity type throws
                 // InvalidCastException.
-                return (App.Staff.MedicalStaffEntity)(base.DataPackage()["MedicalStaff"].Value);
+                return (App.Staff.MedicalStaffEntity)(base.Fields()["MedicalStaff"].Value);
             }
             set
             {
-                base.DataPackage()["MedicalStaff"].Value = (value);
+                base.Fields()["MedicalStaff"].Value = (value);
             }
         }
 
@@ -99,11 +99,11 @@ namespace App.Staff.Positions
         {
             get
             {
-                return (MedicalPositionEntity)(base.DataPackage()["MedicalPosition"].Value);
+                return (MedicalPositionEntity)(base.Fields()["MedicalPosition"].Value);
             }
             set
             {
-                base.DataPackage()["MedicalPosition"].Value = (value);
+                base.Fields()["MedicalPosition"].Value = (value);
             }
         }
 

@@ -75,7 +75,7 @@ namespace App.Staff.Specialities
         {
             get
             {
-                return (EntityId)(base.DataPackage()["MedicalStaffSpecialityID"]);
+                return (EntityId)(base.Fields()["MedicalStaffSpecialityID"]);
             }
         }
 
@@ -88,11 +88,11 @@ namespace App.Staff.Specialities
             {
                 // A null value casts to null, and an entity of another type throws
                 // InvalidCastException.
-                return (App.Staff.MedicalStaffEntity)(base.DataPackage()["MedicalStaff"].Value);
+                return (App.Staff.MedicalStaffEntity)(base.Fields()["MedicalStaff"].Value);
             }
             set
             {
-                base.DataPackage()["MedicalStaff"].Value = (value);
+                base.Fields()["MedicalStaff"].Value = (value);
             }
         }
 
@@ -100,11 +100,11 @@ namespace App.Staff.Specialities
         {
             get
             {
-                return (MedicalSpecialityEntity)(base.DataPackage()["MedicalSpeciality"].Value);
+                return (MedicalSpecialityEntity)(base.Fields()["MedicalSpeciality"].Value);
             }
             set
             {
-                base.DataPackage()["MedicalSpeciality"].Value = (value);
+                base.Fields()["MedicalSpeciality"].Value = (value);
             }
         }
 
