@@ -14,9 +14,20 @@ using EntityNamespace;
 
 namespace VCLib.Entities
 {
-    public class EntityKey
+    public class PathElement { }
+
+    /// <summary>A path of fields to load, from the object outwards.</summary>
+    public class PropertyPath : PathElement
     {
+        public PropertyPath(params PathElement[] elements) { Elements = elements; }
+        public PathElement[] Elements { get; }
+    }
+
+    public class EntityKey : VCLib.Expressions.Expression
+    {
+        public static readonly EntityKey All = new EntityKey("*");
         public EntityKey(string name) { Name = name; }
+        public override object Evaluate(EntityLookup entity) => entity.Fields()[Name].Value;
         public string Name { get; }
         public override string ToString() => Name;
     }
@@ -104,9 +115,9 @@ namespace VCLib.Entities
     }
 
     /// <summary>The fields of a data object by name; Add names a field or path to load with it.</summary>
-    public class FieldSet : Dictionary<string, ObjectField>
+    public class FieldTable : Dictionary<string, ObjectField>
     {
-        public FieldSet() : base(StringComparer.OrdinalIgnoreCase) { }
+        public FieldTable() : base(StringComparer.OrdinalIgnoreCase) { }
         public readonly List<object> Selected = new List<object>();
         public void Add(object fieldOrPath) => Selected.Add(fieldOrPath);
     }
@@ -114,8 +125,9 @@ namespace VCLib.Entities
     /// <summary>Which fields and paths to load; the in-memory store always has them all.</summary>
     public class ItemFilter
     {
-        public ItemFilter(params object[] paths) { Paths = paths; }
-        public object[] Paths { get; }
+        public ItemFilter(params object[] paths) { Paths = paths.ToList(); }
+        public List<object> Paths { get; }
+        public void Add(object path) => Paths.Add(path);
     }
 
     public static class FieldDescriptor
@@ -179,7 +191,7 @@ namespace VCLib.Entities
                 case "bool": return value is string s ? s == "1" || bool.Parse(s) : System.Convert.ToBoolean(value);
                 case "date": return System.Convert.ToDateTime(value, CultureInfo.InvariantCulture);
                 case "text": return System.Convert.ToString(value, CultureInfo.InvariantCulture);
-                case "id": return value is string g ? Guid.Parse(g) : value;
+                case "id": case "guid": return value is string g ? Guid.Parse(g) : value;
                 default: return value;
             }
         }
@@ -192,8 +204,15 @@ namespace VCLib.Entities
         public int Index() => Raw == null ? 0 : (int)Raw;
     }
 
-    public class EntityId : ObjectField { }
-    public class TextValue : ObjectField { }
+    public class EntityId : ObjectField
+    {
+        public new Guid Value { get => base.Value is Guid id ? id : Guid.Empty; set => base.Value = value; }
+    }
+
+    public class TextValue : ObjectField
+    {
+        public new string Value { get => (string)base.Value; set => base.Value = value; }
+    }
     public class DateValue : ObjectField { }
     public class CodeValue : ObjectField { }
     public class FlagValue : ObjectField { }
@@ -250,9 +269,9 @@ namespace VCLib.Entities
         public int MaxRows;
         public EntityKey OutputColumn;
         public VCLib.Expressions.Expression Conditions;
-        readonly FieldSet fields = new FieldSet();
+        readonly FieldTable fields = new FieldTable();
         public void ApplySelection(ItemFilter filter) { }
-        public FieldSet Fields() => fields;
+        public FieldTable Fields() => fields;
         public List<EntityLookup> GetItems()
         {
             var items = Partition.Default.Query(dataName, e => Conditions == null || Conditions.Matches(e));
@@ -302,10 +321,10 @@ namespace VCLib.Entities
         {
             var values = entity.Definition.AllFields().Where(f => f.Kind != "list" && f.Kind != "id")
                 .ToDictionary(f => f.FieldName, f => entity.Fields()[f.FieldName].Raw is EntityLookup e ? e.GetId() : entity.Fields()[f.FieldName].Raw);
-            lock (rows) rows[(Guid)entity.GetId()] = (entity.GetDataName(), values);
+            lock (rows) rows[entity.GetId()] = (entity.GetDataName(), values);
         }
 
-        internal void Remove(EntityLookup entity) { lock (rows) rows.Remove((Guid)entity.GetId()); }
+        internal void Remove(EntityLookup entity) { lock (rows) rows.Remove(entity.GetId()); }
     }
 }
 
@@ -373,9 +392,9 @@ namespace EntityNamespace
     {
         internal ObjectDefinition Definition;
         Partition partition;
-        object id;
+        Guid id;
         bool isNew;
-        FieldSet fields;
+        FieldTable fields;
 
         public EntityLookup(string DataName)
         {
@@ -389,7 +408,7 @@ namespace EntityNamespace
         {
             Definition = od;
             partition = apartment ?? Partition.Default;
-            id = pkValue;
+            id = pkValue is Guid g ? g : Guid.Parse(pkValue.ToString());
         }
 
         protected EntityLookup(SerializationInfo info, StreamingContext context) : this(info.GetString("DataName")) { }
@@ -439,13 +458,17 @@ namespace EntityNamespace
         {
             var stored = isNew ? null : partition.Find(GetDataName(), id);
             if (stored == null) return;
-            foreach (var field in stored.Fields().Values) Fields()[field.Definition.FieldName].Load(field.Raw);
+            foreach (var field in stored.Fields().Values)
+                if (refresh || !Fields()[field.Definition.FieldName].IsChanged()) Fields()[field.Definition.FieldName].Load(field.Raw);
         }
 
         public void SetModified(bool modified)
         {
             foreach (var field in Fields().Values) field.Load(field.Raw);
         }
+
+        /// <summary>The object a reference field links to, or null.</summary>
+        public EntityLookup GetReference(EntityKey key) => Fields()[key.Name].Value as EntityLookup;
 
         public void SetValue(EntityKey key, object value) => Fields()[key.Name].SetValue(value);
         public object GetValue(EntityKey key) => Fields()[key.Name].Value;
@@ -455,17 +478,17 @@ namespace EntityNamespace
         public string GetDataName() => Definition.DataName;
         public string GetEntityName() => Definition.DataName;
         public Partition Context => partition;
-        public object GetId() => id;
+        public Guid GetId() => id;
         public bool IsNew() => isNew;
 
-        public FieldSet Fields()
+        public FieldTable Fields()
         {
             if (fields == null)
             {
-                fields = new FieldSet();
+                fields = new FieldTable();
                 foreach (var f in Definition.AllFields())
                 {
-                    ObjectField field = f.Kind == "list" ? new EntityCollection() : f.Kind == "id" ? new EntityId() : f.Kind == "text" ? new TextValue()
+                    ObjectField field = f.Kind == "list" ? new EntityCollection() : f.Kind == "id" || f.Kind == "guid" ? new EntityId() : f.Kind == "text" ? new TextValue()
                         : f.Kind == "date" ? new DateValue() : f.Kind == "bool" ? new FlagValue() : f.Kind == "decimal" ? new CostValue()
                         : f.Kind == "enum" ? new CreateOutcome() : f.Kind == "int" ? new CodeValue() : f.Kind == "binary" ? new BinaryField() : new ObjectField();
                     field.Owner = this;
@@ -569,4 +592,27 @@ namespace VCLib.Entities
 namespace GEst.Common
 {
     public enum DataType { DataTypeOther, DataTypeString, DataTypeBool, DataTypePassword, DataTypeBlobText, DataTypeBlobXML }
+}
+
+namespace VCLib.Entities
+{
+    public static class EntityHelper
+    {
+        /// <summary>Another object of the same class and id, to load the stored values into.</summary>
+        public static T CreateCopy<T>(T entity) where T : EntityLookup => (T)EntityLookup.Materialize(entity.GetDataName(), entity.Context, entity.GetId());
+    }
+
+    public static class EntityProcesses
+    {
+        public static Process CreateSave(EntityLookup entity) => new Process("Save", entity);
+    }
+
+    /// <summary>
+    /// Plain stand-in of the platform's norm calculation: a process over the saved object that the
+    /// stand-in serves without computing norms.
+    /// </summary>
+    public static class NormCalculation
+    {
+        public static Process Create(EntityLookup entity, object period, object options, bool recalculate) => new Process("NormCalculation", entity);
+    }
 }

@@ -5,7 +5,7 @@ using VCLib.Entities;
 
 namespace VCLib.Expressions
 {
-    public abstract class Expression
+    public abstract class Expression : PathElement
     {
         public virtual bool Matches(EntityLookup entity) => true;
         public abstract object Evaluate(EntityLookup entity);

@@ -226,7 +226,7 @@ namespace ProcessTargets
     /// </summary>
     public class DataHandler : Processing.ProcessHandler
     {
-        public override List<CommandInfo> GetProcesses() => new List<CommandInfo> { new CommandInfo("Save", null), new CommandInfo("Delete", null), new CommandInfo("KERNEL_INSERT", null), new CommandInfo("KERNEL_UPDATE", null), new CommandInfo("KERNEL_DELETE", null) };
+        public override List<CommandInfo> GetProcesses() => new List<CommandInfo> { new CommandInfo("Save", null), new CommandInfo("Delete", null), new CommandInfo("KERNEL_INSERT", null), new CommandInfo("KERNEL_UPDATE", null), new CommandInfo("KERNEL_DELETE", null), new CommandInfo("NormCalculation", null) };
 
         public override void Execute(Process process, ProcessOutput output)
         {

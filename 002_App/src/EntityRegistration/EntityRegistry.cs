@@ -49,6 +49,7 @@ namespace EntityRegistration
 			// to DocumentEntity.
 			appart.LoadModelClass("GALMEMEX.DOCUMENT", typeof(DocumentEntity));
 			appart.LoadModelClass("GALMEMEX.STAGE_DOCUMENT", typeof(StageDocumentEntity));
+			appart.LoadModelClass("GALMEMEX.STAGE_REPORT", typeof(App.StageReports.StageReportEntity));
 			appart.LoadModelClass("GALMEMEX.DOCUMENT_ATTACHMENT", typeof(DocumentAttachmentEntities.DocumentAttachment));
 			appart.LoadModelClass("GALMEMEX.REPORT_CREATE_HISTORY", typeof(ReportCreateHistoryEntity));
 			appart.LoadModelClass("GALMEMEX.REPORT_CREATE_FILE", typeof(Reporting.ReportCreateFile));

@@ -139,6 +139,14 @@ namespace ReportHistory
             this.Fields()["Users"].SetValue(value);
         }
 
+        /// <summary>
+        /// Идентификатор запуска отчета.
+        /// </summary>
+        public EntityId RunId()
+        {
+            return (EntityId)(this.Fields()["RunID"]);
+        }
+
         public EntityCollection ReportCreateFiles()
         {
             // Returns the produced-files field cast to EntityCollection rather than an unwrapped

@@ -120,6 +120,14 @@ namespace Stages
             this.Fields()["DocumentType"].SetValue(value);
         }
 
+        /// <summary>
+        /// Текст ошибки этапа; null, когда этап ошибки не сообщает.
+        /// </summary>
+        public string Error()
+        {
+            return (string)(this.Fields()["Error"].Value);
+        }
+
         public RoleRef ApproveRole()
         {
             return (RoleRef)(this.Fields()["ApproveRole"].Value);

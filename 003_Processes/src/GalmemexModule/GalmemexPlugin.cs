@@ -9,33 +9,33 @@ using WebApiHost;
 
 namespace GalmemexModule
 {
-    public class GalmemexPlugin : FrameworkHolder
+    public class GalmemexPlugin : ModuleBase
     {
-        public GalmemexPlugin(FrameworkStarter starter) : base(starter)
+        public GalmemexPlugin(ModuleStarter starter) : base(starter)
         {
         }
-        public override string GetPluginName => "GALMEMEX";
+        public override string GetModuleName() => "GALMEMEX";
         /// <summary>
         /// Registers the module's entities with the conveyor when the plugin loads.
         /// </summary>
-        public override void Load()
+        public override void Initialize()
         {
-            EntityManager.Register(Conveyor);
+            EntityRegistry.RegisterEntities(Conveyor);
         }
         public override void RegisterHandlers()
         {
             // These three are set as default handlers under this plugin's name.
-            Conveyor.SetDefaultHandler(new HandlerKey(GetPluginName, "SaveNotifyHandler"), typeof(SaveProcessHandler));
-            Conveyor.SetDefaultHandler(new HandlerKey(GetPluginName, "StageProcessHandler"), typeof(MoveMeasureProcessHandler));
-            Conveyor.SetDefaultHandler(new HandlerKey(GetPluginName, "RemoteReportCreateHolder"), typeof(RemoteReportCreateHolder));
+            Conveyor.SetDefaultHandler(new HandlerKey(GetModuleName(), "SaveNotifyHandler"), typeof(SaveProcessHandler));
+            Conveyor.SetDefaultHandler(new HandlerKey(GetModuleName(), "StageProcessHandler"), typeof(MoveMeasureProcessHandler));
+            Conveyor.SetDefaultHandler(new HandlerKey(GetModuleName(), "RemoteReportCreateHolder"), typeof(RemoteReportCreateHolder));
             // The web API holder is set under the "VCLib" key with SetHandler, unlike the defaults
             // above.
             Conveyor.SetHandler(new HandlerKey("VCLib", "WebApiHolder"), typeof(WebApiStartup));
         }
-        public override void OnEnabled()
+        public override void OnStart()
         {
         }
-        public override void OnDisabled()
+        public override void OnStop()
         {
         }
         public override void OnReset()

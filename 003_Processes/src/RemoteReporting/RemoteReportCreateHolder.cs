@@ -7,7 +7,7 @@ using ReportHistory;
 
 namespace RemoteReporting
 {
-    public class RemoteReportCreateHolder : HolderBase<Guid, ReportHistoryTask>
+    public class RemoteReportCreateHolder : KeyedStoreBase<Guid, ReportHistoryTask>
     {
         public static RemoteReportCreateHolder Instance;
 
@@ -15,8 +15,8 @@ namespace RemoteReporting
 
         public RemoteReportCreateHolder()
         {
-            SetProperties("RemoteReportCreateHolder");
-            Decription = "Холдер удаленных вызовов отчетов";
+            SetName("RemoteReportCreateHolder");
+            SetCaption("Холдер удаленных вызовов отчетов");
             Instance = this;
         }
 
@@ -26,24 +26,24 @@ namespace RemoteReporting
             // Registration is refused unless the holder is in the SettingSet state.
             if (State != ServiceState.SettingSet)
 			{
-				throw new Exception (DriverName + " отключен");
+				throw new Exception (GetName() + " отключен");
 			}
 			
-            BeginWrite();
+            AcquireWriterLock();
             try
             {
                 innerHashtable[entity.ReportId] = entity;
             }
             finally
             {
-                EndWrite();
+                ReleaseWriterLock();
             }
            
         }
 
         public void Unregister(ReportHistoryTask entity)
         {
-            BeginWrite();
+            AcquireWriterLock();
 
             try
             {
@@ -51,9 +51,35 @@ namespace RemoteReporting
             }
             finally
             {
-                EndWrite();
+                ReleaseWriterLock();
             }
 
+        }
+
+        public bool TryGetTask(Guid reportId, out ReportHistoryTask task)
+        {
+            AcquireReaderLock();
+            try
+            {
+                return innerHashtable.TryGetValue(reportId, out task);
+            }
+            finally
+            {
+                ReleaseReaderLock();
+            }
+        }
+
+        public List<ReportHistoryTask> GetTasks()
+        {
+            AcquireReaderLock();
+            try
+            {
+                return innerHashtable.Values.ToList();
+            }
+            finally
+            {
+                ReleaseReaderLock();
+            }
         }
 
         protected override void OnStart()
@@ -76,7 +102,7 @@ namespace RemoteReporting
                 {
                     // The whole sweep runs under the write lock, so Register and Unregister wait
                     // until it ends.
-                    BeginWrite();
+                    AcquireWriterLock();
                     try
                     {
                         List<Guid> listForRemove = new List<Guid>();
@@ -107,7 +133,7 @@ namespace RemoteReporting
                     }
                     finally
                     {
-                        EndWrite();
+                        ReleaseWriterLock();
                     }
                     // The sleep sits inside the try, so a failed pass skips it and the next pass
                     // starts at once.
@@ -115,7 +141,7 @@ namespace RemoteReporting
                 }
                 catch (Exception ex)
                 {
-                    Logger.Error(ex.ToString(), "RemoteReportCreateHolder Worker Thread");
+                    ErrorLogger.Log(ex.ToString(), "RemoteReportCreateHolder Worker Thread");
                 }
 
             }

@@ -4,7 +4,7 @@ using System.Data;
 using System.IO;
 using System.Text;
 using Newtonsoft.Json.Linq;
-using GALMEMEX.Entities;
+using Reporting;
 using VCLib.Common;
 using VCLib.Common.Collections;
 using VCLib.Entities;
@@ -18,11 +18,11 @@ namespace ReportHistory
     public class ReportHistoryTask : IProcessObserver
     {
         private Process _process;
-        private DataConnection _runContext;
+        private EntityLookup _runContext;
         public ArrayList PendingEntries;
         private readonly Guid _reportId;
         private int _progress;
-        private readonly ReportHistoryRecord _context;
+        private readonly ReportCreateHistoryEntity _context;
         private bool _isStarted;
         private bool _cancelRequested;
         private DateTime? _finishedAt;
@@ -34,9 +34,9 @@ namespace ReportHistory
         {
             // The history record is created here, so every instance makes its own record and takes
             // its report id from that record's ID.
-            _context = (ReportHistoryRecord)DataConnection.Create("GALMEMEX.REPORT_CREATE_HISTORY", true);
-            Context.SetUser((UserEntity)UserSession.Current.User);
-            _reportId = Context.ID.Value;
+            _context = (ReportCreateHistoryEntity)EntityLookup.CreateEntity("GALMEMEX.REPORT_CREATE_HISTORY", true);
+            Context.Users((UserLink)UserContext.Current().GetEntity());
+            _reportId = Context.ReportCreateHistoryId().Value;
         }
         public Guid ReportId => _reportId;
         public int Progress
@@ -44,21 +44,26 @@ namespace ReportHistory
             get => _progress;
             set => _progress = value;
         }
-        public ReportHistoryRecord Context => _context;
-        public DataConnection RunContext
+        public ReportCreateHistoryEntity Context => _context;
+        /// <summary>The report mode asked for: 0 through the report's formatter, otherwise as JSON.</summary>
+        public int Mode { get; private set; }
+        public void SetMode(int mode) => Mode = mode;
+        public GroupedReport Report { get; private set; }
+        public void SetReport(GroupedReport report) => Report = report;
+        public EntityLookup RunContext
         {
             get => _runContext;
             set
             {
                 _runContext = value;
                 // Copies the run's id into the record, so this setter fails if assigned null.
-                Context.RUN_ID.Value = (Guid)_runContext.Id;
+                Context.RunId().Value = (Guid)_runContext.GetId();
             }
         }
         public string StatusMessage
         {
-            get => Context.STATUS_MESSAGE.Value;
-            set => Context.STATUS_MESSAGE.Value = value;
+            get => Context.ReportName().Value;
+            set => Context.ReportName().Value = value;
         }
         public bool IsStarted
         {
@@ -128,7 +133,7 @@ namespace ReportHistory
         {
             _process = process;
             IsStarted = true;
-            Context.STARTED_AT.Value = DateTime.Now;
+            Context.CreateStart().Value = DateTime.Now;
             return true;
         }
         public void OnProgress(Process process, ProcessStatus status)
@@ -144,7 +149,7 @@ namespace ReportHistory
             FinishedAt = DateTime.Now;
             Output = output;
             Error = error;
-            Context.FINISHED_AT.Value = DateTime.Now;
+            Context.CreateEnd().Value = DateTime.Now;
             try
             {
                 if (Error == null)
@@ -163,37 +168,37 @@ namespace ReportHistory
                     }
                     // Success is set before the files are stored; if storing throws, the catch
                     // below overwrites it with status 2 and the exception text.
-                    Context.STATUS.Value = 1;
+                    Context.CreateResult().Value = 1;
                     // If the output is neither ReportResults nor ReportLog, Results stays null,
                     // this loop throws, and the run is saved as failed.
                     foreach (var reportResult in Results)
                     {
-                        var resultEntity = (REPORT_RESULT)Context.REPORT_RESULTS.Supply();
-                        var file = (ReportFile)resultEntity;
-                        file.FILE_NAME.Value = reportResult.FileName;
-                        ((ObjectField)file.DATA).SetValue(reportResult.Content);
+                        var resultEntity = (ReportCreateFile)Context.ReportCreateFiles().AddNew();
+                        var file = (ReportCreateFile)resultEntity;
+                        file.FileName().Value = reportResult.FileName;
+                        ((ObjectField)file.Content()).SetValue(reportResult.Content);
                         // Files are grouped by the date of completion, e.g.
                         // CreatedReports\2024-05-01 under a "yyyy-MM-dd" folder.
-                        file.SERVER_PATH.Value = Path.Combine(@"CreatedReports", DateTime.Now.ToString("yyyy-MM-dd"));
+                        file.ServerPath().Value = Path.Combine(@"CreatedReports", DateTime.Now.ToString("yyyy-MM-dd"));
                     }
                 }
                 else
                 {
                     if (CancelRequested)
-                        Context.STATUS.Value = 3;
+                        Context.CreateResult().Value = 3;
                     else
                     {
-                        Context.STATUS.Value = 2;
-                        Context.ERROR_MESSAGE.Value = Error.Message;
+                        Context.CreateResult().Value = 2;
+                        Context.ErrorText().Value = Error.Message;
                     }
                 }
             }
             catch(Exception ex)
             {
-                Context.STATUS.Value = 2;
-                Context.ERROR_MESSAGE.Value = ex.Message;
+                Context.CreateResult().Value = 2;
+                Context.ErrorText().Value = ex.Message;
             }
-            ((DataConnection)Context).Save();
+            ((EntityLookup)Context).Save();
         }
         /// <summary>
         /// Compact JSON of the log: name, process id and one object per report.

@@ -62,6 +62,11 @@ namespace App.ProcessStageMeasures
             get { return (CostValue)Fields()["Cost"]; }
         }
 
+        public CostValue Volume
+        {
+            get { return (CostValue)Fields()["Volume"]; }
+        }
+
         public ProcessStageEntity ProcessStage
         {
             get { return (ProcessStageEntity)Fields()["ProcessStage"].Value; }
@@ -80,6 +85,7 @@ namespace App.ProcessStageMeasures
 
         public static readonly EntityKey ProcessStageMeasureIdField = new EntityKey("ProcessStageMeasureID");
         public static readonly EntityKey CostField = new EntityKey("Cost");
+        public static readonly EntityKey VolumeField = new EntityKey("Volume");
         public static readonly EntityKey ProcessStageField = new EntityKey("ProcessStage");
         public static readonly EntityKey MeasureField = new EntityKey("Measure");
         public static readonly EntityKey ProcessStageGroupField = new EntityKey("ProcessStageGroup");

@@ -8,12 +8,12 @@ using VCLib.WebApi.ApiModelsExtensions;
 
 namespace Processes.MoveMeasure
 {
-    class MoveMeasureProcessHandler : ProcessHandlerBase
+    class MoveMeasureProcessHandler : ProcessHandler
     {
-        public override List<ProcessCommand> GetCommands()
+        public override List<CommandInfo> GetProcesses()
         {
-            List<ProcessCommand> commands = base.GetCommands();
-            commands.Add(new ProcessCommand("MoveMeasure", null));
+            List<CommandInfo> commands = base.GetProcesses();
+            commands.Add(new CommandInfo("MoveMeasure", null));
             return commands;
         }
         public override void Execute(Process process, ProcessOutput output)
@@ -25,63 +25,63 @@ namespace Processes.MoveMeasure
                     {
                         // Both values are cast directly, so a payload of another type fails here
                         // and is wrapped by the outer catch.
-                        MoveData moveData = (MoveData)process.GetDataValue("moveData");
-                        Document document = (Document)process.GetDataValue("document");
+                        MoveData moveData = (MoveData)process.GetParameterValue("moveData");
+                        DocumentEntity document = (DocumentEntity)process.GetParameterValue("document");
 
                         if (moveData == null)
                             throw new Exception("Не достаточно информации для обработки процесса.");
 
-                        ProcessStageGroup group = null;
+                        ProcessStageGroupEntity group = null;
 
                         // Without an existing id a new group is built from the request; with an id
                         // the stored group is reused and only gets new stages below.
                         if (moveData.moveInfo == null || moveData.moveInfo.id == null) //Если информация о том как перемещать мероприятия отсутствует, то необходимо создать её
                         {
-                            group = (ProcessStageGroup)EntityObject.Create("GALMEMEX.PROCESS_STAGE_GROUP", true);
-                            group.SetSender((User)UserContext.Current().GetEntity());
-                            group.SendTime().SetDateTime(DateTime.Now); //время отправки информации
-                            group.ReceiveDate().SetDateTime(DateTime.Now.Date);
+                            group = (ProcessStageGroupEntity)EntityLookup.CreateEntity("GALMEMEX.PROCESS_STAGE_GROUP", true);
+                            group.CreatedUser = (UserLink)UserContext.Current().GetEntity();
+                            group.CreatedDateTime.SetValue(DateTime.Now); //время отправки информации
+                            group.DateBegin.SetValue(DateTime.Now.Date);
                             // ReceiveStatus is 0 when the move succeeded and 1 when it failed.
-                            group.ReceiveStatus().SetInt(moveData.ok ? 0 : 1);
+                            group.Result.SetValue(moveData.ok ? 0 : 1);
                             // stageId is read with Value, so a request without a stage id throws
                             // and is reported as a move error.
-                            group.SetStage((Stage)group.Context.Find("GALMEMEX.STAGE", moveData.stageId.Value));
+                            group.Stage = (StageEntity)group.Context.Find("GALMEMEX.STAGE", moveData.stageId.Value);
 
                             if (moveData.ok)
                             {
-                                group.Stage().SetLoadParams(new LoadParams((QueryPath)Stage.LoadPath));
-                                group.Stage().Includes().Add((QueryPath)Stage.DocumentProperty);
+                                group.Stage.ApplySelection(new ItemFilter(StageEntity.StageIdProperty));
+                                group.Stage.Fields().Add(StageEntity.DocumentTypeProperty);
 
-                                group.Stage().Load();
+                                group.Stage.Load();
 
                                 // The document is attached only when the request names one, a
                                 // document was supplied and the stage itself has a document.
-                                if (moveData.moveInfo?.document != null && document != null && group.Stage().Document() != null)
-                                    group.SetDocument(document);
+                                if (moveData.moveInfo?.document != null && document != null && group.Stage.DocumentType() != null)
+                                    group.Document = document;
                                 // The stage is loaded a second time without the document include
                                 // before its error state is read.
-                                group.Stage().SetLoadParams(new LoadParams((QueryPath)Stage.LoadPath));
-                                group.Stage().Load();
+                                group.Stage.ApplySelection(new ItemFilter(StageEntity.StageIdProperty));
+                                group.Stage.Load();
 
                                 // A successful move closes the group at once unless the stage
                                 // reports an error; a failed move leaves it open and stores the
                                 // comment.
-                                group.Closed().SetBool(group.Stage().Error() == null);
+                                group.IsClosed.SetValue(group.Stage.Error() == null);
 
-                                if (group.Stage().Error() == null)
+                                if (group.Stage.Error() == null)
                                 {
-                                    group.SetClosedBy((User)UserContext.Current().GetEntity());
-                                    group.ClosedDate().SetDateTime(DateTime.Now.Date);
+                                    group.ClosedUser = (UserLink)UserContext.Current().GetEntity();
+                                    group.DateEnd.SetValue(DateTime.Now.Date);
                                 }
                             }
                             else //Если процесс выполнился неудачно, то нужно записать ошибку
                             {
-                                group.ErrorText().SetText(moveData.moveInfo?.comment);
+                                group.Comment.SetValue(moveData.moveInfo?.comment);
                             }
                         }
                         else
                         {
-                            group = (ProcessStageGroup)EntityObject.GetById("GALMEMEX.PROCESS_STAGE_GROUP", moveData.moveInfo.id.Value);
+                            group = (ProcessStageGroupEntity)EntityLookup.ReadEntity("GALMEMEX.PROCESS_STAGE_GROUP", moveData.moveInfo.id.Value);
                         }
 
                         // Entries are grouped by template id, so each template gives one new
@@ -89,16 +89,16 @@ namespace Processes.MoveMeasure
                         // with two and one volumes.
                         foreach (var templateInfo in moveData.idsInfo.GroupBy(info => info.Item2))
                         {
-                            GroupStage groupStage = (GroupStage)group.Stages().AddNew();
-                            groupStage.SetStageTemplate((StageTemplate)group.Context.Find("GALMEMEX.STAGE_TEMPLATE", templateInfo.Key));
-                            groupStage.SetCreatedBy((User)UserContext.Current().GetEntity());
-                            groupStage.CreatedTime().SetDateTime(DateTime.Now);
+                            ProcessStageEntity groupStage = (ProcessStageEntity)group.ProcessStages.AddNew();
+                            groupStage.set_StageTemplate((StageTemplateEntity)group.Context.Find("GALMEMEX.STAGE_TEMPLATE", templateInfo.Key));
+                            groupStage.set_CreatedUser((UserLink)UserContext.Current().GetEntity());
+                            groupStage.CreatedDateTime().SetValue(DateTime.Now);
 
                             foreach (var measureInfo in templateInfo)
                             {
-                                TrailVolume trailVolume = (TrailVolume)groupStage.TrailVolumes().AddNew();
-                                trailVolume.SetMeasure((Measure)group.Context.Find("GALMEMEX.MEASURE", measureInfo.Item1));
-                                trailVolume.Volume().SetDecimal(measureInfo.Item3);
+                                ProcessStageMeasureEntity trailVolume = (ProcessStageMeasureEntity)groupStage.ProcessStageMeasures().AddNew();
+                                trailVolume.Measure = (MeasureEntity)group.Context.Find("GALMEMEX.MEASURE", measureInfo.Item1);
+                                trailVolume.Volume.SetValue(measureInfo.Item3);
                             }
                         }
 

@@ -5,12 +5,12 @@ using VCLib.Entities;
 
 namespace Processes.Save
 {
-    class SaveProcessHandler : ProcessHandlerBase
+    class SaveProcessHandler : ProcessHandler
     {
-        public override List<ProcessCommand> GetCommands()
+        public override List<CommandInfo> GetProcesses()
         {
-            List<ProcessCommand> commands = base.GetCommands();
-            commands.Add(new ProcessCommand("Save", null));
+            List<CommandInfo> commands = base.GetProcesses();
+            commands.Add(new CommandInfo("Save", null));
             return commands;
         }
 
@@ -18,59 +18,59 @@ namespace Processes.Save
         /// Only the Before phase carries custom checks and stamping; every other phase goes to the
         /// base handler unchanged.
         /// </summary>
-        public override void Execute(ProcessPhase phase, VCLib.Common.Process process, VCLib.Common.ProcessOutput output)
+        public override void HandleStage(ProcessStage phase, VCLib.Common.Process process, VCLib.Common.ProcessOutput output)
         {
-            if (phase == ProcessPhase.Before)
+            if (phase == ProcessStage.Before)
             {
                 switch (process.Object)
                 {
-                    case StageReport report:
+                    case StageReportEntity report:
                         {
-                            report.SignReportedTime().SetDateTime(DateTime.Now);
+                            report.SignReportedTime().SetValue(DateTime.Now);
                             break;
                         }
-                    case ProcessStageGroup group:
+                    case ProcessStageGroupEntity group:
                         {
                             if (!group.IsNew())
                             {
                                 // The stored record is read fresh by id, so a client that sends
                                 // Closed as false cannot reopen a group that is already closed.
-                                var processStageGroup = (ProcessStageGroup) EntityObject.GetById("GALMEMEX.PROCESS_STAGE_GROUP", group.GetId());
-                                processStageGroup.SetLoadParams(new LoadParams((QueryPath)ProcessStageGroup.TypePath));
+                                var processStageGroup = (ProcessStageGroupEntity) EntityLookup.ReadEntity("GALMEMEX.PROCESS_STAGE_GROUP", group.GetId());
+                                processStageGroup.ApplySelection(new ItemFilter(ProcessStageGroupEntity.IsClosedField));
                                 processStageGroup.Load();
-                                if (processStageGroup.Closed().GetBool())
+                                if (processStageGroup.IsClosed.IsTrue())
                                     throw new Exception("Сохранение невозможно! Этап закрыт.");
 
                                 // Closing data is stamped only on the save where Closed changes to
                                 // true; later saves of a closed group never reach this point
                                 // because of the check above.
-                                if (group.Closed().IsChanged() && group.Closed().GetBool()) //Если нужно закрвывать, значит эта какие то данные и их нужно подготовить
+                                if (group.IsClosed.IsChanged() && group.IsClosed.IsTrue()) //Если нужно закрвывать, значит эта какие то данные и их нужно подготовить
                                 {
                                     // The closing date keeps only the day part, while report times
                                     // keep the full clock time.
-                                    group.ClosedDate().SetDateTime(DateTime.Now.Date);
-                                    group.SetClosedBy((User)UserContext.Current().GetEntity());
+                                    group.DateEnd.SetValue(DateTime.Now.Date);
+                                    group.ClosedUser = (UserLink)UserContext.Current().GetEntity();
 
                                     PrepareClosing(group);
                                 }
                             }
-                            else if (group.Closed().GetBool())
+                            else if (group.IsClosed.IsTrue())
                             {
                                 PrepareClosing(group);
                             }
                             break;
                         }
-                    case StageDocument document:
+                    case StageDocumentEntity document:
                         {
                             if (!document.IsNew())
                             {
                                 // A copy is loaded instead of the incoming document, so the
                                 // pending edits are not overwritten by stored values during the
                                 // check.
-                                StageDocument storedDocument = EntityHelper.CreateCopy<StageDocument>(document);
-                                storedDocument.SetLoadParams(new LoadParams(new PropertyPath(new PathElement[] { StageDocument.StageGroupProperty, ProcessStageGroup.TypePath })));
+                                StageDocumentEntity storedDocument = EntityHelper.CreateCopy<StageDocumentEntity>(document);
+                                storedDocument.ApplySelection(new ItemFilter(new PropertyPath(new PathElement[] { StageDocumentEntity.ProcessStageGroupField, ProcessStageGroupEntity.IsClosedField })));
                                 storedDocument.Load();
-                                if (storedDocument.StageGroup().Closed().GetBool())
+                                if (storedDocument.ProcessStageGroup.IsClosed.IsTrue())
                                     throw new Exception("Сохранение невозможно! Документ закрыт.");
                             }
                             break;
@@ -78,31 +78,31 @@ namespace Processes.Save
                 }
             }
             else
-                base.Execute(phase, process, output);
+                base.HandleStage(phase, process, output);
         }
 
         /// <summary>
         /// Marks measures as finished for stages whose template has no linked template; stages with
         /// a linked template leave their measures untouched.
         /// </summary>
-        private static void PrepareClosing(ProcessStageGroup group)
+        private static void PrepareClosing(ProcessStageGroupEntity group)
         {
-            group.SetLoadParams(new LoadParams());
+            group.ApplySelection(new ItemFilter());
             // A new group has no stored volumes to read, so the volume path is added only for
             // existing groups and their in-memory volumes are used instead.
             if (!group.IsNew())
-                group.Includes().AddPath(new PropertyPath(new PathElement[] { ProcessStageGroup.StagesProperty, GroupStage.TrailVolumesProperty, TrailVolume.MeasureProperty, Measure.TemplateProperty }));
+                group.Fields().Add(new PropertyPath(new PathElement[] { ProcessStageGroupEntity.ProcessStagesField, ProcessStageEntity.ProcessStageMeasuresName, ProcessStageMeasureEntity.MeasureField, MeasureEntity.StartStageTemplateName }));
 
-            group.Includes().AddPath(new PropertyPath(new PathElement[] { ProcessStageGroup.StagesProperty, GroupStage.StageTemplateProperty, StageTemplate.LinkedProperty }));
-            group.LoadData(false);
+            group.Fields().Add(new PropertyPath(new PathElement[] { ProcessStageGroupEntity.ProcessStagesField, ProcessStageEntity.StageTemplateName, StageTemplateEntity.NextStageProperty }));
+            group.Load(false);
 
-            foreach (GroupStage stage in group.Stages())
+            foreach (ProcessStageEntity stage in group.ProcessStages)
             {
                 // A null reference here means the template links nowhere.
-                if (stage.StageTemplate().GetReference((QueryPath)StageTemplate.LinkedProperty) == null)
+                if (stage.get_StageTemplate().GetReference(StageTemplateEntity.NextStageProperty) == null)
                 {
-                    foreach (TrailVolume trailVolume in stage.TrailVolumes())
-                        trailVolume.Measure().Finished().SetBool(true);
+                    foreach (ProcessStageMeasureEntity trailVolume in stage.ProcessStageMeasures())
+                        trailVolume.Measure.IsFinished.SetValue(true);
                 }
             }
         }

@@ -66,8 +66,8 @@ namespace GALMEMEX.Server.API.Controllers
                 var reports = (List<ReportMenuItem>)process.Run()[process];
                 var rmi = reports.Where(ri => ri.REPORT_MENU_ITEM_ID == id).FirstOrDefault();
 
-                rpi.SetStatusMessage(rmi.NAME);
-                rpi.Context().ReportMenuItemId().SetValue(rmi.REPORT_MENU_ITEM_ID);
+                rpi.StatusMessage = rmi.NAME;
+                rpi.Context.ReportMenuId().SetValue(rmi.REPORT_MENU_ITEM_ID);
 
                 if (rmi.ToEntity() != null)
                 {
@@ -88,13 +88,13 @@ namespace GALMEMEX.Server.API.Controllers
                         {
                             var formatter = (ReportFormatter)repexp.Formatters()[0];
 
-                            rpi.Context().ReportEngine().SetFileExtension(Path.GetExtension(formatter.Template().IsNull() ? ((ReportFile)formatter).FileName().AsString() : formatter.Template().AsString()).Substring(1));
+                            rpi.Context.FileExtension().SetValue(Path.GetExtension(formatter.Template().IsNull() ? ((ReportCreateFile)formatter).FileName().AsString() : formatter.Template().AsString()).Substring(1));
 
                             ReportGenerator.GenerateReportSync(repexp, new ReportFormatter[] { formatter }, uqoValues, false, null, null, rpi);
                         }
                         else
                         {
-                            rpi.Context().ReportEngine().SetFileExtension("json");
+                            rpi.Context.FileExtension().SetValue("json");
 
                             JsonReportGenerator.GenerateReportSync(repexp.ToDTO(), uqoValues, false, null, null, rpi);
                         }
@@ -116,7 +116,7 @@ namespace GALMEMEX.Server.API.Controllers
                         }
                         if (genericReport.CreateTemplates().OfType<CreateTemplate>().Sum(x => !x.IsFileOutput().IsTrue() ? 0 : x.Relations().OfType<TemplateRelation>().Count(y => !y.IsMaster().IsTrue())) > 1) 
                         {
-                            rpi.Context().ReportEngine().SetFileExtension("zip");
+                            rpi.Context.FileExtension().SetValue("zip");
                         }
                         else
                         {
@@ -128,7 +128,7 @@ namespace GALMEMEX.Server.API.Controllers
 
                                 if (relation != null)
                                 {
-                                    rpi.Context().ReportEngine().SetFileExtension(Path.GetExtension(relation.Template().IsNull() ? ((ReportFile)relation).FileName().AsString() : relation.Template().AsString()).Substring(1));
+                                    rpi.Context.FileExtension().SetValue(Path.GetExtension(relation.Template().IsNull() ? ((ReportCreateFile)relation).FileName().AsString() : relation.Template().AsString()).Substring(1));
                                 }
                             }
                         }
@@ -167,17 +167,17 @@ namespace GALMEMEX.Server.API.Controllers
             }
             else
             {
-                var status = new ReportCreateProcess("GALMEMEX.REPORT_CREATE_HISTORY", new EqualsExpression(ReportHistoryRecord.REPORT_CREATE_HISTORY_ID, new ConstantExpression(id)));
-                status.Mode = 1;
-                var attributes = new RequiredAttributes();
-                attributes.Add((AttributeExpression)ReportHistoryRecord.STATUS);
-                attributes.Add((AttributeExpression)ReportHistoryRecord.MESSAGE);
-                attributes.AddPath(new AttributePath(new Expression[] { ReportHistoryRecord.REPORT_CREATE_FILE, ReportFile.FILE }));
-                status.Filter(attributes);
-                var hst = status.Request();
+                var status = new EntityQuery("GALMEMEX.REPORT_CREATE_HISTORY", new EqualExpression(ReportCreateHistoryEntity.ReportCreateHistoryIdProperty, new ConstantExpression(id)));
+                status.MaxRows = 1;
+                var attributes = new ItemFilter();
+                attributes.Add((EntityKey)ReportCreateHistoryEntity.CreateResultProperty);
+                attributes.Add((EntityKey)ReportCreateHistoryEntity.ErrorTextProperty);
+                attributes.Add(new PropertyPath(new Expression[] { ReportCreateHistoryEntity.ReportCreateFilesProperty, ReportCreateFile.ContentKey }));
+                status.ApplySelection(attributes);
+                var hst = status.GetItems();
                 if (hst.Count > 0)
                 {
-                    return Ok(getReportStatus((ReportHistoryRecord)hst[0]));
+                    return Ok(getReportStatus((ReportCreateHistoryEntity)hst[0]));
                 }
                 else
                 {
@@ -191,7 +191,7 @@ namespace GALMEMEX.Server.API.Controllers
         public IActionResult ActiveReports()
         {
             return Ok(RemoteReportCreateHolder.Instance.GetTasks()
-                .Where(r => !r.FinishedAt().HasValue)
+                .Where(r => !r.FinishedAt.HasValue)
                 .Select(r => getReportStatus(r)));
         }
 
@@ -215,33 +215,33 @@ namespace GALMEMEX.Server.API.Controllers
             var results = new ReportResults();
             string processName = null;
 
-            if (RemoteReportCreateHolder.Instance.TryGetTask(id, out var rpi) && rpi.FinishedAt().HasValue)
+            if (RemoteReportCreateHolder.Instance.TryGetTask(id, out var rpi) && rpi.FinishedAt.HasValue)
             {
                 RemoteReportCreateHolder.Instance.Unregister(rpi);
 
-                if (rpi.Error() != null)
+                if (rpi.Error != null)
                 {
-                    return BadRequest(rpi.Error().Message);
+                    return BadRequest(rpi.Error.Message);
                 }
 
-                results.AddRange(rpi.Results());
+                results.AddRange(rpi.Results);
             }
             else
             {
-                var status = new ReportCreateProcess("GALMEMEX.REPORT_CREATE_HISTORY", new EqualsExpression(ReportHistoryRecord.REPORT_CREATE_HISTORY_ID, new ConstantExpression(id)));
-                status.Mode = 1;
-                var attributes = new RequiredAttributes();
-                attributes.Add((AttributeExpression)ReportHistoryRecord.PROCESS_NAME);
-                attributes.Add((AttributeExpression)ReportHistoryRecord.STATUS);
-                attributes.AddPath(new AttributePath(new Expression[] { ReportHistoryRecord.REPORT_CREATE_FILE, ReportFile.FILE }));
-                status.Filter(attributes);
-                var hst = status.Request();
+                var status = new EntityQuery("GALMEMEX.REPORT_CREATE_HISTORY", new EqualExpression(ReportCreateHistoryEntity.ReportCreateHistoryIdProperty, new ConstantExpression(id)));
+                status.MaxRows = 1;
+                var attributes = new ItemFilter();
+                attributes.Add((EntityKey)ReportCreateHistoryEntity.ReportNameProperty);
+                attributes.Add((EntityKey)ReportCreateHistoryEntity.CreateResultProperty);
+                attributes.Add(new PropertyPath(new Expression[] { ReportCreateHistoryEntity.ReportCreateFilesProperty, ReportCreateFile.ContentKey }));
+                status.ApplySelection(attributes);
+                var hst = status.GetItems();
 
                 if (hst.Count > 0)
                 {
-                    var entity = ((ReportHistoryRecord)hst[0]);
-                    processName = entity.ProcessName().AsString();
-                    results.AddRange(entity.Files().OfType<CachedFile>().Select(x => new VCLib.Common.Collections.ReportResult(((ReportFile)x).FileName().AsString(), (byte[])((BinaryField)((ReportFile)x).Content()).GetValue())));
+                    var entity = ((ReportCreateHistoryEntity)hst[0]);
+                    processName = entity.ReportName().AsString();
+                    results.AddRange(entity.ReportCreateFiles().OfType<ReportCreateFile>().Select(x => new VCLib.Common.Collections.ReportResult(((ReportCreateFile)x).FileName().AsString(), (byte[])(((ReportCreateFile)x).Content()).Value)));
                 }
             }
 
@@ -274,14 +274,14 @@ namespace GALMEMEX.Server.API.Controllers
         [HttpPost("file/{id}")]
         public IActionResult DownloadReportFile(Guid id)
         {
-            var status = new ReportCreateProcess("GALMEMEX.REPORT_CREATE_FILE", new EqualsExpression(ReportFile.REPORT_CREATE_HISTORY_ID, new ConstantExpression(id)));
-            status.Mode = 1;
-            status.Filter(new RequiredAttributes((AttributeExpression)ReportFile.FILE));
-            var hst = status.Request();
+            var status = new EntityQuery("GALMEMEX.REPORT_CREATE_FILE", new EqualExpression(ReportCreateFile.ReportCreateHistoryKey, new ConstantExpression(id)));
+            status.MaxRows = 1;
+            status.ApplySelection(new ItemFilter((EntityKey)ReportCreateFile.ContentKey));
+            var hst = status.GetItems();
             if (hst.Count > 0)
             {
-                var file = (ReportFile)hst[0];
-                return File((byte[])((BinaryField)file.Content()).GetValue(), MimeTypeMap.GetMimeType(Path.GetExtension(file.FileName().AsString())), file.FileName().AsString());
+                var file = (ReportCreateFile)hst[0];
+                return File((byte[])(file.Content()).Value, MimeTypeMap.GetMimeType(Path.GetExtension(file.FileName().AsString())), file.FileName().AsString());
             }
             else
             {
@@ -290,39 +290,39 @@ namespace GALMEMEX.Server.API.Controllers
         }
         #region Support
 
-        private static RequiredAttributes getRequiredAttributes(ReportMenuItem item)
+        private static ItemFilter getRequiredAttributes(ReportMenuItem item)
         {
-            var requiredAttributes = new RequiredAttributes();
+            var requiredAttributes = new ItemFilter();
             if (item.REPORT_TYPE == 1)
             {
-                requiredAttributes.AddPath(new AttributePath(new Expression[] { GroupedReport.NAME, AttributeExpression.All }));
-                requiredAttributes.AddPath(new AttributePath(new Expression[] { GroupedReport.PARAMETERS, ReportParameter.DEFAULT_VALUE }));
-                requiredAttributes.AddPath(new AttributePath(new Expression[] { GroupedReport.PARAMETERS, ReportParameter.FIELD_SET, FieldSet.RELATIONS, FieldSetRelation.SETTINGS, ReportSettings.ITEMS, new TypeExpression("VCLib.GENERIC_REPORT_GROUPBY"), GroupByItem.EXPRESSION }));
-                requiredAttributes.AddPath(new AttributePath(new Expression[] { GroupedReport.PARAMETERS, ReportParameter.FIELD_SET, FieldSet.RELATIONS, FieldSetRelation.SETTINGS, ReportSettings.ITEMS, new TypeExpression("VCLib.STATIC_GROUPS"), StaticGroup.FILTER }));
-                requiredAttributes.AddPath(new AttributePath(new Expression[] { GroupedReport.PARAMETERS, ReportParameter.FIELD_SET, FieldSet.RELATIONS, FieldSetRelation.SETTINGS, ReportSettings.ITEMS, new TypeExpression("VCLib.STATIC_GROUPS"), StaticGroup.CAPTION }));
-                requiredAttributes.AddPath(new AttributePath(new Expression[] { GroupedReport.PARAMETERS, ReportParameter.FIELD_SET, FieldSet.RELATIONS, FieldSetRelation.SETTINGS, ReportSettings.ITEMS, new TypeExpression("VCLib.STATIC_GROUPS"), StaticGroup.SORT }));
-                requiredAttributes.AddPath(new AttributePath(new Expression[] { GroupedReport.PARAMETERS, ReportParameter.FIELD_SET, FieldSet.VALUES, ParameterValue.IS_ARRAY }));
-                requiredAttributes.AddPath(new AttributePath(new Expression[] { GroupedReport.PARAMETERS, ReportParameter.FIELD_SET, FieldSet.VALUES, ParameterValue.VALUE }));
+                requiredAttributes.Add(new PropertyPath(new Expression[] { GroupedReport.NAME, EntityKey.All }));
+                requiredAttributes.Add(new PropertyPath(new Expression[] { GroupedReport.PARAMETERS, ReportParameter.DEFAULT_VALUE }));
+                requiredAttributes.Add(new PropertyPath(new Expression[] { GroupedReport.PARAMETERS, ReportParameter.FIELD_SET, FieldSet.RELATIONS, FieldSetRelation.SETTINGS, ReportSettings.ITEMS, new TypeExpression("VCLib.GENERIC_REPORT_GROUPBY"), GroupByItem.EXPRESSION }));
+                requiredAttributes.Add(new PropertyPath(new Expression[] { GroupedReport.PARAMETERS, ReportParameter.FIELD_SET, FieldSet.RELATIONS, FieldSetRelation.SETTINGS, ReportSettings.ITEMS, new TypeExpression("VCLib.STATIC_GROUPS"), StaticGroup.FILTER }));
+                requiredAttributes.Add(new PropertyPath(new Expression[] { GroupedReport.PARAMETERS, ReportParameter.FIELD_SET, FieldSet.RELATIONS, FieldSetRelation.SETTINGS, ReportSettings.ITEMS, new TypeExpression("VCLib.STATIC_GROUPS"), StaticGroup.CAPTION }));
+                requiredAttributes.Add(new PropertyPath(new Expression[] { GroupedReport.PARAMETERS, ReportParameter.FIELD_SET, FieldSet.RELATIONS, FieldSetRelation.SETTINGS, ReportSettings.ITEMS, new TypeExpression("VCLib.STATIC_GROUPS"), StaticGroup.SORT }));
+                requiredAttributes.Add(new PropertyPath(new Expression[] { GroupedReport.PARAMETERS, ReportParameter.FIELD_SET, FieldSet.VALUES, ParameterValue.IS_ARRAY }));
+                requiredAttributes.Add(new PropertyPath(new Expression[] { GroupedReport.PARAMETERS, ReportParameter.FIELD_SET, FieldSet.VALUES, ParameterValue.VALUE }));
             }
             else if (item.REPORT_TYPE == 2)
             {
-                requiredAttributes.AddPath(new AttributePath((AttributeExpression)ReportBase.NAME));
-                requiredAttributes.AddPath(new AttributePath((AttributeExpression)ReportDocument.FILTER_KEY));
-                requiredAttributes.AddPath(new AttributePath(new Expression[] { ReportDocument.CREATE_TEMPLATE, CreateTemplate.RELATIONS, TemplateRelation.TEMPLATE, DocumentTemplate.NAME }));
-                requiredAttributes.AddPath(new AttributePath(new Expression[] { ReportDocument.CREATE_TEMPLATE, CreateTemplate.FILE_OUTPUT }));
-                requiredAttributes.AddPath(new AttributePath(new Expression[] { ReportDocument.CREATE_TEMPLATE, CreateTemplate.PARAMETERS }));
-                requiredAttributes.AddPath(new AttributePath(new Expression[] { ReportDocument.CREATE_TEMPLATE, CreateTemplate.RELATIONS, ReportFile.FILE }));
-                requiredAttributes.AddPath(new AttributePath(new Expression[] { ReportDocument.CREATE_TEMPLATE, CreateTemplate.RELATIONS, TemplateRelation.IS_MASTER }));
-                requiredAttributes.AddPath(new AttributePath(new Expression[] { ReportDocument.CREATE_TEMPLATE, CreateTemplate.RELATIONS, TemplateRelation.FILE_NAME }));
-                requiredAttributes.AddPath(new AttributePath(new Expression[] { ReportDocument.CREATE_TEMPLATE, CreateTemplate.RELATIONS, TemplateRelation.PARAMETERS, AttributeExpression.All }));
+                requiredAttributes.Add(new PropertyPath((EntityKey)ReportBase.NAME));
+                requiredAttributes.Add(new PropertyPath((EntityKey)ReportDocument.FILTER_KEY));
+                requiredAttributes.Add(new PropertyPath(new Expression[] { ReportDocument.CREATE_TEMPLATE, CreateTemplate.RELATIONS, TemplateRelation.TEMPLATE, DocumentTemplate.NAME }));
+                requiredAttributes.Add(new PropertyPath(new Expression[] { ReportDocument.CREATE_TEMPLATE, CreateTemplate.FILE_OUTPUT }));
+                requiredAttributes.Add(new PropertyPath(new Expression[] { ReportDocument.CREATE_TEMPLATE, CreateTemplate.PARAMETERS }));
+                requiredAttributes.Add(new PropertyPath(new Expression[] { ReportDocument.CREATE_TEMPLATE, CreateTemplate.RELATIONS, ReportCreateFile.ContentKey }));
+                requiredAttributes.Add(new PropertyPath(new Expression[] { ReportDocument.CREATE_TEMPLATE, CreateTemplate.RELATIONS, TemplateRelation.IS_MASTER }));
+                requiredAttributes.Add(new PropertyPath(new Expression[] { ReportDocument.CREATE_TEMPLATE, CreateTemplate.RELATIONS, TemplateRelation.FILE_NAME }));
+                requiredAttributes.Add(new PropertyPath(new Expression[] { ReportDocument.CREATE_TEMPLATE, CreateTemplate.RELATIONS, TemplateRelation.PARAMETERS, EntityKey.All }));
             }
             else if (item.REPORT_TYPE == 5) //Export
             {
-                requiredAttributes.AddPath(new AttributePath((AttributeExpression)ExportData.NAME));
-                requiredAttributes.AddPath(new AttributePath((AttributeExpression)ExportData.COMPUTED_COLUMNS));
-                requiredAttributes.AddPath(new AttributePath(new Expression[] { ExportData.REPORTS, ExportReport.NAME }));
-                requiredAttributes.AddPath(new AttributePath(new Expression[] { ExportData.REPORTS, ExportReport.OUTPUT_FILE_NAME }));
-                requiredAttributes.AddPath(new AttributePath(new Expression[] { ExportData.REPORTS, ExportReport.PARAMETERS, ExportParameter.VALUE }));
+                requiredAttributes.Add(new PropertyPath((EntityKey)ExportData.NAME));
+                requiredAttributes.Add(new PropertyPath((EntityKey)ExportData.COMPUTED_COLUMNS));
+                requiredAttributes.Add(new PropertyPath(new Expression[] { ExportData.REPORTS, ExportReport.NAME }));
+                requiredAttributes.Add(new PropertyPath(new Expression[] { ExportData.REPORTS, ExportReport.OUTPUT_FILE_NAME }));
+                requiredAttributes.Add(new PropertyPath(new Expression[] { ExportData.REPORTS, ExportReport.PARAMETERS, ExportParameter.VALUE }));
             }
 
             return requiredAttributes;
@@ -334,7 +334,7 @@ namespace GALMEMEX.Server.API.Controllers
 
             IEnumerable<UserQueryObject> result = uqos;
 
-            foreach (Entity entity in grm.Parameters())
+            foreach (EntityLookup entity in grm.Parameters())
             {
                 ReportParameter parameter = (ReportParameter)entity;
 
@@ -345,9 +345,9 @@ namespace GALMEMEX.Server.API.Controllers
 
                 result = result.Concat(parameter.FieldSet().Values().Cast<ParameterValue>().Where(v => !v.IsArray().IsTrue()).Select(v => ExpressionParser.Parse(v.Value().AsString())).Cast<UserQueryObject>());
 
-                foreach (Entity relationEntity in parameter.FieldSet().Relations())
+                foreach (EntityLookup relationEntity in parameter.FieldSet().Relations())
                 {
-                    foreach (Entity itemEntity in ((FieldSetRelation)relationEntity).Settings().Items())
+                    foreach (EntityLookup itemEntity in ((FieldSetRelation)relationEntity).Settings().Items())
                     {
                         GroupItem groupItem = (GroupItem)itemEntity;
 
@@ -423,7 +423,7 @@ namespace GALMEMEX.Server.API.Controllers
             {
                 var result = new List<UserQueryObject>();
 
-                foreach (Entity entity in exportData.Reports())
+                foreach (EntityLookup entity in exportData.Reports())
                 {
                     ExportReport report = (ExportReport)entity;
 
@@ -432,7 +432,7 @@ namespace GALMEMEX.Server.API.Controllers
                         UserQueryObject.CollectFrom((Expression)ExpressionParser.Parse(report.Name().AsString()), result);
                     }
 
-                    foreach (Entity parameterEntity in report.Parameters())
+                    foreach (EntityLookup parameterEntity in report.Parameters())
                     {
                         ExportParameter parameter = (ExportParameter)parameterEntity;
                         if (!parameter.Value().IsNull())
@@ -509,43 +509,43 @@ namespace GALMEMEX.Server.API.Controllers
         private static JObject getReportStatus(ReportHistoryTask rpi)
         {
             var status = new JObject() {
-                    { "process_id", rpi.ReportId() },
-                    { "status", rpi.FinishedAt().HasValue ? (rpi.Error() == null ? 1 : rpi.CancelRequested() ? 3 : 2) : 0 },
-                    { "percent", rpi.FinishedAt().HasValue ? 100 : (rpi.LatestStatus() == null ? 0 : rpi.LatestStatus().ProgressPercent) },
-                    { "name", rpi.StatusMessage() }
+                    { "process_id", rpi.ReportId },
+                    { "status", rpi.FinishedAt.HasValue ? (rpi.Error == null ? 1 : rpi.CancelRequested ? 3 : 2) : 0 },
+                    { "percent", rpi.FinishedAt.HasValue ? 100 : (rpi.LatestStatus == null ? 0 : rpi.LatestStatus.ProgressPercent) },
+                    { "name", rpi.StatusMessage }
                 };
 
-            if (rpi.LatestStatus() != null)
+            if (rpi.LatestStatus != null)
             {
-                status["descr"] = rpi.FinishedAt().HasValue ? "Формирование завершено" : rpi.LatestStatus().ProcessDescription;
+                status["descr"] = rpi.FinishedAt.HasValue ? "Формирование завершено" : rpi.LatestStatus.ProcessDescription;
             }
-            if (rpi.Error() != null)
+            if (rpi.Error != null)
             {
-                status["error"] = rpi.Error().Message;
+                status["error"] = rpi.Error.Message;
             }
-            if (rpi.Results() != null && rpi.Context().Files().Count > 0)
+            if (rpi.Results != null && rpi.Context.ReportCreateFiles().Count > 0)
             {
-                status["files"] = new JArray(from file in rpi.Context().Files().OfType<CachedFile>() select JObject.FromObject(new NamedKey<object, string>(((Entity)file).Identifier(), ((ReportFile)file).FileName().AsString())));
+                status["files"] = new JArray(from file in rpi.Context.ReportCreateFiles().OfType<ReportCreateFile>() select JObject.FromObject(new NamedKey<object, string>(((EntityLookup)file).GetId(), ((ReportCreateFile)file).FileName().AsString())));
             }
 
             return status;
         }
 
-        public static JObject getReportStatus(ReportHistoryRecord rch)
+        public static JObject getReportStatus(ReportCreateHistoryEntity rch)
         {
             var status = new JObject() {
-                    { "process_id", rch.PrimaryKeyValue() },
-                    { "status", rch.Status().Index() },
+                    { "process_id", rch.GetId() },
+                    { "status", rch.CreateResult().Index() },
                     { "percent", 100 }
                 };
 
-            if (rch.Status().Index() == 2)
+            if (rch.CreateResult().Index() == 2)
             {
-                status["error"] = rch.Message().AsString();
+                status["error"] = rch.ErrorText().AsString();
             }
-            if (rch.Files().Count > 0)
+            if (rch.ReportCreateFiles().Count > 0)
             {
-                status["files"] = new JArray(from file in rch.Files().OfType<CachedFile>() select JObject.FromObject(new NamedKey<object, string>(((Entity)file).Identifier(), ((ReportFile)file).FileName().AsString())));
+                status["files"] = new JArray(from file in rch.ReportCreateFiles().OfType<ReportCreateFile>() select JObject.FromObject(new NamedKey<object, string>(((EntityLookup)file).GetId(), ((ReportCreateFile)file).FileName().AsString())));
             }
 
             return status;
