@@ -264,8 +264,13 @@ namespace VCLib.Server
 
         public ApplicationServer(string modelFolder)
         {
-            foreach (var file in System.IO.Directory.GetFiles(modelFolder, "*.model").OrderBy(f => f)) ModelContext.Instance.LoadModel(file);
+            foreach (var file in System.IO.Directory.GetFiles(modelFolder, "*.model", System.IO.SearchOption.AllDirectories).OrderBy(f => f)) ModelContext.Instance.LoadModel(file);
             ProcessRegistry.AddHandler(new ProcessTargets.DataHandler());
+            ProcessRegistry.AddHandler(new ReportEngineHandler());
+            foreach (var type in new[] { typeof(VCLib.Entities.UserLink), typeof(VCLib.Entities.RoleRef), typeof(VCLib.Entities.DocumentKind), typeof(GroupedReport), typeof(ReportFormatterEntity),
+                typeof(ReportParameter), typeof(FieldSet), typeof(FieldSetRelation), typeof(ReportSettings), typeof(StaticGroup), typeof(GroupByItem), typeof(ParameterValue),
+                typeof(ReportDocument), typeof(CreateTemplate), typeof(TemplateRelationEntity), typeof(ExportData), typeof(ExportReport), typeof(ExportParameter) })
+                ModelContext.Instance.LoadModelClass(((EntityLookup)Activator.CreateInstance(type, true)).GetDataName(), type);
         }
 
         public void Load(params IListener.ModuleBase[] modules)

@@ -31,6 +31,10 @@ namespace Ehr
 
         public override void Initialize()
         {
+            Conveyor.LoadModelClass("EHR.EHR_RUS_REF_BOOKS", typeof(EHR.Entities.RefbookEntity));
+            Conveyor.LoadModelClass("EHR.EHR_RUS_ITEM", typeof(EHR.Entities.ProcessItem));
+            Conveyor.LoadModelClass("EHR.EHR_RUS_TREE", typeof(EHR.Entities.TreeNode));
+            Conveyor.LoadModelClass("VCLib.ENTITY", typeof(EHR.Entities.EntityTarget));
         }
 
         public override void RegisterHandlers()
@@ -43,6 +47,11 @@ namespace Ehr
             Registration.Core.ProcessRegistry.AddHandler("GetRefbookList", null, handler);
             Registration.Core.ProcessRegistry.AddHandler("GetVersionList", null, handler);
             Registration.Core.ProcessRegistry.AddHandler("GetRefbook", null, handler);
+            Conveyor.SetDefaultHandler(new HandlerKey(GetModuleName(), "VersionProcessPlugin"), typeof(Processes.Versioning.VersionProcessPlugin));
+            Conveyor.SetDefaultHandler(new HandlerKey(GetModuleName(), "ServerConfigurationProcessHandler"), typeof(ServerProcesses.ServerConfigurationProcessHandler));
+            Conveyor.SetDefaultHandler(new HandlerKey(GetModuleName(), "DeleteProcessPlugin"), typeof(Processes.Deletion.DeleteProcessPlugin));
+            Conveyor.SetDefaultHandler(new HandlerKey(GetModuleName(), "PersonCardHandler"), typeof(SaveHandlers.PersonCardHandler));
+            Conveyor.SetDefaultHandler(new HandlerKey(GetModuleName(), "VersionHolder"), typeof(VersionHolders.VersionHolder));
         }
 
         public override void OnStart()

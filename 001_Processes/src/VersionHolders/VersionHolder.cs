@@ -26,6 +26,7 @@ namespace VersionHolders
             holdersByEntity = new SortedList<string, List<string>>();
             SetName("VersionHolder");
             SetCaption("Холдер версий");
+            Instance = this;
         }
 
         private SortedList<string, List<string>> versions;

@@ -1,0 +1,39 @@
+using System;
+using System.Net.Http;
+using App.StageReports;
+using EntityNamespace;
+using VCLib.Common;
+using VCLib.Server;
+using Xunit;
+
+namespace Backend.Tests
+{
+    /// <summary>Starts the program once, as the start command does.</summary>
+    public sealed class ProgramFixture : IDisposable
+    {
+        public ApplicationServer Server { get; } = Host.Program.Start();
+        public void Dispose() => Server.Stop();
+    }
+
+    [CollectionDefinition("program")]
+    public class ProgramCollection : ICollectionFixture<ProgramFixture> { }
+
+    [Collection("program")]
+    public class StartTests
+    {
+        [Fact]
+        public void StartedProgramRunsEachModulesHandlersAndServesTheReportApi()
+        {
+            var setting = new Process("ServerConfigurationProcess", "EhrRusUserID");
+            Assert.Equal("local-user", setting.Run()[setting]);
+
+            var report = (StageReportEntity)EntityLookup.CreateEntity("GALMEMEX.STAGE_REPORT", true);
+            report.Save();
+            Assert.False(EntityLookup.ReadEntity("GALMEMEX.STAGE_REPORT", report.GetId()).Fields()["SignReportedTime"].IsNull());
+
+            using var client = new HttpClient();
+            var answer = client.PostAsync("http://127.0.0.1:5080/api/report/get/list", null).Result;
+            Assert.True(answer.IsSuccessStatusCode);
+        }
+    }
+}
