@@ -103,15 +103,15 @@ namespace VCLib.Entities
         public string Code() => DataName;
         public ObjectDefinition ParentNode() => Parent == null ? null : ModelContext.Instance.GetDefinition(Parent);
         public AttributeSet Attributes() => new AttributeSet(AllFields());
-        public AliasMap AttributeAliases() => new AliasMap(Aliases);
+        public AliasMap AttributeAliases() => new AliasMap(this);
     }
 
-    /// <summary>Service keys mapped to attribute names; a key with no alias gives null.</summary>
+    /// <summary>Service keys mapped to attribute names, a data name's own aliases before its parents'; a key with no alias gives null.</summary>
     public class AliasMap
     {
-        readonly Dictionary<string, string> aliases;
-        public AliasMap(Dictionary<string, string> aliases) { this.aliases = aliases; }
-        public string this[string key] => key != null && aliases.TryGetValue(key, out var name) ? name : null;
+        readonly ObjectDefinition definition;
+        public AliasMap(ObjectDefinition definition) { this.definition = definition; }
+        public string this[string key] => key == null ? null : definition.Aliases.TryGetValue(key, out var name) ? name : definition.ParentNode()?.AttributeAliases()[key];
     }
 
     /// <summary>The fields of a data object by name; Add names a field or path to load with it.</summary>

@@ -31,7 +31,24 @@ namespace SqlAccess
         public static readonly Dictionary<string, Func<MemoryCommand, object>> Procedures = new Dictionary<string, Func<MemoryCommand, object>>(StringComparer.OrdinalIgnoreCase)
         {
             ["sp_GenerateNumber"] = GenerateNumber,
+            ["dbo.sp_Process_BR9AP1S2QB"] = ProcessRefbook,
+            ["dbo.sp_Process_EP3FVD4DUL"] = ProcessRefbook,
         };
+
+        /// <summary>The refbook loads a dbo.sp_Process_* procedure took over: code, name, version, OID and the columns of its temp table.</summary>
+        public static readonly List<string[]> RefbookLoads = new List<string[]>();
+
+        /// <summary>Takes over a refbook load from the temp table named after its code, created on the same connection.</summary>
+        static object ProcessRefbook(MemoryCommand command)
+        {
+            var code = (string)command.Value("@Code");
+            if (!command.Connection.TempTables.TryGetValue("#" + code, out var columns))
+                throw new InvalidOperationException("Invalid object name '#" + code + "'.");
+            var load = new[] { code, (string)command.Value("@Name"), (string)command.Value("@CurrVersion"), (string)command.Value("@OID"), columns };
+            lock (RefbookLoads) RefbookLoads.Add(load);
+            command.Connection.Undo.Add(() => { lock (RefbookLoads) RefbookLoads.Remove(load); });
+            return 0;
+        }
 
         /// <summary>Draws the next number of the counter of an entity id and number name, @count steps at once.</summary>
         static object GenerateNumber(MemoryCommand command)
@@ -52,7 +69,8 @@ namespace SqlAccess
     public class MemoryConnection : IDbConnection
     {
         internal readonly List<Action> Undo = new List<Action>();
-        public readonly Dictionary<string, List<string>> TempTables = new Dictionary<string, List<string>>(StringComparer.OrdinalIgnoreCase);
+        /// <summary>The temp tables created on this connection, with their column lists.</summary>
+        public readonly Dictionary<string, string> TempTables = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         public string ConnectionString { get; set; } = "";
         public int ConnectionTimeout => 0;
         public string Database => "memory";
@@ -129,8 +147,8 @@ namespace SqlAccess
             var text = CommandText.Trim();
             if (text.StartsWith("CREATE TABLE #", StringComparison.OrdinalIgnoreCase))
             {
-                var name = text.Substring(13, text.IndexOf('(') - 13).Trim();
-                Connection.TempTables[name] = new List<string>();
+                var open = text.IndexOf('(');
+                Connection.TempTables[text.Substring(13, open - 13).Trim()] = text.Substring(open + 1, text.LastIndexOf(')') - open - 1);
                 return 0;
             }
             if (!MemoryDatabase.Procedures.TryGetValue(text, out var procedure))

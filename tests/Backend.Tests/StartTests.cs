@@ -1,5 +1,8 @@
 using System;
+using System.Configuration;
+using System.IO;
 using System.Net.Http;
+using Microsoft.AspNetCore.Builder;
 using App.StageReports;
 using EntityNamespace;
 using VCLib.Common;
@@ -8,11 +11,12 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    /// <summary>Starts the program once, as the start command does.</summary>
+    /// <summary>Starts the NSI stand-in and the program once, as the README's commands do.</summary>
     public sealed class ProgramFixture : IDisposable
     {
+        public WebApplication Nsi { get; } = global::Nsi.Program.Start(ConfigurationManager.AppSettings["NsiServiceUrl"], Path.Combine(AppContext.BaseDirectory, "Data"));
         public ApplicationServer Server { get; } = Host.Program.Start();
-        public void Dispose() => Server.Stop();
+        public void Dispose() { Server.Stop(); Nsi.StopAsync().Wait(); }
     }
 
     [CollectionDefinition("program")]
