@@ -217,12 +217,7 @@ namespace VCLib.Common
                 {
                     Cancellation.Token.ThrowIfCancellationRequested();
                     var head = GetHeadProcess();
-                    if (head.NeedTransaction && head.Transaction == null && (stage == ProcessStage.Execute || stage == ProcessStage.Number))
-                    {
-                        var connection = SqlAccess.ConnectionFactory.GetDefault().CreateConnection();
-                        connection.Open();
-                        head.Transaction = connection.BeginTransaction();
-                    }
+                    if (head.NeedTransaction && (stage == ProcessStage.Execute || stage == ProcessStage.Number)) head.EnlistTransaction();
                     foreach (var handler in handlers)
                     {
                         handler.HandleStage(stage, this, output);
@@ -242,6 +237,18 @@ namespace VCLib.Common
                 running.Value = previous;
                 if (Parent == null && Transaction != null) { Transaction.Connection?.Close(); Transaction = null; }
             }
+        }
+
+        /// <summary>The transaction of this (head) process, opened on first use; the head commits or rolls it back at its end.</summary>
+        internal IDbTransaction EnlistTransaction()
+        {
+            if (Transaction == null)
+            {
+                var connection = SqlAccess.ConnectionFactory.GetDefault().CreateConnection();
+                connection.Open();
+                Transaction = connection.BeginTransaction();
+            }
+            return Transaction;
         }
 
         void RunAdded(ProcessOutput output)

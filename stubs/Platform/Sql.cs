@@ -200,12 +200,12 @@ namespace DataAccess
 {
     public static class Database
     {
-        /// <summary>The transaction of the running head process, opened by the process when it asked for one.</summary>
+        /// <summary>Enlists in the transaction of the running head process: the one it asked for, or one opened now.</summary>
         public static IDbTransaction GetTransaction(out CancellationToken token)
         {
-            var head = VCLib.Common.Process.Current?.GetHeadProcess();
-            token = head == null ? CancellationToken.None : head.Cancellation.Token;
-            return head?.Transaction ?? throw new InvalidOperationException("The process did not ask for a transaction.");
+            var head = VCLib.Common.Process.Current?.GetHeadProcess() ?? throw new InvalidOperationException("No process is running.");
+            token = head.Cancellation.Token;
+            return head.EnlistTransaction();
         }
     }
 }
