@@ -27,6 +27,7 @@ namespace ServerProcesses
             var result = base.GetProcesses();
             result.Add(new CommandInfo("ServerConfigurationProcess", null));
             result.Add(new CommandInfo("GenerateNumberProcess", null));
+            result.Add(new CommandInfo("GenerateSpravkaGibddNumberProcess", null));
             return result;
         }
 
@@ -49,7 +50,7 @@ namespace ServerProcesses
                     output[callee] = value;
                 }
             }
-            if (callee.Name == "GenerateNumberProcess")
+            if (callee.Name == "GenerateNumberProcess" || callee.Name == "GenerateSpravkaGibddNumberProcess")
             {
                 // Number generation only flags the transaction here; the number itself is drawn in
                 // ExecuteNumberProcess inside that transaction.
@@ -59,7 +60,7 @@ namespace ServerProcesses
 
         public override void ExecuteNumberProcess(Process callee, ProcessOutput output)
         {
-            if (callee.Name == "GenerateNumberProcess")
+            if (callee.Name == "GenerateNumberProcess" || callee.Name == "GenerateSpravkaGibddNumberProcess")
             {
                 // EntityID must be a boxed int and NumberName a string, or the casts throw.
                 var entityId = (int)callee.GetParameterValue("EntityID");
@@ -95,8 +96,24 @@ namespace ServerProcesses
                         callee.Abort("Ошибка выполнения процедуры 'sp_GenerateNumber'."); 
                     }
                     output[callee] = result;
+                    if (callee.Name == "GenerateSpravkaGibddNumberProcess" && result != -1)
+                        output[callee] = GibddCertificateNumber(callee, result);
                 }
             }
+        }
+
+        /// <summary>
+        /// The drawn number as a certificate blank number of the series range: the first draw gives
+        /// StartSeriaNumber, each next one the number after it, kept to its width; a number past
+        /// EndSeriaNumber aborts the process.
+        /// </summary>
+        static string GibddCertificateNumber(Process callee, int drawn)
+        {
+            var start = (string)callee.GetParameterValue("StartSeriaNumber");
+            var number = long.Parse(start) + drawn - 1;
+            if (number > long.Parse((string)callee.GetParameterValue("EndSeriaNumber")))
+                callee.Abort("Номера бланков серии " + start + " - " + callee.GetParameterValue("EndSeriaNumber") + " исчерпаны.");
+            return number.ToString().PadLeft(start.Length, '0');
         }
 
        
