@@ -167,7 +167,7 @@ namespace VCLib.Entities
         {
             get
             {
-                if (Definition.Kind == "ref" && Raw is Guid id) return Owner.Context.Find(Definition.Target, id);
+                if (Definition.Kind == "ref" && Raw is Guid id) Raw = Owner.Context.Find(Definition.Target, id);
                 return Raw;
             }
             set => SetValue(value);
@@ -179,7 +179,7 @@ namespace VCLib.Entities
             changed = true;
         }
 
-        internal void Load(object raw) { Raw = raw; changed = false; }
+        internal virtual void Load(object raw) { Raw = raw; changed = false; }
 
         object Convert(object value)
         {
@@ -220,14 +220,20 @@ namespace VCLib.Entities
     public class CreateOutcome : ObjectField { }
     public class BinaryField : ObjectField { }
 
-    /// <summary>A list field: the stored objects whose back reference names the owner, and those added since.</summary>
+    /// <summary>A list field: the stored objects whose back reference names the owner, read once until reloaded, and those added since.</summary>
     public class EntityCollection : ObjectField, IEnumerable
     {
         internal readonly List<EntityLookup> Added = new List<EntityLookup>();
+        List<EntityLookup> stored;
+
+        internal override void Load(object raw) { base.Load(raw); stored = null; }
+
+        /// <summary>The objects already in memory: those read and those added.</summary>
+        internal IEnumerable<EntityLookup> Held() => (stored ?? new List<EntityLookup>()).Concat(Added);
 
         List<EntityLookup> Items()
         {
-            var stored = Owner.IsNew() ? new List<EntityLookup>() : Owner.Context.Query(Definition.Target, e => Equals(e.RawValue(Definition.BackRef), Owner.GetId()));
+            stored ??= Owner.IsNew() ? new List<EntityLookup>() : Owner.Context.Query(Definition.Target, e => Equals(e.RawValue(Definition.BackRef), Owner.GetId()));
             return stored.Concat(Added.Where(a => !stored.Any(s => Equals(s.GetId(), a.GetId())))).ToList();
         }
 
@@ -244,6 +250,7 @@ namespace VCLib.Entities
         public void Clear()
         {
             foreach (var item in Items()) if (!item.IsNew()) item.Delete();
+            Load(null);
             Added.Clear();
         }
 
@@ -525,21 +532,30 @@ namespace EntityNamespace
 
         public void Delete() => new Process("Delete", this).Run();
 
+        /// <summary>What a save of this object stores: the object, and the new or changed objects it holds in memory.</summary>
         internal IEnumerable<EntityLookup> Graph()
         {
-            var pending = new List<EntityLookup> { this };
+            var held = new List<EntityLookup>();
+            Collect(held);
+            return held.Where(e => e == this || e.isNew || (e.fields != null && e.fields.Values.Any(f => f.IsChanged())));
+        }
+
+        void Collect(List<EntityLookup> held)
+        {
+            if (held.Contains(this)) return;
+            held.Add(this);
             foreach (var field in Fields().Values)
             {
-                if (field is EntityCollection list) pending.AddRange(list.Added.SelectMany(a => a.Graph()));
-                else if (field.Raw is EntityLookup target && target.isNew) pending.AddRange(target.Graph());
+                if (field is EntityCollection list) foreach (var item in list.Held().ToList()) item.Collect(held);
+                else if (field.Raw is EntityLookup target) target.Collect(held);
             }
-            return pending.Distinct();
         }
 
         internal void Stored()
         {
             partition.Store(this);
             isNew = false;
+            foreach (var field in Fields().Values) field.Load(field.Raw);
             foreach (var list in Fields().Values.OfType<EntityCollection>()) list.Added.Clear();
         }
 
