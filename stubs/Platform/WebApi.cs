@@ -1,5 +1,6 @@
 // Stand-in for the platform's web API host: a holder that builds an ASP.NET Core host on the URL of
-// the WebApiUrl setting, with the module's services and pipeline, and MVC's conventional routing.
+// the WebApiUrl setting, with the module's services and pipeline, MVC's conventional routing, and
+// Newtonsoft.Json for the JSON tokens the controllers answer with.
 using System;
 using System.Configuration;
 using System.Threading.Tasks;
@@ -28,7 +29,7 @@ namespace VCLib.WebApi.Holders
             builder.WebHost.UseUrls(Url);
             builder.Logging.ClearProviders();
             ConfigureServices(builder.Services);
-            builder.Services.AddMvc().AddApplicationPart(GetType().Assembly);
+            builder.Services.AddMvc().AddNewtonsoftJson().AddApplicationPart(GetType().Assembly);
             builder.Services.Configure<MvcOptions>(options => options.EnableEndpointRouting = false);
             app = builder.Build();
             Configure(app);
