@@ -129,6 +129,8 @@ namespace Backend.Tests
             Assert.Contains("2025", view["reports"][0]["values"].Select(v => (string)v));
             var history = (ReportCreateHistoryEntity)EntityLookup.ReadEntity("GALMEMEX.REPORT_CREATE_HISTORY", asJson);
             Assert.Equal("json", history.FileExtension().AsString());
+            var withoutFormatter = Create(GroupedReport(false), 0, "[]");
+            Assert.Equal("view.json", (string)Finished(withoutFormatter)["files"][0]["Name"]);
 
             Assert.Equal(HttpStatusCode.BadRequest, Post($"create/{grouped}/0", "null").StatusCode);
         }
