@@ -90,8 +90,6 @@ namespace VCLib.Entities
             return (parent == null ? Enumerable.Empty<AttributeInfo>() : parent.AllFields()).Concat(OwnFields);
         }
 
-        public AttributeInfo IdField => AllFields().First(f => f.Kind == "id");
-
         public bool IsA(string dataName)
         {
             for (var d = this; d != null; d = d.Parent == null ? null : ModelContext.Instance.GetDefinition(d.Parent))
@@ -555,7 +553,7 @@ namespace EntityNamespace
         {
             partition.Store(this);
             isNew = false;
-            foreach (var field in Fields().Values) field.Load(field.Raw);
+            SetModified(false);
             foreach (var list in Fields().Values.OfType<EntityCollection>()) list.Added.Clear();
         }
 

@@ -115,8 +115,6 @@ namespace ModuleStarters
             foreach (var module in modules) module.OnStart();
         }
 
-        public IEnumerable<object> Created => created;
-
         public void Stop()
         {
             foreach (var module in modules)

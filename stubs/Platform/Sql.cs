@@ -20,12 +20,11 @@ namespace SqlAccess
         public IDbDataParameter CreateParameter(string name, object value) => new MemoryParameter { ParameterName = name, Value = value };
     }
 
-    /// <summary>The stand-in database: the rows of dbo.t_version, the number counters and the procedure calls.</summary>
+    /// <summary>The stand-in database: the rows of dbo.t_version, the number counters, the procedures and the refbook loads they took over.</summary>
     public static class MemoryDatabase
     {
         public static readonly List<string> Versions = new List<string>();
         public static readonly Dictionary<(int, string), int> Counters = new Dictionary<(int, string), int>();
-        public static readonly List<string> ProcedureCalls = new List<string>();
 
         /// <summary>Runs a named procedure; registered by the parts that ship its logic.</summary>
         public static readonly Dictionary<string, Func<MemoryCommand, object>> Procedures = new Dictionary<string, Func<MemoryCommand, object>>(StringComparer.OrdinalIgnoreCase)
@@ -153,7 +152,6 @@ namespace SqlAccess
             }
             if (!MemoryDatabase.Procedures.TryGetValue(text, out var procedure))
                 throw new NotSupportedException("The stand-in database does not run: " + text);
-            lock (MemoryDatabase.ProcedureCalls) MemoryDatabase.ProcedureCalls.Add(text);
             var result = procedure(this);
             var returned = Parameters.Cast<IDataParameter>().FirstOrDefault(p => p.Direction == ParameterDirection.ReturnValue);
             if (returned != null) returned.Value = result;

@@ -68,7 +68,7 @@ namespace Backend.Tests
         {
             var export = EntityLookup.CreateEntity("VCLib.EXPORT_DATA", true);
             export.Fields()["NAME"].SetValue("Выгрузка");
-            var report = Add(export, "REPORTS", r => { r.Fields()["NAME"].SetValue("?YEAR"); r.Fields()["OUTPUT_FILE_NAME"].SetValue("выгрузка.csv"); });
+            Add(export, "REPORTS", r => { r.Fields()["NAME"].SetValue("?YEAR"); r.Fields()["OUTPUT_FILE_NAME"].SetValue("выгрузка.csv"); });
             return MenuItem("Выгрузка", 5, export);
         }
 

@@ -110,9 +110,10 @@ namespace ServerProcesses
         static string GibddCertificateNumber(Process callee, int drawn)
         {
             var start = (string)callee.GetParameterValue("StartSeriaNumber");
+            var end = (string)callee.GetParameterValue("EndSeriaNumber");
             var number = long.Parse(start) + drawn - 1;
-            if (number > long.Parse((string)callee.GetParameterValue("EndSeriaNumber")))
-                callee.Abort("Номера бланков серии " + start + " - " + callee.GetParameterValue("EndSeriaNumber") + " исчерпаны.");
+            if (number > long.Parse(end))
+                callee.Abort("Номера бланков серии " + start + " - " + end + " исчерпаны.");
             return number.ToString().PadLeft(start.Length, '0');
         }
 
