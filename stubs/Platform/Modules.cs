@@ -45,7 +45,7 @@ namespace VCLib.Common
         {
             var node = Element(section, name);
             var text = node?.Attributes?[attribute]?.Value ?? node?.InnerText;
-            if (!string.IsNullOrEmpty(text)) value = text == "1" || bool.Parse(text);
+            if (!string.IsNullOrEmpty(text)) value = text == "1" || (text != "0" && bool.Parse(text));
         }
 
         public static void ReadXml(XmlNode section, string name, ref int value)

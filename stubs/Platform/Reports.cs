@@ -167,13 +167,15 @@ namespace VCLib.Common
         ObjectField Template();
     }
 
-    /// <summary>A formatter writes the report into a file of its template's kind.</summary>
+    /// <summary>A formatter writes the report into a file of its template's kind, or without a template, of its file name's.</summary>
     public class ReportFormatterEntity : ReportEntity, ReportFormatter
     {
         public static readonly EntityKey TEMPLATE = new EntityKey("TEMPLATE");
+        public static readonly EntityKey FILE_NAME = new EntityKey("FILE_NAME");
         public ReportFormatterEntity() : base("VCLib.REPORT_FORMATTER") { }
         public ReportFormatterEntity(ObjectDefinition od, Partition apartment, object pkValue) : base(od, apartment, pkValue) { }
         public ObjectField Template() => Field(TEMPLATE);
+        public ObjectField FileName() => Field(FILE_NAME);
     }
 
     public class ReportParameter : ReportEntity
@@ -275,6 +277,7 @@ namespace VCLib.Common
         public static readonly EntityKey TEMPLATE = new EntityKey("TEMPLATE");
         public static readonly EntityKey IS_MASTER = new EntityKey("IS_MASTER");
         public static readonly EntityKey FILE_NAME = new EntityKey("FILE_NAME");
+        public static readonly EntityKey FILE = new EntityKey("FILE");
         public static readonly EntityKey PARAMETERS = new EntityKey("PARAMETERS");
         ObjectField IsMaster();
         ObjectField Template();
@@ -288,6 +291,7 @@ namespace VCLib.Common
         public TemplateRelationEntity(ObjectDefinition od, Partition apartment, object pkValue) : base(od, apartment, pkValue) { }
         public ObjectField IsMaster() => Field(TemplateRelation.IS_MASTER);
         public ObjectField Template() => Field(TemplateRelation.TEMPLATE);
+        public ObjectField FileName() => Field(TemplateRelation.FILE_NAME);
         public List<UserQueryObject> ValueObjects()
         {
             var found = new List<UserQueryObject>();
@@ -378,7 +382,7 @@ namespace VCLib.Common
                 var filter = process.GetParameterValue("ClientFilter") as FilterExpression;
                 foreach (var template in document.CreateTemplates().OfType<CreateTemplate>().Where(t => t.IsFileOutput().IsTrue()))
                     foreach (var relation in template.Relations().OfType<TemplateRelationEntity>().Where(r => !r.IsMaster().IsTrue()))
-                        results.Add(ReportGenerator.Write(relation.Template().AsString(), document.Name().AsString(), values, filter?.Text));
+                        results.Add(ReportGenerator.Write(ReportGenerator.FileName(relation.Template(), relation.FileName()), document.Name().AsString(), values, filter?.Text));
                 output[process] = results;
             }
             else if (process.Object is ExportData export)
@@ -393,6 +397,9 @@ namespace VCLib.Common
 
     public static class ReportGenerator
     {
+        /// <summary>A result file is named by its template, or where there is none, by its file name.</summary>
+        internal static string FileName(ObjectField template, ObjectField fileName) => template.IsNull() ? fileName.AsString() : template.AsString();
+
         /// <summary>A text file: the report's name, the filter, and one "name = value" line per parameter.</summary>
         internal static ReportResult Write(string fileName, string title, IEnumerable<UserQueryObject> values, string filter)
         {
@@ -409,7 +416,7 @@ namespace VCLib.Common
             observer.Start(process);
             var output = new ProcessOutput();
             var results = new ReportResults();
-            results.AddRange(formatters.Select(f => Write(f.Template().AsString(), report.Name().AsString(), values, null)));
+            results.AddRange(formatters.Select(f => Write(FileName(f.Template(), ((ReportFormatterEntity)f).FileName()), report.Name().AsString(), values, null)));
             output[process] = results;
             observer.OnCompleted(process, output, null, Status.Completed, new ProcessContext());
         }

@@ -110,7 +110,8 @@ namespace Backend.Tests
         [Fact]
         public void ConvertToGivesAScaledCopyOfTheSameClass()
         {
-            var mo = (MoEntity)EntityLookup.CreateEntity("GALMEMEX.MO", true);
+            // Held by a variable of its base class, the copy still comes back as the object's own class.
+            OrganizationEntity mo = (MoEntity)EntityLookup.CreateEntity("GALMEMEX.MO", true);
             mo.Code().SetValue("0777");
             var copy = mo.ConvertTo();
             Assert.IsType<MoEntity>(copy);

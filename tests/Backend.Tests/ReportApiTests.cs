@@ -40,15 +40,15 @@ namespace Backend.Tests
             return item.GetId();
         }
 
-        /// <summary>A grouped report with the parameters PERIOD (default value) and MO (field set value), and an xlsx formatter when asked.</summary>
-        static Guid GroupedReport(bool withFormatter)
+        /// <summary>A grouped report with the parameters PERIOD (default value) and MO (field set value), and a formatter filled as asked.</summary>
+        static Guid GroupedReport(Action<EntityLookup> formatter)
         {
             var report = EntityLookup.CreateEntity("VCLib.GENERIC_REPORT", true);
             report.Fields()["NAME"].SetValue("Сводный отчёт");
             var fieldSet = EntityLookup.CreateEntity("VCLib.FIELD_SET", true);
             Add(fieldSet, "VALUES", v => v.Fields()["VALUE"].SetValue("?MO"));
             Add(report, "PARAMETERS", p => { p.Fields()["DEFAULT_VALUE"].SetValue("Period = ?PERIOD"); p.Fields()["FIELD_SET"].SetValue(fieldSet); });
-            if (withFormatter) Add(report, "FORMATTERS", f => f.Fields()["TEMPLATE"].SetValue("Сводный.xlsx"));
+            if (formatter != null) Add(report, "FORMATTERS", formatter);
             return MenuItem("Сводный отчёт", 1, report);
         }
 
@@ -97,7 +97,7 @@ namespace Backend.Tests
         [Fact]
         public void ListAndParametersServeTheMenuItems()
         {
-            var grouped = GroupedReport(true);
+            var grouped = GroupedReport(f => f.Fields()["TEMPLATE"].SetValue("Сводный.xlsx"));
             var list = (JArray)Json(Post("get/list"));
             var item = list.Single(i => (Guid)i["REPORT_MENU_ITEM_ID"] == grouped);
             Assert.Equal("Сводный отчёт", (string)item["NAME"]);
@@ -111,7 +111,7 @@ namespace Backend.Tests
         [Fact]
         public void GroupedReportRunsThroughItsFormatterOrAsJson()
         {
-            var grouped = GroupedReport(true);
+            var grouped = GroupedReport(f => f.Fields()["TEMPLATE"].SetValue("Сводный.xlsx"));
             var run = Create(grouped, 0, "[{\"name\":\"PERIOD\",\"value\":\"2026\"},{\"name\":\"MO\",\"value\":\"0001\"}]");
             var status = Finished(run);
             Assert.Equal(1, (int)status["status"]);
@@ -129,8 +129,11 @@ namespace Backend.Tests
             Assert.Contains("2025", view["reports"][0]["values"].Select(v => (string)v));
             var history = (ReportCreateHistoryEntity)EntityLookup.ReadEntity("GALMEMEX.REPORT_CREATE_HISTORY", asJson);
             Assert.Equal("json", history.FileExtension().AsString());
-            var withoutFormatter = Create(GroupedReport(false), 0, "[]");
+            var withoutFormatter = Create(GroupedReport(null), 0, "[]");
             Assert.Equal("view.json", (string)Finished(withoutFormatter)["files"][0]["Name"]);
+            var byFileName = Create(GroupedReport(f => f.Fields()["FILE_NAME"].SetValue("Сводный.csv")), 0, "[]");
+            Assert.Equal("Сводный.csv", (string)Finished(byFileName)["files"][0]["Name"]);
+            Assert.Equal("csv", ((ReportCreateHistoryEntity)EntityLookup.ReadEntity("GALMEMEX.REPORT_CREATE_HISTORY", byFileName)).FileExtension().AsString());
 
             Assert.Equal(HttpStatusCode.BadRequest, Post($"create/{grouped}/0", "null").StatusCode);
         }

@@ -14,9 +14,8 @@ namespace Extensions
 		/// <returns></returns>
 		public static TResult ConvertTo<TResult>(this TResult data) where TResult : EntityNamespace.EntityLookup
 		{
-			// A scaled copy taken with no partition, cast back to the caller's type; ChangeType
-			// throws if the copy is not a TResult.
-			return (TResult)Convert.ChangeType(data.ScaleCopy((Partition)null), typeof(TResult));
+			// A scaled copy taken with no partition; the copy is of data's own class, so it is a TResult.
+			return (TResult)data.ScaleCopy((Partition)null);
 		}
 	}
 }

@@ -32,7 +32,7 @@ namespace MeasureAttachments
 
         /// <summary>
         /// Factory override so the base class creates records of this type rather than a plain
-        /// DataObject.
+        /// EntityLookup.
         /// </summary>
         protected override EntityNamespace.EntityLookup CreateInstance(ObjectDefinition a, Partition b, object c) => new MeasureAttachment(a, b, c);
 

@@ -34,7 +34,6 @@ namespace Reporting
           /// This key's name must stay equal to the relation name used by the accessors.
           /// </summary>
           public static readonly EntityKey ReportCreateHistoryKey = new EntityKey("ReportCreateHistory");
-  public static readonly EntityKey FileNameKey = new EntityKey("FileName");
   public static readonly EntityKey ContentKey = new EntityKey("Content");
   public TextValue FileName() { return (TextValue)this.Fields()["FileName"]; }
   public BinaryField Content() { return (BinaryField)this.Fields()["Content"]; }

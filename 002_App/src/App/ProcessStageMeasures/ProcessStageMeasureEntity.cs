@@ -85,7 +85,6 @@ namespace App.ProcessStageMeasures
 
         public static readonly EntityKey ProcessStageMeasureIdField = new EntityKey("ProcessStageMeasureID");
         public static readonly EntityKey CostField = new EntityKey("Cost");
-        public static readonly EntityKey VolumeField = new EntityKey("Volume");
         public static readonly EntityKey ProcessStageField = new EntityKey("ProcessStage");
         public static readonly EntityKey MeasureField = new EntityKey("Measure");
         public static readonly EntityKey ProcessStageGroupField = new EntityKey("ProcessStageGroup");

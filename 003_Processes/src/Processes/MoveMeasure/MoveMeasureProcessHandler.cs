@@ -41,7 +41,7 @@ namespace Processes.MoveMeasure
                             group.CreatedUser = (UserLink)UserContext.Current().GetEntity();
                             group.CreatedDateTime.SetValue(DateTime.Now); //время отправки информации
                             group.DateBegin.SetValue(DateTime.Now.Date);
-                            // ReceiveStatus is 0 when the move succeeded and 1 when it failed.
+                            // Result is 0 when the move succeeded and 1 when it failed.
                             group.Result.SetValue(moveData.ok ? 0 : 1);
                             // stageId is read with Value, so a request without a stage id throws
                             // and is reported as a move error.

@@ -88,7 +88,7 @@ namespace GALMEMEX.Server.API.Controllers
                         {
                             var formatter = (ReportFormatter)repexp.Formatters()[0];
 
-                            rpi.Context.FileExtension().SetValue(Path.GetExtension(formatter.Template().IsNull() ? ((ReportCreateFile)formatter).FileName().AsString() : formatter.Template().AsString()).Substring(1));
+                            rpi.Context.FileExtension().SetValue(Path.GetExtension(formatter.Template().IsNull() ? ((ReportFormatterEntity)formatter).FileName().AsString() : formatter.Template().AsString()).Substring(1));
 
                             ReportGenerator.GenerateReportSync(repexp, new ReportFormatter[] { formatter }, uqoValues, false, null, null, rpi);
                         }
@@ -128,7 +128,7 @@ namespace GALMEMEX.Server.API.Controllers
 
                                 if (relation != null)
                                 {
-                                    rpi.Context.FileExtension().SetValue(Path.GetExtension(relation.Template().IsNull() ? ((ReportCreateFile)relation).FileName().AsString() : relation.Template().AsString()).Substring(1));
+                                    rpi.Context.FileExtension().SetValue(Path.GetExtension(relation.Template().IsNull() ? ((TemplateRelationEntity)relation).FileName().AsString() : relation.Template().AsString()).Substring(1));
                                 }
                             }
                         }
@@ -311,7 +311,7 @@ namespace GALMEMEX.Server.API.Controllers
                 requiredAttributes.Add(new PropertyPath(new Expression[] { ReportDocument.CREATE_TEMPLATE, CreateTemplate.RELATIONS, TemplateRelation.TEMPLATE, DocumentTemplate.NAME }));
                 requiredAttributes.Add(new PropertyPath(new Expression[] { ReportDocument.CREATE_TEMPLATE, CreateTemplate.FILE_OUTPUT }));
                 requiredAttributes.Add(new PropertyPath(new Expression[] { ReportDocument.CREATE_TEMPLATE, CreateTemplate.PARAMETERS }));
-                requiredAttributes.Add(new PropertyPath(new Expression[] { ReportDocument.CREATE_TEMPLATE, CreateTemplate.RELATIONS, ReportCreateFile.ContentKey }));
+                requiredAttributes.Add(new PropertyPath(new Expression[] { ReportDocument.CREATE_TEMPLATE, CreateTemplate.RELATIONS, TemplateRelation.FILE }));
                 requiredAttributes.Add(new PropertyPath(new Expression[] { ReportDocument.CREATE_TEMPLATE, CreateTemplate.RELATIONS, TemplateRelation.IS_MASTER }));
                 requiredAttributes.Add(new PropertyPath(new Expression[] { ReportDocument.CREATE_TEMPLATE, CreateTemplate.RELATIONS, TemplateRelation.FILE_NAME }));
                 requiredAttributes.Add(new PropertyPath(new Expression[] { ReportDocument.CREATE_TEMPLATE, CreateTemplate.RELATIONS, TemplateRelation.PARAMETERS, EntityKey.All }));
