@@ -1,5 +1,6 @@
 // The host's part of the application server and no more: it reads the settings, creates the
-// platform context, loads the EHR module and the GALMEMEX plug-in, starts them, and runs until stopped.
+// platform context, loads the EHR module and the GALMEMEX plug-in, starts them, fills the store with the
+// report menu items of the data file its settings name, and runs until stopped.
 using System;
 using System.Configuration;
 using System.Threading;
@@ -23,6 +24,8 @@ namespace Host
             server.Load(new Ehr.PipeChannelListener(server.Starter), new GalmemexModule.GalmemexPlugin(server.Starter));
             UserContext.SignIn((UserLink)EntityLookup.CreateEntity("VCLib.USER", true), true);
             server.Start();
+            var data = ConfigurationManager.AppSettings["ReportData"];
+            if (data != null) server.LoadData(System.IO.Path.Combine(AppContext.BaseDirectory, data));
             return server;
         }
 

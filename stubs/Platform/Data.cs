@@ -235,10 +235,10 @@ namespace VCLib.Entities
             return stored.Concat(Added.Where(a => !stored.Any(s => Equals(s.GetId(), a.GetId())))).ToList();
         }
 
-        /// <summary>Creates a new object of the list's data name, linked back to the owner.</summary>
-        public EntityLookup AddNew()
+        /// <summary>Creates a new object of the list's data name, or of the one given, linked back to the owner.</summary>
+        public EntityLookup AddNew(string dataName = null)
         {
-            var item = EntityLookup.CreateEntity(Definition.Target, true, Owner.Context);
+            var item = EntityLookup.CreateEntity(dataName ?? Definition.Target, true, Owner.Context);
             item.Fields()[Definition.BackRef].SetValue(Owner);
             Added.Add(item);
             return item;
@@ -444,10 +444,10 @@ namespace EntityNamespace
             return prototype == null ? new EntityLookup(od, partition, pk) : prototype.CreateInstance(od, partition, pk);
         }
 
-        /// <summary>Creates a new object of the data name as its registered class, with its defaults when asked.</summary>
-        public static EntityLookup CreateEntity(string dataName, bool setDefaults, Partition partition = null)
+        /// <summary>Creates a new object of the data name as its registered class, with its defaults when asked, and a new id where none is given.</summary>
+        public static EntityLookup CreateEntity(string dataName, bool setDefaults, Partition partition = null, Guid? id = null)
         {
-            var entity = Materialize(dataName, partition ?? Partition.Default, Guid.NewGuid());
+            var entity = Materialize(dataName, partition ?? Partition.Default, id ?? Guid.NewGuid());
             entity.isNew = true;
             if (setDefaults) entity.SetDefaults();
             return entity;

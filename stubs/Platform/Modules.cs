@@ -12,10 +12,12 @@ using EntityNamespace;
 using HandlerInfos;
 using KeyedStores;
 using ModuleStarters;
+using Newtonsoft.Json.Linq;
 using ProcessEvents;
 using ProcessModel;
 using Registration.Core;
 using VCLib.Common;
+using VCLib.Entities;
 
 namespace HandlerInfos
 {
@@ -278,5 +280,32 @@ namespace VCLib.Server
 
         public void Start() => Starter.Start();
         public void Stop() => Starter.Stop();
+
+        /// <summary>
+        /// Creates the objects of a data file and saves them: a JSON array of objects whose "DataName" names
+        /// their data name and whose id field gives their id; each other key is a field of the model, a nested
+        /// object fills a reference and an array a list ("DataName" there only where the target's is not meant).
+        /// </summary>
+        public void LoadData(string path)
+        {
+            foreach (JObject values in JArray.Parse(System.IO.File.ReadAllText(path)))
+            {
+                var dataName = (string)values["DataName"];
+                var id = (Guid?)values[ModelContext.Instance.GetDefinition(dataName).AllFields().First(f => f.IsIdentifier()).FieldName];
+                Fill(EntityLookup.CreateEntity(dataName, true, null, id), values).Save();
+            }
+        }
+
+        static EntityLookup Fill(EntityLookup entity, JObject values)
+        {
+            foreach (var pair in values.Properties().Where(p => p.Name != "DataName"))
+            {
+                var field = entity.Fields()[pair.Name];
+                if (pair.Value is JArray items) foreach (JObject item in items) Fill(((EntityCollection)field).AddNew((string)item["DataName"]), item);
+                else if (pair.Value is JObject target) field.SetValue(Fill(EntityLookup.CreateEntity((string)target["DataName"] ?? field.Definition.Target, true), target));
+                else field.SetValue(((JValue)pair.Value).Value);
+            }
+            return entity;
+        }
     }
 }

@@ -38,6 +38,8 @@ namespace Backend.Tests
             using var client = new HttpClient();
             var answer = client.PostAsync("http://127.0.0.1:5080/api/report/get/list", null).Result;
             Assert.True(answer.IsSuccessStatusCode);
+            var list = answer.Content.ReadAsStringAsync().Result;
+            foreach (var shipped in new[] { "Мероприятия за период", "Акты выполненных мероприятий", "Выгрузка мероприятий" }) Assert.Contains(shipped, list);
         }
     }
 }
