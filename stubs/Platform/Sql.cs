@@ -198,12 +198,12 @@ namespace DataAccess
 {
     public static class Database
     {
-        /// <summary>Enlists in the transaction of the running head process: the one it asked for, or one opened now.</summary>
+        /// <summary>The transaction of the running head process: the one it asked for, or null when it asked for none.</summary>
         public static IDbTransaction GetTransaction(out CancellationToken token)
         {
             var head = VCLib.Common.Process.Current?.GetHeadProcess() ?? throw new InvalidOperationException("No process is running.");
             token = head.Cancellation.Token;
-            return head.EnlistTransaction();
+            return head.Transaction;
         }
     }
 }

@@ -66,7 +66,7 @@ namespace Backend.Tests
             Assert.Equal("1.12.5", version.Run()[version]);
             Assert.True(version.NeedTransaction);
             var blank = new Process("BLANK_PROCESS");
-            blank.Run();
+            Assert.Null(blank.Run()[blank]);
             Assert.False(blank.NeedTransaction);
 
             lock (MemoryDatabase.Versions)
@@ -97,6 +97,8 @@ namespace Backend.Tests
             EntityLookup.CreateEntity("VCLib.ROLE", true).Save();
             Assert.True(holder.TryGetChanges(stamp, out _, out changed));
             Assert.Equal(new[] { "RoleHolder" }, changed);
+            var stamps = (Dictionary<string, string>)typeof(KeyedStores.KeyedStoreBase<string, string>).GetField("innerHashtable", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(holder);
+            Assert.True(holder.TryGetChanges(stamps["RoleHolder"], out _, out changed));
 
             Assert.True(holder.TryGetChanges("F" + stamp, out _, out changed));
             Assert.Contains("RoleHolder", changed);

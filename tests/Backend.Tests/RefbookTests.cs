@@ -1,6 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
+using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Logging;
 using EHR.Entities;
 using EntityNamespace;
 using SqlAccess;
@@ -14,6 +22,9 @@ namespace Backend.Tests
     [Collection("program")]
     public class RefbookTests
     {
+        readonly ProgramFixture program;
+        public RefbookTests(ProgramFixture program) { this.program = program; }
+
         static EntityTarget Target(string dataName)
         {
             var target = (EntityTarget)EntityLookup.CreateEntity("VCLib.ENTITY", true);
@@ -118,6 +129,38 @@ namespace Backend.Tests
             Assert.Equal(new[] { "Лекарственные препараты", "2.0", "1.2.643.0.1.4" }, load.Skip(1).Take(3));
             Assert.Equal("[ID] varchar(max),[NAME] varchar(max),[FORM] varchar(max), EhrRusID uniqueidentifier", load[4]);
             Assert.Empty(Items("EHR.EHR_RUS_DRUG"));
+
+            // A service that announces one part and then answers it with no data: four calls, then the load fails.
+            var url = ConfigurationManager.AppSettings["NsiServiceUrl"];
+            program.Nsi.StopAsync().Wait();
+            var builder = WebApplication.CreateBuilder();
+            builder.WebHost.UseUrls(new Uri(url).GetLeftPart(UriPartial.Authority));
+            builder.Logging.ClearProviders();
+            var empty = builder.Build();
+            int partCalls = 0;
+            empty.MapPost(new Uri(url).AbsolutePath, async context =>
+            {
+                var call = await new StreamReader(context.Request.Body).ReadToEndAsync();
+                var operation = new[] { "getRefbookPartial", "getRefbookParts", "getRefbook" }.First(call.Contains);
+                if (operation == "getRefbookPartial") Interlocked.Increment(ref partCalls);
+                var answer = operation == "getRefbook" ? "<getRefbookReturn xmlns=\"\"><item><children><item><key>03x0003</key></item></children></item></getRefbookReturn>"
+                    : operation == "getRefbookParts" ? "<getRefbookPartsReturn xmlns=\"\"><item><key>partsAmount</key><value>1</value></item></getRefbookPartsReturn>" : "";
+                context.Response.ContentType = "text/xml; charset=utf-8";
+                await context.Response.WriteAsync($"<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body><{operation}Response xmlns=\"urn:service\">{answer}</{operation}Response></s:Body></s:Envelope>");
+            });
+            empty.StartAsync().Wait();
+            try
+            {
+                var emptyLoad = Task.Run(() => Load("BR9AP1S2QB", "2.0", "Лекарственные препараты", "1.2.643.0.1.4", Target("EHR.EHR_RUS_DRUG")));
+                var error = Assert.ThrowsAny<Exception>(() => emptyLoad.Wait(TimeSpan.FromSeconds(30)));
+                Assert.Contains("Часть 1 справочника BR9AP1S2QB не получена", error.ToString());
+                Assert.Equal(4, partCalls);
+            }
+            finally
+            {
+                empty.StopAsync().Wait();
+                program.Nsi = global::Nsi.Program.Start(url, Path.Combine(AppContext.BaseDirectory, "Data"));
+            }
         }
 
         [Fact]

@@ -14,7 +14,7 @@ namespace Backend.Tests
     /// <summary>Starts the NSI stand-in and the program once, as the README's commands do.</summary>
     public sealed class ProgramFixture : IDisposable
     {
-        public WebApplication Nsi { get; } = global::Nsi.Program.Start(ConfigurationManager.AppSettings["NsiServiceUrl"], Path.Combine(AppContext.BaseDirectory, "Data"));
+        public WebApplication Nsi { get; set; } = global::Nsi.Program.Start(ConfigurationManager.AppSettings["NsiServiceUrl"], Path.Combine(AppContext.BaseDirectory, "Data"));
         public ApplicationServer Server { get; } = Host.Program.Start();
         public void Dispose() { Server.Stop(); Nsi.StopAsync().Wait(); }
     }

@@ -109,13 +109,13 @@ namespace EhrRusRefbookLoader
                             int errorCount = 0;
                             // Each part gets three retries, four calls in all. The fourth failure
                             // is rethrown and rolls the whole transaction back by disposal. A call
-                            // that returns null without throwing is repeated without counting
-                            // toward the limit.
+                            // that returns null without throwing counts as a failure.
                             do
                             {
                                 try
                                 {
                                     nodes_part = service.getRefbookPartial(user, code, version, i.ToString());
+                                    if (nodes_part == null) throw new Exception($"Часть {i} справочника {code} не получена");
                                 }
                                 catch
                                 {

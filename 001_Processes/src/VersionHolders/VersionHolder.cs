@@ -51,14 +51,16 @@ namespace VersionHolders
                     }
                     return true;
                 }
+                // A holder refreshed within the tick of the client's stamp carries that same
+                // stamp, so an equal stamp counts as changed too.
                 foreach (KeyValuePair<string, string> pair in innerHashtable)
                 {
-                    if (pair.Value.CompareTo(version) > 0)
+                    if (pair.Value.CompareTo(version) >= 0)
                     {
                         changed.Add(pair.Key);
                     }
                 }
-                // False means nothing is newer than the given stamp.
+                // False means every stamp is older than the given one.
                 return changed.Count > 0;
             }
             finally

@@ -19,8 +19,8 @@ namespace Processes.Versioning
 		public override List<ProcessModel.CommandInfo> GetProcesses()
 		{
 			List<ProcessModel.CommandInfo> descriptions = base.GetProcesses();
-			// BLANK_PROCESS is registered here and skipped in BeforeExecute, so it runs without
-			// requesting a transaction.
+			// BLANK_PROCESS is registered here and skipped in BeforeExecute and Execute, so it
+			// does nothing and requests no transaction.
 			descriptions.Add(new ProcessModel.CommandInfo("GetServerVersion", null));
 			descriptions.Add(new ProcessModel.CommandInfo("BLANK_PROCESS", null));
 			return descriptions;
@@ -45,6 +45,9 @@ namespace Processes.Versioning
 		/// </summary>
 		public override void Execute(Process process, ProcessOutput output)
 		{
+			if (process.Name == "BLANK_PROCESS")
+				return;
+
 			var transaction = DataAccess.Database.GetTransaction(out var token);
 			using (IDbCommand command = SqlAccess.ConnectionFactory.GetDefault().CreateCommand())
 			{
