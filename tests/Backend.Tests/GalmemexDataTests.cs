@@ -49,6 +49,10 @@ namespace Backend.Tests
 
             measure.Save();
             Assert.IsType<MeasureEntity>(EntityLookup.ReadEntity("GALMEMEX.MEASURE", measure.GetId()));
+            var repair = (App.Measures.EquipmentRepair.MeasureEquipmentRepairEntity)EntityLookup.CreateEntity("GALMEMEX.MEASURE_EQUIPMENT_REPAIR", true);
+            repair.ProduceDate().SetValue(new DateTime(2019, 5, 1));
+            repair.Save();
+            Assert.Equal(new DateTime(2019, 5, 1), ((App.Measures.EquipmentRepair.MeasureEquipmentRepairEntity)EntityLookup.ReadEntity("GALMEMEX.MEASURE_EQUIPMENT_REPAIR", repair.GetId())).ProduceDate().Value);
         }
 
         [Fact]

@@ -42,8 +42,8 @@ namespace App.Measures.EquipmentRepair {
         }
 
         [System.Runtime.CompilerServices.SpecialName]
-        public CodeValue ProduceDate() {
-            return (CodeValue)(object)base.Fields()["ProduceDate"];
+        public DateValue ProduceDate() {
+            return (DateValue)(object)base.Fields()["ProduceDate"];
         }
 
         [System.Runtime.CompilerServices.SpecialName]
