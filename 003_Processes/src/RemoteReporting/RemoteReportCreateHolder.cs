@@ -151,8 +151,16 @@ namespace RemoteReporting
         protected override void OnStop()
         {
             // Pending tasks are cancelled before the worker is stopped, while the table still
-            // holds them.
-            innerHashtable.Values.AsParallel().ForAll((i) => { i.Cancel(); });
+            // holds them; the lock keeps a running sweep from changing the table meanwhile.
+            AcquireReaderLock();
+            try
+            {
+                innerHashtable.Values.AsParallel().ForAll((i) => { i.Cancel(); });
+            }
+            finally
+            {
+                ReleaseReaderLock();
+            }
             threadWorker.CancelAsync();
             base.OnStop();
         }

@@ -77,9 +77,10 @@ namespace CALDANIX.Server.API.Controllers
         {
             ReportProcessInfo rpi = new ReportProcessInfo();
             // Registers the run so the status, cancel and result actions can look it up by id. The
-            // finally block removes it on every exit, including the early NotFound and BadRequest
-            // returns.
+            // finally block removes it on every exit that starts no run, including the early
+            // NotFound and BadRequest returns; a started run stays until its result is taken.
             DepProcessHolder.OccuredExceptions.AddCurrentDependentProcess(rpi);
+            bool started = false;
             try
             {
                 Process procObt = new Process("GetReportMenuItems");
@@ -114,6 +115,7 @@ namespace CALDANIX.Server.API.Controllers
                             rpi.ProcessResult.ResultInfo.ResultFileExtension = System.IO.Path.GetExtension(rfs[0].FilePath.IsNullOrEmpty() ? ((ReportFile)rfs[0]).FileName.CliendValue : rfs[0].FilePath.CliendValue).Substring(1);
 
                             ReportCreateProcess.Start(report, rfs, uqo, false, null, null, rpi);
+                            started = true;
                         }
                         else
                         {
@@ -158,12 +160,14 @@ namespace CALDANIX.Server.API.Controllers
                         }
 
                         procedureReport.RunAsync(rpi, null, null, null);
+                        started = true;
                     }
                     else if (repItem.ReportType == 5)
                     {
                         var filter = (ExportTablesFilter)reportObject;
                         var procedureReport = ExportTablesReport.CreateProcess(filter, uqo, null);
                         procedureReport.RunAsync(rpi, null, null, null);
+                        started = true;
                     }
                     // When the history DTO is not registered, the plain status object is returned
                     // instead.
@@ -181,7 +185,8 @@ namespace CALDANIX.Server.API.Controllers
             }
             finally
             {
-                DepProcessHolder.OccuredExceptions.Remove(rpi);
+                if (!started)
+                    DepProcessHolder.OccuredExceptions.Remove(rpi);
             }
         }
 
@@ -264,6 +269,8 @@ namespace CALDANIX.Server.API.Controllers
                     // the stored blob, and the archive takes the report name.
                     result.AddRange(rph.ReportFiles.OfType<ReportRequestFileInfo>().Select(x => new ReportResult(((ReportFile)x).FileName.CliendValue, (byte[])((Blob)((ReportFile)x).Data).GetSqlValue())));
                 }
+                else
+                    return NotFound();
             }
             // Exactly one file is returned as is. Zero files or several files are returned as a
             // zip archive.
@@ -392,7 +399,7 @@ namespace CALDANIX.Server.API.Controllers
             }
             // Keeps one parameter object per QueryId. The ResolvedUqos of a duplicate are copied
             // onto the object that is kept.
-            return result.DistinctBy(uqo => uqo.QueryId, (target, source) => source.ResolvedUqos?.Select(pair => target.ResolvedUqos[pair.Key] = pair.Value));
+            return result.DistinctBy(uqo => uqo.QueryId, (target, source) => { if (source.ResolvedUqos != null) foreach (var pair in source.ResolvedUqos) target.ResolvedUqos[pair.Key] = pair.Value; });
         }
 
         private static IEnumerable<UserQueryableObject> collectUqoValues(CreateGPEFileReport report)
@@ -411,7 +418,7 @@ namespace CALDANIX.Server.API.Controllers
 
                 // Client parameters come before the values required by the files. Only files with
                 // a FileUrl contribute values.
-                return uqo1.Concat(uqo).DistinctBy(t => t.QueryId, (target, source) => source.ResolvedUqos?.Select(pair => target.ResolvedUqos[pair.Key] = pair.Value));
+                return uqo1.Concat(uqo).DistinctBy(t => t.QueryId, (target, source) => { if (source.ResolvedUqos != null) foreach (var pair in source.ResolvedUqos) target.ResolvedUqos[pair.Key] = pair.Value; });
             }
             catch (Exception e)
             {
@@ -468,7 +475,7 @@ namespace CALDANIX.Server.API.Controllers
                     result.AddRange(uqo);
                 }
 
-                return result.DistinctBy(uqo => uqo.QueryId, (target, source) => source.ResolvedUqos?.Select(pair => target.ResolvedUqos[pair.Key] = pair.Value));
+                return result.DistinctBy(uqo => uqo.QueryId, (target, source) => { if (source.ResolvedUqos != null) foreach (var pair in source.ResolvedUqos) target.ResolvedUqos[pair.Key] = pair.Value; });
             }
             catch (Exception e)
             {

@@ -65,6 +65,7 @@ namespace GALMEMEX.Server.API.Controllers
                 var process = new VCLib.Common.Process("GetReportMenuItems");
                 var reports = (List<ReportMenuItem>)process.Run()[process];
                 var rmi = reports.Where(ri => ri.REPORT_MENU_ITEM_ID == id).FirstOrDefault();
+                if (rmi == null) return NotFound();
 
                 rpi.StatusMessage = rmi.NAME;
                 rpi.Context.ReportMenuId().SetValue(rmi.REPORT_MENU_ITEM_ID);
@@ -155,6 +156,11 @@ namespace GALMEMEX.Server.API.Controllers
                 RemoteReportCreateHolder.Instance.Unregister(rpi);
                 throw new Exception("Ошибка формирования отчета.", ex);
             }
+            finally
+            {
+                // A request that started no run leaves nothing registered.
+                if (!rpi.IsStarted) RemoteReportCreateHolder.Instance.Unregister(rpi);
+            }
         }
 
         [ActionName("get")]
@@ -218,6 +224,7 @@ namespace GALMEMEX.Server.API.Controllers
             if (RemoteReportCreateHolder.Instance.TryGetTask(id, out var rpi) && rpi.FinishedAt.HasValue)
             {
                 RemoteReportCreateHolder.Instance.Unregister(rpi);
+                processName = rpi.StatusMessage;
 
                 if (rpi.Error != null)
                 {
@@ -242,6 +249,10 @@ namespace GALMEMEX.Server.API.Controllers
                     var entity = ((ReportCreateHistoryEntity)hst[0]);
                     processName = entity.ReportName().AsString();
                     results.AddRange(entity.ReportCreateFiles().OfType<ReportCreateFile>().Select(x => new VCLib.Common.Collections.ReportResult(((ReportCreateFile)x).FileName().AsString(), (byte[])(((ReportCreateFile)x).Content()).Value)));
+                }
+                else
+                {
+                    return NotFound();
                 }
             }
 
