@@ -148,11 +148,6 @@ namespace VCLib.Entities
         public static object Create(EntityLookup entity) => entity;
     }
 
-    public static class Timestamps
-    {
-        public static DateTime Now() => DateTime.Now;
-    }
-
     /// <summary>A field of a data object: its value, whether it changed since load, and its definition.</summary>
     public class ObjectField
     {

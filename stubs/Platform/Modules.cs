@@ -3,8 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
-using System.Diagnostics;
-using Process = VCLib.Common.Process;
 using System.Linq;
 using System.Threading;
 using System.Xml;
@@ -56,11 +54,6 @@ namespace VCLib.Common
             var text = node?.Attributes?["value"]?.Value ?? node?.InnerText;
             if (!string.IsNullOrEmpty(text)) value = int.Parse(text);
         }
-    }
-
-    public static class SwitchFactory
-    {
-        public static BooleanSwitch CreateBooleanSwitch(string name, string description) => new BooleanSwitch(name, description);
     }
 }
 

@@ -352,7 +352,7 @@ namespace EhrRusRefbookLoader
                                     process2.NameValue().SetValue(refbookName);
                                     process2.OidValue().SetValue(oid);
                                     process2.VersionValue().SetValue(version);
-                                    process2.LoadedAtValue().SetValue(Timestamps.Now());
+                                    process2.LoadedAtValue().SetValue(DateTime.Now);
                                     process2.SetEntity(igEntity);
                                     process.Add(ObjectResultFactory.Create(process2));
 

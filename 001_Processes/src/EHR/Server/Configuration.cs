@@ -25,11 +25,11 @@ namespace EHR.Server
 		/// Trace switches are read from the diagnostics switch settings, not from this section, so
 		/// Create never changes them.
 		/// </summary>
-		private static readonly BooleanSwitch tsTraceCallCenter = SwitchFactory.CreateBooleanSwitch("TraceCallCenter", "Записывает в лог сообщения Call-центра.");
+		private static readonly BooleanSwitch tsTraceCallCenter = new BooleanSwitch("TraceCallCenter", "Записывает в лог сообщения Call-центра.");
 		private static int nMessageTotalTimeout;
 		private static int nMessageTimeout;
 		private static int nMessageServiceInterval;
-		private static readonly BooleanSwitch tsTraceMessageService = SwitchFactory.CreateBooleanSwitch("TraceMessageService", "Записывает в лог сообщения сервиса сообщений.");
+		private static readonly BooleanSwitch tsTraceMessageService = new BooleanSwitch("TraceMessageService", "Записывает в лог сообщения сервиса сообщений.");
 		private static int nStartConnectAttempt;
 		private static int nStartConnectTimeout;
 		#endregion
