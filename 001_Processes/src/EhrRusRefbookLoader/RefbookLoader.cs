@@ -18,8 +18,8 @@ namespace EhrRusRefbookLoader
             public string ProcedureName;
         }
 
-        static Dictionary<string, RefbookLoader.RefbookConfig> partialRefbooks =
-        new Dictionary<string, RefbookLoader.RefbookConfig>() {
+        static Dictionary<string, RefbookConfig> partialRefbooks =
+        new Dictionary<string, RefbookConfig>() {
             {
                 "BR9AP1S2QB", new RefbookConfig() {
                     Code = "BR9AP1S2QB",
@@ -68,21 +68,21 @@ namespace EhrRusRefbookLoader
         {
             List<ws.rosminzdrav.nsi.Map> result = new List<ws.rosminzdrav.nsi.Map>();
             int partsCount = -1;
-            ws.rosminzdrav.nsi.Map[] part_amounts = service.getRefbookParts(user, code, version);
+            ws.rosminzdrav.nsi.Map[] partAmounts = service.getRefbookParts(user, code, version);
             // The part count comes either as the single node's own key/value or as its first
             // child. If neither matches, or the value does not parse, partsCount stays at -1 or
             // becomes 0. No part is then requested, and the result is empty.
-            if (part_amounts.Length == 1)
+            if (partAmounts.Length == 1)
             {
-                if (part_amounts[0].key != null && StringComparer.OrdinalIgnoreCase.Compare(part_amounts[0].key, "partsAmount") == 0 && !String.IsNullOrEmpty(part_amounts[0].value))
+                if (partAmounts[0].key != null && StringComparer.OrdinalIgnoreCase.Compare(partAmounts[0].key, "partsAmount") == 0 && !String.IsNullOrEmpty(partAmounts[0].value))
                 {
-                    int.TryParse(part_amounts[0].value, out partsCount);
+                    int.TryParse(partAmounts[0].value, out partsCount);
                 }
-                else if (part_amounts[0].children.Length != 0)
+                else if (partAmounts[0].children.Length != 0)
                 {
-                    ws.rosminzdrav.nsi.Map part_amount = part_amounts[0].children[0];
-                    string amountName = part_amount.key;
-                    string value = part_amount.value;
+                    ws.rosminzdrav.nsi.Map partAmount = partAmounts[0].children[0];
+                    string amountName = partAmount.key;
+                    string value = partAmount.value;
                     if (StringComparer.OrdinalIgnoreCase.Compare(amountName, "partsAmount") == 0 && !String.IsNullOrEmpty(value))
                     {
                         int.TryParse(value, out partsCount);
@@ -91,8 +91,8 @@ namespace EhrRusRefbookLoader
             }
 
             //загрузка не через List<>, а через DataReader и sql-процедуру
-            RefbookConfig cri;
-            if (partialRefbooks.TryGetValue(code, out cri))
+            RefbookConfig config;
+            if (partialRefbooks.TryGetValue(code, out config))
             {
                 using (System.Data.IDbConnection cn = SqlAccess.ConnectionFactory.GetDefault().CreateConnection())
                 {
@@ -105,7 +105,7 @@ namespace EhrRusRefbookLoader
                         for (int i = 1; i <= partsCount; i++)
                         {
                             process.SetProcesStatus(statusOffset + i, "Выполнение запроса к ЕИП..(шаг " + i + " из " + partsCount.ToString() + ")");
-                            ws.rosminzdrav.nsi.Map[] nodes_part = null;
+                            ws.rosminzdrav.nsi.Map[] partNodes = null;
                             int errorCount = 0;
                             // Each part gets three retries, four calls in all. The fourth failure
                             // is rethrown and rolls the whole transaction back by disposal. A call
@@ -114,16 +114,16 @@ namespace EhrRusRefbookLoader
                             {
                                 try
                                 {
-                                    nodes_part = service.getRefbookPartial(user, code, version, i.ToString());
-                                    if (nodes_part == null) throw new Exception($"Часть {i} справочника {code} не получена");
+                                    partNodes = service.getRefbookPartial(user, code, version, i.ToString());
+                                    if (partNodes == null) throw new Exception($"Часть {i} справочника {code} не получена");
                                 }
                                 catch
                                 {
                                     if (++errorCount > 3) throw;
                                 }
-                            } while (nodes_part == null && errorCount <= 3);
+                            } while (partNodes == null && errorCount <= 3);
 
-                            RefbookLoader.MapDataReader drIn = new RefbookLoader.MapDataReader(nodes_part);
+                            MapDataReader reader = new MapDataReader(partNodes);
                             // The columns are taken from the first record of part 1. Later parts
                             // must have the same fields in the same order, because bulk copy maps
                             // by ordinal.
@@ -136,7 +136,7 @@ namespace EhrRusRefbookLoader
                                     // Every column is varchar(max), plus a trailing EhrRusID that
                                     // the reader never fills. Typing and the id are left to the
                                     // stored procedure.
-                                    cmd.CommandText = "CREATE TABLE " + cri.TempTableName + "(" + drIn.BuildColumnList() + ", EhrRusID uniqueidentifier)";
+                                    cmd.CommandText = "CREATE TABLE " + config.TempTableName + "(" + reader.BuildColumnList() + ", EhrRusID uniqueidentifier)";
                                     cmd.ExecuteNonQuery();
                                 }
                             }
@@ -147,15 +147,15 @@ namespace EhrRusRefbookLoader
                             {
                                 using (System.Data.SqlClient.SqlBulkCopy bulkCopy = new System.Data.SqlClient.SqlBulkCopy((System.Data.SqlClient.SqlConnection)cn, System.Data.SqlClient.SqlBulkCopyOptions.Default, (System.Data.SqlClient.SqlTransaction)transaction))
                                 {
-                                    for (int fieldIndex = 0; fieldIndex < drIn.FieldCount; fieldIndex++)
+                                    for (int fieldIndex = 0; fieldIndex < reader.FieldCount; fieldIndex++)
                                     {
                                         bulkCopy.ColumnMappings.Add(fieldIndex, fieldIndex);
                                     }
-                                    bulkCopy.DestinationTableName = cri.TempTableName;
+                                    bulkCopy.DestinationTableName = config.TempTableName;
                                     // The bulk copy timeout is set to int.MaxValue, so it
                                     // effectively has no limit, because parts can be large.
                                     bulkCopy.BulkCopyTimeout = int.MaxValue;
-                                    bulkCopy.WriteToServer(drIn);
+                                    bulkCopy.WriteToServer(reader);
                                 }
                             }
                         }
@@ -167,7 +167,7 @@ namespace EhrRusRefbookLoader
                         {
                             cmd.Connection = cn;
                             cmd.Transaction = transaction;
-                            cmd.CommandText = cri.ProcedureName;
+                            cmd.CommandText = config.ProcedureName;
                             cmd.CommandType = System.Data.CommandType.StoredProcedure;
                             // CommandTimeout is in seconds, so 6000 is 100 minutes.
                             cmd.CommandTimeout = 6000;
@@ -187,8 +187,8 @@ namespace EhrRusRefbookLoader
                 for (int i = 1; i <= partsCount; i++)
                 {
                     process.SetProcesStatus(statusOffset + i, "Выполнение запроса к ЕИП..(шаг " + i + " из " + partsCount.ToString() + ")");
-                    ws.rosminzdrav.nsi.Map[] nodes_part = service.getRefbookPartial(user, code, version, i.ToString());
-                    result.AddRange(nodes_part);
+                    ws.rosminzdrav.nsi.Map[] partNodes = service.getRefbookPartial(user, code, version, i.ToString());
+                    result.AddRange(partNodes);
                 }
             }
 
@@ -206,15 +206,14 @@ namespace EhrRusRefbookLoader
 
             try
             {
-                String name = process.Name;
-                switch (name)
+                switch (process.Name)
                 {
                     case "GetRefbookList":
                         using (ws.rosminzdrav.nsi.SOAPServPortTypeClient service = new ws.rosminzdrav.nsi.SOAPServPortTypeClient())
                         {
                             service.Open();
                             ws.rosminzdrav.nsi.Map[] nodes = service.getRefbookList(userId);
-                            Dictionary<String, String[]> dic = new Dictionary<string, string[]>(nodes.Length);
+                            Dictionary<String, String[]> refbooks = new Dictionary<string, string[]>(nodes.Length);
                             // CheckError runs before the null check, so a null list throws
                             // NullReferenceException. The same is true for nodes.Length on the
                             // line above.
@@ -223,29 +222,29 @@ namespace EhrRusRefbookLoader
                             {
                                 foreach (ws.rosminzdrav.nsi.Map node in nodes)
                                 {
-                                    string sCode = RefbookLoader.GetChildValue(node, "S_CODE");
-                                    string oid = RefbookLoader.GetChildValue(node, "OID");
+                                    string sCode = GetChildValue(node, "S_CODE");
+                                    string oid = GetChildValue(node, "OID");
                                     string[] item = new string[] {
-                                                    RefbookLoader.GetChildValue(node, "S_NAME"),
+                                                    GetChildValue(node, "S_NAME"),
                                                     oid
                                                 };
                                     // Keyed by S_CODE, with OID as the fallback when the code is
                                     // empty. A repeated key makes Dictionary.Add throw, which
                                     // aborts the whole listing.
-                                    dic.Add((sCode == null || sCode == "") ? oid : sCode, item);
+                                    refbooks.Add((sCode == null || sCode == "") ? oid : sCode, item);
                                 }
                             }
-                            output[process] = dic;
+                            output[process] = refbooks;
                             break;
                         }
 
                     case "GetVersionList":
                         {
                             string code = (string)process.Object;
-                            using (ws.rosminzdrav.nsi.SOAPServPortTypeClient service2 = new ws.rosminzdrav.nsi.SOAPServPortTypeClient())
+                            using (ws.rosminzdrav.nsi.SOAPServPortTypeClient service = new ws.rosminzdrav.nsi.SOAPServPortTypeClient())
                             {
-                                service2.Open();
-                                ws.rosminzdrav.nsi.Map[] source = service2.getVersionList(userId, code);
+                                service.Open();
+                                ws.rosminzdrav.nsi.Map[] source = service.getVersionList(userId, code);
                                 string version = string.Empty;
                                 if ((source != null) && (source.Length != 0))
                                 {
@@ -256,7 +255,7 @@ namespace EhrRusRefbookLoader
                                     ws.rosminzdrav.nsi.Map last = source[source.Length - 1];
                                     if (last.children.Length != 0)
                                     {
-                                        version = RefbookLoader.GetChildValue(last, "S_VERSION");
+                                        version = GetChildValue(last, "S_VERSION");
                                     }
                                 }
                                 output[process] = version;
@@ -283,23 +282,23 @@ namespace EhrRusRefbookLoader
                             string version = (string)process.GetParameterValue("version");
                             string refbookName = (string)process.GetParameterValue("name");
                             string oid = (string)process.GetParameterValue("OID");
-                            EntityTarget igEntity = (EntityTarget)process.GetParameterValue("entity");
-                            using (ws.rosminzdrav.nsi.SOAPServPortTypeClient service3 = new ws.rosminzdrav.nsi.SOAPServPortTypeClient())
+                            EntityTarget entity = (EntityTarget)process.GetParameterValue("entity");
+                            using (ws.rosminzdrav.nsi.SOAPServPortTypeClient service = new ws.rosminzdrav.nsi.SOAPServPortTypeClient())
                             {
-                                service3.Open();
-                                igEntity.ApplySelection(new ItemFilter());
-                                igEntity.Fields().Add(EntityTarget.ItemsField);
-                                igEntity.SetModified(false);
+                                service.Open();
+                                entity.ApplySelection(new ItemFilter());
+                                entity.Fields().Add(EntityTarget.ItemsField);
+                                entity.SetModified(false);
 
                                 List<ProcessItem> existingItems = new List<ProcessItem>();
                                 // For refbooks loaded through stored procedures, existing items
                                 // and the refbook record are not read here. The procedure
                                 // maintains them.
-                                bool cri_exists = partialRefbooks.ContainsKey(code);
+                                bool isPartial = partialRefbooks.ContainsKey(code);
 
-                                if (!cri_exists)
+                                if (!isPartial)
                                 {
-                                    EntityQuery existingQuery = new EntityQuery(igEntity.GetEntityTypeName());
+                                    EntityQuery existingQuery = new EntityQuery(entity.GetEntityTypeName());
                                     existingQuery.ApplySelection(new ItemFilter(FieldDescriptor.Identity));
 
                                     foreach (ProcessItem existing in existingQuery.GetItems())
@@ -312,33 +311,33 @@ namespace EhrRusRefbookLoader
                                     existingItems.Sort(itemComparer);
                                 }
 
-                                RefbookEntity loadProcess = null;
-                                if (!cri_exists)
+                                RefbookEntity storedRefbook = null;
+                                if (!isPartial)
                                 {
-                                    EntityQuery erb = new EntityQuery("EHR.EHR_RUS_REF_BOOKS");
-                                    erb.MaxRows = 1;
-                                    EntityFilter csPrsnRefBook = new EntityFilter();
-                                    csPrsnRefBook.Add(new EqualExpression(RefbookEntity.EntityTypeField, new ConstantExpression(igEntity.TypeCode().AsString())));
-                                    erb.Conditions = csPrsnRefBook;
-                                    erb.ApplySelection(new ItemFilter());
-                                    erb.Fields().Add(RefbookEntity.CodeField);
-                                    erb.Fields().Add(RefbookEntity.NameField);
-                                    erb.Fields().Add(RefbookEntity.OidField);
-                                    erb.Fields().Add(RefbookEntity.VersionField);
-                                    erb.Fields().Add(RefbookEntity.LoadedAtField);
-                                    erb.Fields().Add(RefbookEntity.EntityTypeField);
-                                    foreach (EntityNamespace.EntityLookup found in erb.GetItems())
+                                    EntityQuery refbookQuery = new EntityQuery("EHR.EHR_RUS_REF_BOOKS");
+                                    refbookQuery.MaxRows = 1;
+                                    EntityFilter entityFilter = new EntityFilter();
+                                    entityFilter.Add(new EqualExpression(RefbookEntity.EntityTypeField, new ConstantExpression(entity.TypeCode().AsString())));
+                                    refbookQuery.Conditions = entityFilter;
+                                    refbookQuery.ApplySelection(new ItemFilter());
+                                    refbookQuery.Fields().Add(RefbookEntity.CodeField);
+                                    refbookQuery.Fields().Add(RefbookEntity.NameField);
+                                    refbookQuery.Fields().Add(RefbookEntity.OidField);
+                                    refbookQuery.Fields().Add(RefbookEntity.VersionField);
+                                    refbookQuery.Fields().Add(RefbookEntity.LoadedAtField);
+                                    refbookQuery.Fields().Add(RefbookEntity.EntityTypeField);
+                                    foreach (EntityNamespace.EntityLookup found in refbookQuery.GetItems())
                                     {
-                                        loadProcess = (RefbookEntity)found;
+                                        storedRefbook = (RefbookEntity)found;
                                         break;
                                     }
                                 }
 
                                 process.SetProcesStatus(5, "Выполнение запроса к ЕИП..");
-                                ws.rosminzdrav.nsi.Map[] nodes = service3.getRefbook(userId, code, version);
+                                ws.rosminzdrav.nsi.Map[] nodes = service.getRefbook(userId, code, version);
                                 if (IsPartialResponse(nodes))
                                 {
-                                    nodes = RefbookLoader.LoadRefbookParts(process, 5, service3, RefbookLoader.userId, code, version, refbookName, oid);
+                                    nodes = LoadRefbookParts(process, 5, service, userId, code, version, refbookName, oid);
                                 }
                                 process.SetProcesStatus(55, "Разбор ответа..");
                                 if ((nodes != null) && (nodes.Length != 0))
@@ -347,20 +346,20 @@ namespace EhrRusRefbookLoader
                                     // Reuses the refbook record found for this entity type, or
                                     // creates a new one, and stamps it with this load's code,
                                     // version and time.
-                                    RefbookEntity process2 = loadProcess ?? (RefbookEntity)EntityNamespace.EntityLookup.CreateEntity("EHR.EHR_RUS_REF_BOOKS", true);
-                                    process2.CodeValue().SetValue(code);
-                                    process2.NameValue().SetValue(refbookName);
-                                    process2.OidValue().SetValue(oid);
-                                    process2.VersionValue().SetValue(version);
-                                    process2.LoadedAtValue().SetValue(DateTime.Now);
-                                    process2.SetEntity(igEntity);
-                                    process.Add(ObjectResultFactory.Create(process2));
+                                    RefbookEntity refbook = storedRefbook ?? (RefbookEntity)EntityNamespace.EntityLookup.CreateEntity("EHR.EHR_RUS_REF_BOOKS", true);
+                                    refbook.CodeValue().SetValue(code);
+                                    refbook.NameValue().SetValue(refbookName);
+                                    refbook.OidValue().SetValue(oid);
+                                    refbook.VersionValue().SetValue(version);
+                                    refbook.LoadedAtValue().SetValue(DateTime.Now);
+                                    refbook.SetEntity(entity);
+                                    process.Add(ObjectResultFactory.Create(refbook));
 
-                                    ObjectDefinition refBookTypeEntityValue = EntityNamespace.EntityLookup.GetEntityNode(igEntity.TypeCode().AsString());
+                                    ObjectDefinition itemDefinition = EntityNamespace.EntityLookup.GetEntityNode(entity.TypeCode().AsString());
                                     foreach (ws.rosminzdrav.nsi.Map element in nodes)
                                     {
-                                        ProcessItem ep = (ProcessItem)process2.Context.CreateEntity(igEntity.TypeCode().AsString(), true);
-                                        ep.SetOwner(process2);
+                                        ProcessItem item = (ProcessItem)refbook.Context.CreateEntity(entity.TypeCode().AsString(), true);
+                                        item.SetOwner(refbook);
                                         foreach (ws.rosminzdrav.nsi.Map field in element.children)
                                         {
                                             string key = field.key;
@@ -370,13 +369,13 @@ namespace EhrRusRefbookLoader
                                             // name when an alias exists. Otherwise the key is used
                                             // as the attribute name directly. Keys with no
                                             // matching attribute are skipped.
-                                            string alias = refBookTypeEntityValue.AttributeAliases()[key];
+                                            string alias = itemDefinition.AttributeAliases()[key];
                                             if (!String.IsNullOrEmpty(alias))
                                             {
                                                 attributeName = alias;
                                             }
                                             AttributeInfo typeAttribute = default(AttributeInfo);
-                                            if (refBookTypeEntityValue.Attributes().TryGet(attributeName, ref typeAttribute) && !typeAttribute.IsIdentifier() && !typeAttribute.IsRowCount() && !typeAttribute.IsEntityRef() && !typeAttribute.IsEntityName() && !typeAttribute.IsClassName() && !typeAttribute.IsRowVersion() && !typeAttribute.IsCalculated())
+                                            if (itemDefinition.Attributes().TryGet(attributeName, ref typeAttribute) && !typeAttribute.IsIdentifier() && !typeAttribute.IsRowCount() && !typeAttribute.IsEntityRef() && !typeAttribute.IsEntityName() && !typeAttribute.IsClassName() && !typeAttribute.IsRowVersion() && !typeAttribute.IsCalculated())
                                             {
                                                 if (typeAttribute.HasDataType())
                                                 {
@@ -388,7 +387,7 @@ namespace EhrRusRefbookLoader
                                                         // limit.
                                                         if (((!String.IsNullOrEmpty(value) && (typedAttribute.MaxLength() > 0)) && (typedAttribute.MaxLength() < value.Length)))
                                                         {
-                                                            process.Abort($"В сущности {refBookTypeEntityValue.Code()} атрибут {attributeName} имеет длину поля {typedAttribute.MaxLength()}. Данные в справочнике превышают эту длину({value.Length}): {value}");
+                                                            process.Abort($"В сущности {itemDefinition.Code()} атрибут {attributeName} имеет длину поля {typedAttribute.MaxLength()}. Данные в справочнике превышают эту длину({value.Length}): {value}");
                                                         }
                                                     }
                                                     else if (typedAttribute.DataType() == GEst.Common.DataType.DataTypePassword)
@@ -417,15 +416,15 @@ namespace EhrRusRefbookLoader
                                                     {
                                                         if ((value == "0") || (value == "false"))
                                                         {
-                                                            ep.SetValue(new EntityKey(typeAttribute.Name()), false);
+                                                            item.SetValue(new EntityKey(typeAttribute.Name()), false);
                                                         }
                                                         else if ((value == "1") || (value == "true"))
                                                         {
-                                                            ep.SetValue(new EntityKey(typeAttribute.Name()), true);
+                                                            item.SetValue(new EntityKey(typeAttribute.Name()), true);
                                                         }
                                                         else
                                                         {
-                                                            process.Abort($"В сущности {refBookTypeEntityValue.Code()} атрибут {attributeName} имеет тип поля Boolean. При загрузке справочника в это поле была предпринята попытка записать значение {value}");
+                                                            process.Abort($"В сущности {itemDefinition.Code()} атрибут {attributeName} имеет тип поля Boolean. При загрузке справочника в это поле была предпринята попытка записать значение {value}");
                                                         }
                                                     }
                                                 }
@@ -435,7 +434,7 @@ namespace EhrRusRefbookLoader
                                                 // without a data type, gets the raw string or null.
                                                 if (typeAttribute.DataType() != GEst.Common.DataType.DataTypeBool)
                                                 {
-                                                    ep.SetValue(new EntityKey(typeAttribute.Name()), value);
+                                                    item.SetValue(new EntityKey(typeAttribute.Name()), value);
                                                 }
                                             }
                                         }
@@ -446,23 +445,23 @@ namespace EhrRusRefbookLoader
                                         // at its sorted position. A record that matches an
                                         // existing one copies its values into that item, so the
                                         // service's values replace stored values.
-                                        int foundIndex = existingItems.BinarySearch(ep, itemComparer);
+                                        int foundIndex = existingItems.BinarySearch(item, itemComparer);
                                         if (foundIndex >= 0)
                                         {
-                                            ProcessItem eadata = existingItems[foundIndex];
-                                            foreach (AttributeInfo attrHandle_ in refBookTypeEntityValue.Attributes().All())
+                                            ProcessItem existingItem = existingItems[foundIndex];
+                                            foreach (AttributeInfo attribute in itemDefinition.Attributes().All())
                                             {
                                                 // EhrRusID and system attributes are left as they
                                                 // are on the stored item. Every other attribute is
-                                                // overwritten, including with the null that ep holds
+                                                // overwritten, including with the null that item holds
                                                 // for fields missing from this record.
-                                                if (attrHandle_.Name() != "EhrRusID" && !attrHandle_.IsIdentifier() && !attrHandle_.IsRowCount() && !attrHandle_.IsEntityRef() && !attrHandle_.IsEntityName() && !attrHandle_.IsClassName() && !attrHandle_.IsRowVersion() && !attrHandle_.IsCalculated())
+                                                if (attribute.Name() != "EhrRusID" && !attribute.IsIdentifier() && !attribute.IsRowCount() && !attribute.IsEntityRef() && !attribute.IsEntityName() && !attribute.IsClassName() && !attribute.IsRowVersion() && !attribute.IsCalculated())
                                                 {
-                                                    EntityKey attribName = new EntityKey(attrHandle_.Name());
-                                                    eadata.SetValue(attribName, ep.GetValue(attribName));
+                                                    EntityKey attribName = new EntityKey(attribute.Name());
+                                                    existingItem.SetValue(attribName, item.GetValue(attribName));
                                                 }
                                             }
-                                            ep = eadata;
+                                            item = existingItem;
                                         }
                                         else
                                         {
@@ -471,45 +470,45 @@ namespace EhrRusRefbookLoader
                                             // becomes 2. Later records with the same key then find
                                             // this item, so duplicates within one download merge
                                             // into it.
-                                            existingItems.Insert(~foundIndex, ep);
+                                            existingItems.Insert(~foundIndex, item);
                                         }
 
-                                        process.Add(ObjectResultFactory.Create(ep));
+                                        process.Add(ObjectResultFactory.Create(item));
                                     }
 
-                                    ObjectDefinition erb2 = refBookTypeEntityValue;
+                                    ObjectDefinition definition = itemDefinition;
                                     // Walks up the entity hierarchy. Parent links are rebuilt only
                                     // when the refbook's entity type derives from
                                     // EHR.EHR_RUS_TREE.
-                                    while (erb2 != null)
+                                    while (definition != null)
                                     {
-                                        if (erb2.Code() == "EHR.EHR_RUS_TREE")
+                                        if (definition.Code() == "EHR.EHR_RUS_TREE")
                                             break;
-                                        erb2 = erb2.ParentNode();
+                                        definition = definition.ParentNode();
                                     }
-                                    if (erb2 != null)
+                                    if (definition != null)
                                     {
                                         // This item is only a search key. Its ItemCode is set to
                                         // each parent code so BinarySearch can look up the parent.
-                                        // It is still created under process2 like the real items.
-                                        ProcessItem nodeAsRef_ = (ProcessItem)process2.Context.CreateEntity(igEntity.TypeCode().AsString(), true);
+                                        // It is still created under refbook like the real items.
+                                        ProcessItem parentKey = (ProcessItem)refbook.Context.CreateEntity(entity.TypeCode().AsString(), true);
                                         foreach (ProcessItem existing in existingItems)
                                         {
-                                            TreeNode nodeAsRef = (TreeNode)existing;
-                                            TreeNode lookup_ref = null;
-                                            if (!nodeAsRef.ParentCode().IsEmpty())
+                                            TreeNode node = (TreeNode)existing;
+                                            TreeNode parent = null;
+                                            if (!node.ParentCode().IsEmpty())
                                             {
-                                                nodeAsRef_.ItemCode().SetValue(nodeAsRef.ParentCode().AsString());
-                                                int int_index_ = existingItems.BinarySearch(nodeAsRef_, itemComparer);
-                                                if (int_index_ >= 0)
+                                                parentKey.ItemCode().SetValue(node.ParentCode().AsString());
+                                                int parentIndex = existingItems.BinarySearch(parentKey, itemComparer);
+                                                if (parentIndex >= 0)
                                                 {
-                                                    lookup_ref = (TreeNode)existingItems[int_index_];
+                                                    parent = (TreeNode)existingItems[parentIndex];
                                                 }
                                             }
                                             // Passing null clears the parent link when the parent
                                             // code is empty or no item has that code. So links are
                                             // rebuilt across every known item on each load.
-                                            nodeAsRef.SetParentNode(lookup_ref);
+                                            node.SetParentNode(parent);
                                         }
                                     }
                                 }
@@ -558,9 +557,9 @@ namespace EhrRusRefbookLoader
             private ws.rosminzdrav.nsi.Map[] nodes;
             private int position = -1;
 
-            public MapDataReader(ws.rosminzdrav.nsi.Map[] nodes_part)
+            public MapDataReader(ws.rosminzdrav.nsi.Map[] partNodes)
             {
-                this.nodes = nodes_part;
+                this.nodes = partNodes;
             }
 
             public object this[int i]
