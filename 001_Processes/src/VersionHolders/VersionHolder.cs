@@ -22,14 +22,14 @@ namespace VersionHolders
 
         public VersionHolder()
         {
-            versions = new SortedList<string, List<string>>();
+            entitiesByHolder = new SortedList<string, List<string>>();
             holdersByEntity = new SortedList<string, List<string>>();
             SetName("VersionHolder");
             SetCaption("Холдер версий");
             Instance = this;
         }
 
-        private SortedList<string, List<string>> versions;
+        private SortedList<string, List<string>> entitiesByHolder;
         private SortedList<string, List<string>> holdersByEntity;
 
         public bool TryGetChanges(string version, out string currentVersion, out List<string> changed)
@@ -75,7 +75,7 @@ namespace VersionHolders
             try
             {
                 // Adding the same holder twice throws from both lists.
-                versions.Add(holder, entities);
+                entitiesByHolder.Add(holder, entities);
                 innerHashtable.Add(holder, DateTime.UtcNow.Ticks.ToString("X8"));
             }
             finally
@@ -91,10 +91,10 @@ namespace VersionHolders
         {
             if (stage == ProcessStage.Completed)
             {
-                var process = callee.Object as EntityLookup;
-                if (process != null)
+                var saved = callee.Object as EntityLookup;
+                if (saved != null)
                 {
-                    string entity = process.GetEntityName();
+                    string entity = saved.GetEntityName();
                     AcquireReaderLock();
                     try
                     {
@@ -137,9 +137,9 @@ namespace VersionHolders
         public override List<CommandInfo> GetProcesses()
         {
             var result = base.GetProcesses();
-            foreach (KeyValuePair<string, List<string>> version in versions)
+            foreach (KeyValuePair<string, List<string>> holder in entitiesByHolder)
             {
-                foreach (string entity in version.Value)
+                foreach (string entity in holder.Value)
                 {
                     result.Add(new CommandInfo("KERNEL_INSERT", entity));
                     result.Add(new CommandInfo("KERNEL_UPDATE", entity));
@@ -150,24 +150,24 @@ namespace VersionHolders
         }
 
         /// <summary>
-        /// Inverts versions into entity to holders, adding each holder once per entity.
+        /// Inverts entitiesByHolder into holdersByEntity, adding each holder once per entity.
         /// </summary>
         protected override void RebuildIndex()
         {
-            foreach (KeyValuePair<string, List<string>> version in versions)
+            foreach (KeyValuePair<string, List<string>> holder in entitiesByHolder)
             {
-                foreach (string entity in version.Value)
+                foreach (string entity in holder.Value)
                 {
                     List<string> holders;
                     if (!holdersByEntity.TryGetValue(entity, out holders))
                     {
                         holders = new List<string>();
-                        holders.Add(version.Key);
+                        holders.Add(holder.Key);
                         holdersByEntity.Add(entity, holders);
                     }
-                    else if (!holders.Contains(version.Key))
+                    else if (!holders.Contains(holder.Key))
                     {
-                        holders.Add(version.Key);
+                        holders.Add(holder.Key);
                     }
                 }
             }

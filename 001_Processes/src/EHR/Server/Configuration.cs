@@ -58,10 +58,10 @@ namespace EHR.Server
 		/// <summary>
 		/// Создание объекта конфигурации
 		/// </summary>
-		/// <param name="o1">Контекст</param>
-		/// <param name="o2">Наследуемый объект конфигурации</param>
+		/// <param name="parent">Наследуемый объект конфигурации</param>
+		/// <param name="configContext">Контекст</param>
 		/// <param name="section">Раздел конфигурации</param>
-		public object Create(object o1, object o2, XmlNode section)
+		public object Create(object parent, object configContext, XmlNode section)
 		{
 			// The two flags are read straight into their fields and start as false, so a missing
 			// element leaves the feature off.

@@ -21,17 +21,17 @@ namespace Processes.Ordering
 		/// <param name="x">Первый сравниваемый объект.</param><param name="y">Второй сравниваемый объект.</param>
 		public int Compare(ProcessItem x, ProcessItem y)
 		{
-			if (!((ProcessInfo)x.GetInfo()).IsEmpty() &&
-				   !((ProcessInfo)y.GetInfo()).IsEmpty())
+			if (!x.GetInfo().IsEmpty() &&
+				   !y.GetInfo().IsEmpty())
 			{
 				// Earlier times sort first; equal times return 0.
 				if (x.GetInfo().GetTime() >= y.GetInfo().GetTime())
 					return x.GetInfo().GetTime() <= y.GetInfo().GetTime() ? 0 : 1;
 				return -1;
 			}
-			else if (!((ProcessInfo)x.GetSourceInfo()).IsEmpty() &&
+			else if (!x.GetSourceInfo().IsEmpty() &&
 				   !string.IsNullOrEmpty(x.GetSourceInfo().GetName()) &&
-				   !((ProcessInfo)y.GetSourceInfo()).IsEmpty() &&
+				   !y.GetSourceInfo().IsEmpty() &&
 				   !string.IsNullOrEmpty(y.GetSourceInfo().GetName()))
 				return string.Compare(x.GetSourceInfo().GetName(),
 					   y.GetSourceInfo().GetName());
