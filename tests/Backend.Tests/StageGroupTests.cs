@@ -48,7 +48,7 @@ namespace Backend.Tests
             foreach (var (template, measure) in new[] { (first, atFirst), (last, atLast) })
             {
                 var stage = (ProcessStageEntity)group.ProcessStages.AddNew();
-                stage.set_StageTemplate(template);
+                stage.SetStageTemplate(template);
                 ((ProcessStageMeasureEntity)stage.ProcessStageMeasures().AddNew()).Measure = measure;
             }
             group.IsClosed.SetValue(closed);
@@ -127,7 +127,7 @@ namespace Backend.Tests
             Assert.Equal(0, Convert.ToInt32(group.Result.Value));
             Assert.Equal(document.GetId(), group.Document.GetId());
             Assert.Equal(UserContext.Current().GetEntity().GetId(), group.CreatedUser.GetId());
-            var stages = group.ProcessStages.Cast<ProcessStageEntity>().ToDictionary(s => s.get_StageTemplate().GetId());
+            var stages = group.ProcessStages.Cast<ProcessStageEntity>().ToDictionary(s => s.StageTemplate().GetId());
             Assert.Equal(new[] { 2m, 3m }, stages[first.GetId()].ProcessStageMeasures().Cast<ProcessStageMeasureEntity>().Select(m => (decimal)m.Volume.Value).OrderBy(v => v));
             Assert.Equal(atLast.GetId(), stages[last.GetId()].ProcessStageMeasures().Cast<ProcessStageMeasureEntity>().Single().Measure.GetId());
         }

@@ -50,27 +50,27 @@ namespace App.Documents
 		public  EntityId DocumentId
 		{
 		  get{
-			// Returns the stored field object, not its Value. The cast through object defers type
-			// checking to run time, so the key must name a field of this type.
-			return (EntityId)(object)this.Fields()["DocumentID"];
+			// Returns the stored field object, not its Value; the key must name a field of this
+			// type.
+			return (EntityId)this.Fields()["DocumentID"];
 		  }
 		}
 		public  TextValue Number
 		{
 		  get{
-			return (TextValue)(object)this.Fields()["Number"];
+			return (TextValue)this.Fields()["Number"];
 		  }
 		}
 		public  DateValue DocumentDate
 		{
 		  get{
-			return (DateValue)(object)this.Fields()["DocumentDate"];
+			return (DateValue)this.Fields()["DocumentDate"];
 		  }
 		}
 		public  EntityCollection DocumentAttachments
 		{
 		  get{
-			return (EntityCollection)(object)this.Fields()["DocumentAttachments"];
+			return (EntityCollection)this.Fields()["DocumentAttachments"];
 		  }
 		}
 	}

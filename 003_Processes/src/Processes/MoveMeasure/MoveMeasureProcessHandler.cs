@@ -90,8 +90,8 @@ namespace Processes.MoveMeasure
                         foreach (var templateInfo in moveData.idsInfo.GroupBy(info => info.Item2))
                         {
                             ProcessStageEntity groupStage = (ProcessStageEntity)group.ProcessStages.AddNew();
-                            groupStage.set_StageTemplate((StageTemplateEntity)group.Context.Find("GALMEMEX.STAGE_TEMPLATE", templateInfo.Key));
-                            groupStage.set_CreatedUser((UserLink)UserContext.Current().GetEntity());
+                            groupStage.SetStageTemplate((StageTemplateEntity)group.Context.Find("GALMEMEX.STAGE_TEMPLATE", templateInfo.Key));
+                            groupStage.SetCreatedUser((UserLink)UserContext.Current().GetEntity());
                             groupStage.CreatedDateTime().SetValue(DateTime.Now);
 
                             foreach (var measureInfo in templateInfo)

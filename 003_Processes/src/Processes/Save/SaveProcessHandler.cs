@@ -99,7 +99,7 @@ namespace Processes.Save
             foreach (ProcessStageEntity stage in group.ProcessStages)
             {
                 // A null reference here means the template links nowhere.
-                if (stage.get_StageTemplate().GetReference(StageTemplateEntity.NextStageProperty) == null)
+                if (stage.StageTemplate().GetReference(StageTemplateEntity.NextStageProperty) == null)
                 {
                     foreach (ProcessStageMeasureEntity trailVolume in stage.ProcessStageMeasures())
                         trailVolume.Measure.IsFinished.SetValue(true);

@@ -34,31 +34,26 @@ namespace App.Measures.EquipmentRepair {
             return new MeasureEquipmentRepairEntity(base.GetDataName());
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
         public DateValue ServiceEntryDate() {
             // Each key string must stay equal to the matching EntityKey below. Scalar getters
             // return the field object itself, not its value.
-            return (DateValue)(object)base.Fields()["ServiceEntryDate"];
+            return (DateValue)base.Fields()["ServiceEntryDate"];
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
         public DateValue ProduceDate() {
-            return (DateValue)(object)base.Fields()["ProduceDate"];
+            return (DateValue)base.Fields()["ProduceDate"];
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
         public DateValue AccountEntryDate() {
-            return (DateValue)(object)base.Fields()["AccountEntryDate"];
+            return (DateValue)base.Fields()["AccountEntryDate"];
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
         public DateValue BreakageDate() {
-            return (DateValue)(object)base.Fields()["BreakageDate"];
+            return (DateValue)base.Fields()["BreakageDate"];
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
         public DateValue WarrantyDate() {
-            return (DateValue)(object)base.Fields()["WarrantyDate"];
+            return (DateValue)base.Fields()["WarrantyDate"];
         }
 
         public static readonly EntityKey ServiceEntryDateName = new EntityKey("ServiceEntryDate");

@@ -24,35 +24,30 @@ namespace App.Measures.EquipmentStandard {
             return new MeasureEquipmentStandardEntity(base.GetDataName());
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
         public EntityId MeasureEquipmentStandardId() {
             // The key spells ID in capitals, as MeasureEquipmentStandardIdName does. The lookup
             // uses the stored spelling, not the method name.
-            return (EntityId)(object)base.Fields()["MeasureEquipmentStandardID"];
+            return (EntityId)base.Fields()["MeasureEquipmentStandardID"];
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
-        public global::Measures.Equipment.MeasureEquipmentEntity get_MeasureEquipment() {
+        public global::Measures.Equipment.MeasureEquipmentEntity MeasureEquipment() {
             // Reference fields are read through Value and cast to the linked entity type. A value
             // of another type throws InvalidCastException, while a null Value yields null.
-            return (global::Measures.Equipment.MeasureEquipmentEntity)(object)base.Fields()["MeasureEquipment"].Value;
+            return (global::Measures.Equipment.MeasureEquipmentEntity)base.Fields()["MeasureEquipment"].Value;
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
-        public void set_MeasureEquipment(global::Measures.Equipment.MeasureEquipmentEntity value) {
+        public void SetMeasureEquipment(global::Measures.Equipment.MeasureEquipmentEntity value) {
             // Writes go through SetValue on the existing field, so the field object held in
             // GetFields is not replaced.
-            base.Fields()["MeasureEquipment"].SetValue((object)value);
+            base.Fields()["MeasureEquipment"].SetValue(value);
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
-        public EquipmentStandardModel.EquipmentStandardEntity get_EquipmentStandard() {
-            return (EquipmentStandardModel.EquipmentStandardEntity)(object)base.Fields()["EquipmentStandard"].Value;
+        public EquipmentStandardModel.EquipmentStandardEntity EquipmentStandard() {
+            return (EquipmentStandardModel.EquipmentStandardEntity)base.Fields()["EquipmentStandard"].Value;
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
-        public void set_EquipmentStandard(EquipmentStandardModel.EquipmentStandardEntity value) {
-            base.Fields()["EquipmentStandard"].SetValue((object)value);
+        public void SetEquipmentStandard(EquipmentStandardModel.EquipmentStandardEntity value) {
+            base.Fields()["EquipmentStandard"].SetValue(value);
         }
 
         public static readonly EntityKey MeasureEquipmentStandardIdName = new EntityKey("MeasureEquipmentStandardID");

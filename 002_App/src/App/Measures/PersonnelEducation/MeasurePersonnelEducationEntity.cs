@@ -28,55 +28,46 @@ namespace App.Measures.PersonnelEducation {
             return new MeasurePersonnelEducationEntity(base.GetDataName());
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
-        public TextValue get_EducationProgram() {
+        public TextValue EducationProgram() {
             // Scalar getters cast the field object straight from the field collection. A field of
             // another type throws InvalidCastException here.
-            return (TextValue)(object)base.Fields()["EducationProgram"];
+            return (TextValue)base.Fields()["EducationProgram"];
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
-        public CodeValue get_EducationProgramDuration() {
-            return (CodeValue)(object)base.Fields()["EducationProgramDuration"];
+        public CodeValue EducationProgramDuration() {
+            return (CodeValue)base.Fields()["EducationProgramDuration"];
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
-        public CreateOutcome get_DurationType() {
-            return (CreateOutcome)(object)base.Fields()["DurationType"];
+        public CreateOutcome DurationType() {
+            return (CreateOutcome)base.Fields()["DurationType"];
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
-        public App.Staff.MedicalStaffEntity get_MedicalStaff() {
+        public App.Staff.MedicalStaffEntity MedicalStaff() {
             // Linked entities come from the field's Value. If Value is null, the cast yields null
             // rather than throwing.
-            return (App.Staff.MedicalStaffEntity)(object)base.Fields()["MedicalStaff"].Value;
+            return (App.Staff.MedicalStaffEntity)base.Fields()["MedicalStaff"].Value;
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
-        public void set_MedicalStaff(App.Staff.MedicalStaffEntity value) {
+        public void SetMedicalStaff(App.Staff.MedicalStaffEntity value) {
             // The setter stores through SetValue on the existing field rather than swapping the
             // field entry.
-            base.Fields()["MedicalStaff"].SetValue((object)value);
+            base.Fields()["MedicalStaff"].SetValue(value);
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
-        public MedicalSpecialityEntity get_NewMedicalSpeciality() {
-            return (MedicalSpecialityEntity)(object)base.Fields()["NewMedicalSpeciality"].Value;
+        public MedicalSpecialityEntity NewMedicalSpeciality() {
+            return (MedicalSpecialityEntity)base.Fields()["NewMedicalSpeciality"].Value;
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
-        public void set_NewMedicalSpeciality(MedicalSpecialityEntity value) {
-            base.Fields()["NewMedicalSpeciality"].SetValue((object)value);
+        public void SetNewMedicalSpeciality(MedicalSpecialityEntity value) {
+            base.Fields()["NewMedicalSpeciality"].SetValue(value);
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
-        public MedicalPositionEntity get_MedicalPosition() {
-            return (MedicalPositionEntity)(object)base.Fields()["MedicalPosition"].Value;
+        public MedicalPositionEntity MedicalPosition() {
+            return (MedicalPositionEntity)base.Fields()["MedicalPosition"].Value;
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
-        public void set_MedicalPosition(MedicalPositionEntity value) {
-            base.Fields()["MedicalPosition"].SetValue((object)value);
+        public void SetMedicalPosition(MedicalPositionEntity value) {
+            base.Fields()["MedicalPosition"].SetValue(value);
         }
 
         /// <summary>

@@ -30,53 +30,44 @@ namespace App.Process.Stage {
             return new ProcessStageEntity(base.GetDataName());
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
         public EntityId ProcessStageId() {
             // The primary key field is spelled ProcessStageID, matching ProcessStageIdName.
-            return (EntityId)(object)base.Fields()["ProcessStageID"];
+            return (EntityId)base.Fields()["ProcessStageID"];
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
         public DateValue CreatedDateTime() {
-            return (DateValue)(object)base.Fields()["CreatedDateTime"];
+            return (DateValue)base.Fields()["CreatedDateTime"];
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
-        public StageTemplates.StageTemplateEntity get_StageTemplate() {
-            return (StageTemplates.StageTemplateEntity)(object)base.Fields()["StageTemplate"].Value;
+        public StageTemplates.StageTemplateEntity StageTemplate() {
+            return (StageTemplates.StageTemplateEntity)base.Fields()["StageTemplate"].Value;
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
-        public void set_StageTemplate(StageTemplates.StageTemplateEntity value) {
-            base.Fields()["StageTemplate"].SetValue((object)value);
+        public void SetStageTemplate(StageTemplates.StageTemplateEntity value) {
+            base.Fields()["StageTemplate"].SetValue(value);
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
-        public UserLink get_CreatedUser() {
+        public UserLink CreatedUser() {
             // CreatedUser holds a UserLink. Like the other links, it is read through Value.
-            return (UserLink)(object)base.Fields()["CreatedUser"].Value;
+            return (UserLink)base.Fields()["CreatedUser"].Value;
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
-        public void set_CreatedUser(UserLink value) {
-            base.Fields()["CreatedUser"].SetValue((object)value);
+        public void SetCreatedUser(UserLink value) {
+            base.Fields()["CreatedUser"].SetValue(value);
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
-        public App.ProcessStageGroups.ProcessStageGroupEntity get_ProcessStageGroup() {
-            return (App.ProcessStageGroups.ProcessStageGroupEntity)(object)base.Fields()["ProcessStageGroup"].Value;
+        public App.ProcessStageGroups.ProcessStageGroupEntity ProcessStageGroup() {
+            return (App.ProcessStageGroups.ProcessStageGroupEntity)base.Fields()["ProcessStageGroup"].Value;
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
-        public void set_ProcessStageGroup(App.ProcessStageGroups.ProcessStageGroupEntity value) {
-            base.Fields()["ProcessStageGroup"].SetValue((object)value);
+        public void SetProcessStageGroup(App.ProcessStageGroups.ProcessStageGroupEntity value) {
+            base.Fields()["ProcessStageGroup"].SetValue(value);
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
         public EntityCollection ProcessStageMeasures() {
             // The measures collection is the field object itself, not its Value. Changes made
             // through it act on the collection stored in this entity's fields.
-            return (EntityCollection)(object)base.Fields()["ProcessStageMeasures"];
+            return (EntityCollection)base.Fields()["ProcessStageMeasures"];
         }
 
         public static readonly EntityKey ProcessStageIdName = new EntityKey("ProcessStageID");
