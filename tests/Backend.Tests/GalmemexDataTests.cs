@@ -45,7 +45,7 @@ namespace Backend.Tests
             Assert.True(((MedicalPositionEntity)EntityLookup.CreateEntity("GALMEMEX.MEDICAL_POSITION", true)).IsActive().IsTrue());
             var protocol = (HealthcareProtocolEntity)EntityLookup.CreateEntity("GALMEMEX.HEALTHCARE_PROTOCOL", true);
             Assert.Equal(0, Convert.ToInt32(protocol.DocumentType().Value));
-            Assert.Equal(mo.GetId(), ((MedicalStaffEntity)EntityLookup.CreateEntity("GALMEMEX.MEDICAL_STAFF", true)).ModifiedOn.GetId());
+            Assert.Equal(mo.GetId(), ((MedicalStaffEntity)EntityLookup.CreateEntity("GALMEMEX.MEDICAL_STAFF", true)).Mo.GetId());
 
             measure.Save();
             Assert.IsType<MeasureEntity>(EntityLookup.ReadEntity("GALMEMEX.MEASURE", measure.GetId()));

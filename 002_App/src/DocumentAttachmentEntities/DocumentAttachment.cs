@@ -37,9 +37,9 @@ namespace DocumentAttachmentEntities
 		/// Factory hook the base uses to build instances of this exact type, so loaded rows come
 		/// back as DocumentAttachment rather than a base entity.
 		/// </summary>
-		protected override EntityNamespace.EntityLookup CreateInstance(ObjectDefinition a, Partition b, object c)
+		protected override EntityNamespace.EntityLookup CreateInstance(ObjectDefinition od, Partition apartment, object pkValue)
 		{
-			return new DocumentAttachment(a, b, c);
+			return new DocumentAttachment(od, apartment, pkValue);
 		}
 		
 		/// <summary>

@@ -98,9 +98,9 @@ namespace EquipmentStandardModel
 		/// Overrides the base factory so instances it builds for existing rows are
 		/// EquipmentStandardEntity, which the typed getters of other entities cast to.
 		/// </summary>
-		protected override EntityNamespace.EntityLookup CreateInstance(ObjectDefinition a, Partition b, object c)
+		protected override EntityNamespace.EntityLookup CreateInstance(ObjectDefinition od, Partition apartment, object pkValue)
 		{
-			return new EquipmentStandardEntity(a, b, c);
+			return new EquipmentStandardEntity(od, apartment, pkValue);
 		}
 
 		protected override EntityNamespace.EntityLookup CloneEmpty()

@@ -73,9 +73,9 @@ namespace EquipmentStandardSpecialityModel
 		/// Overrides the base factory so instances it builds for existing rows are
 		/// EquipmentStandardSpecialityEntity.
 		/// </summary>
-		protected override EntityNamespace.EntityLookup CreateInstance(ObjectDefinition a, Partition b, object c)
+		protected override EntityNamespace.EntityLookup CreateInstance(ObjectDefinition od, Partition apartment, object pkValue)
 		{
-			return new EquipmentStandardSpecialityEntity(a, b, c);
+			return new EquipmentStandardSpecialityEntity(od, apartment, pkValue);
 		}
 
 		protected override EntityNamespace.EntityLookup CloneEmpty()

@@ -82,9 +82,9 @@ namespace EquipmentTypeModel
 		/// <summary>
 		/// Overrides the base factory so instances built for existing rows are EquipmentTypeEntity.
 		/// </summary>
-		protected override EntityNamespace.EntityLookup CreateInstance(ObjectDefinition a, Partition b, object c)
+		protected override EntityNamespace.EntityLookup CreateInstance(ObjectDefinition od, Partition apartment, object pkValue)
 		{
-			return new EquipmentTypeEntity(a, b, c);
+			return new EquipmentTypeEntity(od, apartment, pkValue);
 		}
 
 		protected override EntityNamespace.EntityLookup CloneEmpty()

@@ -83,9 +83,9 @@ namespace HealthcareProtocolModel
 		/// Overrides the base factory so instances built for existing rows are
 		/// HealthcareProtocolEntity.
 		/// </summary>
-		protected override EntityNamespace.EntityLookup CreateInstance(ObjectDefinition a, Partition b, object c)
+		protected override EntityNamespace.EntityLookup CreateInstance(ObjectDefinition od, Partition apartment, object pkValue)
 		{
-			return new HealthcareProtocolEntity(a, b, c);
+			return new HealthcareProtocolEntity(od, apartment, pkValue);
 		}
 
 		protected override EntityNamespace.EntityLookup CloneEmpty()

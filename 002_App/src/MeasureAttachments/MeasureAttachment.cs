@@ -34,7 +34,7 @@ namespace MeasureAttachments
         /// Factory override so the base class creates records of this type rather than a plain
         /// EntityLookup.
         /// </summary>
-        protected override EntityNamespace.EntityLookup CreateInstance(ObjectDefinition a, Partition b, object c) => new MeasureAttachment(a, b, c);
+        protected override EntityNamespace.EntityLookup CreateInstance(ObjectDefinition od, Partition apartment, object pkValue) => new MeasureAttachment(od, apartment, pkValue);
 
         protected override EntityNamespace.EntityLookup CloneEmpty() => new MeasureAttachment(GetDataName());
 

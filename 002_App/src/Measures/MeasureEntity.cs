@@ -45,11 +45,7 @@ namespace Measures
         static public readonly EntityKey IsFinishedName = new EntityKey("IsFinished");
         static public readonly EntityKey NoteName = new EntityKey("Note");
 
-        /// <summary>
-        /// The attribute name is "Mo", not "Link"; the Link getter and SetLink use the same
-        /// literal, so change all three together.
-        /// </summary>
-        static public readonly EntityKey LinkName = new EntityKey("Mo");
+        static public readonly EntityKey MoName = new EntityKey("Mo");
 
         static public readonly EntityKey BaseUsersName = new EntityKey("BaseUsers");
         static public readonly EntityKey CurrentProcessStageName = new EntityKey("CurrentProcessStage");
@@ -101,14 +97,14 @@ namespace Measures
 
         /// <summary>
         /// Reference attribute: the entity sits in the attribute's Value. The property has no
-        /// setter, so SetLink is how it is changed.
+        /// setter, so SetMo is how it is changed.
         /// </summary>
-        public MoEntity Link
+        public MoEntity Mo
         {
             get { return (MoEntity)Fields()["Mo"].Value; }
         }
 
-        public void SetLink(MoEntity value)
+        public void SetMo(MoEntity value)
         {
             Fields()["Mo"].Value = value;
         }

@@ -18,7 +18,7 @@ namespace Reporting
   /// The base type calls this factory when loading rows, so each loaded instance is a
   /// ReportCreateFile rather than the base type.
   /// </summary>
-  protected override EntityNamespace.EntityLookup CreateInstance(ObjectDefinition a, Partition b, object c) { return new ReportCreateFile(a, b, c); }
+  protected override EntityNamespace.EntityLookup CreateInstance(ObjectDefinition od, Partition apartment, object pkValue) { return new ReportCreateFile(od, apartment, pkValue); }
   protected override EntityNamespace.EntityLookup CloneEmpty() { return new ReportCreateFile(this.GetDataName()); }
   public ReportCreateHistoryEntity ReportCreateHistory()
     {

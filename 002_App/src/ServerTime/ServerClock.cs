@@ -13,14 +13,14 @@ namespace ServerTime
 			if (ModelContext.Instance.LocalMode)
 				return DateTime.Now;
 
-			lock (_msgSyncObject)
+			lock (_syncObject)
 			{
 				var currTick = (uint)Environment.TickCount;
 				// Refetch on first use, when TickCount wrapped below the last reading, or when the
 				// extrapolated time would cross midnight.
 				if ((_lastDateTimeTick == 0)
 					|| (_lastDateTimeTick > currTick)
-					|| (_lastDateTimeValue.Day != new DateTime(_lastDateTimeValue.Ticks + (currTick - _lastDateTimeTick) * 10000).Day))
+					|| (_lastDateTimeValue.Day != new DateTime(_lastDateTimeValue.Ticks + (currTick - _lastDateTimeTick) * TimeSpan.TicksPerMillisecond).Day))
 				{
 					var p = new VCLib.Common.Process("ServerConfigurationProcess", "GetDateTime");
 					_lastDateTimeValue = (DateTime)p.Run()[p];
@@ -58,7 +58,7 @@ namespace ServerTime
 			return q.Count > 0 ? (Guid?)(Guid)q.GetValue(0, 0) : null;
 		});
 
-		private static object _msgSyncObject = new object();
+		private static object _syncObject = new object();
 		private static DateTime _lastDateTimeValue;
 		private static long _lastDateTimeTick;
 	}

@@ -87,7 +87,7 @@ namespace App.Staff
             }
         }
 
-        public MoEntity ModifiedOn
+        public MoEntity Mo
         {
             get
             {
@@ -133,7 +133,7 @@ namespace App.Staff
             {
                 // Fetches that row from the owning database and links it, so each new record
                 // starts out pointing at it.
-                this.ModifiedOn = ((MoEntity)(base.Context.Find("GALMEMEX.MO", ServerTime.ServerClock.CurrentMoId.Value)));
+                this.Mo = ((MoEntity)(base.Context.Find("GALMEMEX.MO", ServerTime.ServerClock.CurrentMoId.Value)));
             }
         }
 
@@ -150,7 +150,7 @@ namespace App.Staff
         /// <summary>
         /// <c>T:&quot;GALMEMEX.MEDICAL_STAFF&quot;</c>
         /// </summary>
-        public static readonly EntityKey ModifiedOnColumn = new EntityKey("Mo");
+        public static readonly EntityKey MoColumn = new EntityKey("Mo");
 
         /// <summary>
         /// <c>T:&quot;GALMEMEX.MEDICAL_STAFF&quot;</c>
