@@ -22,7 +22,7 @@ namespace ReportHistory
         public ArrayList PendingEntries;
         private readonly Guid _reportId;
         private int _progress;
-        private readonly ReportCreateHistoryEntity _context;
+        private readonly ReportCreateHistoryEntity _history;
         private bool _isStarted;
         private bool _cancelRequested;
         private DateTime? _finishedAt;
@@ -34,9 +34,9 @@ namespace ReportHistory
         {
             // The history record is created here, so every instance makes its own record and takes
             // its report id from that record's ID.
-            _context = (ReportCreateHistoryEntity)EntityLookup.CreateEntity("GALMEMEX.REPORT_CREATE_HISTORY", true);
-            Context.Users((UserLink)UserContext.Current().GetEntity());
-            _reportId = Context.ReportCreateHistoryId().Value;
+            _history = (ReportCreateHistoryEntity)EntityLookup.CreateEntity("GALMEMEX.REPORT_CREATE_HISTORY", true);
+            History.Users((UserLink)UserContext.Current().GetEntity());
+            _reportId = History.ReportCreateHistoryId().Value;
         }
         public Guid ReportId => _reportId;
         public int Progress
@@ -44,7 +44,7 @@ namespace ReportHistory
             get => _progress;
             set => _progress = value;
         }
-        public ReportCreateHistoryEntity Context => _context;
+        public ReportCreateHistoryEntity History => _history;
         /// <summary>The report mode asked for: 0 through the report's formatter, otherwise as JSON.</summary>
         public int Mode { get; private set; }
         public void SetMode(int mode) => Mode = mode;
@@ -57,13 +57,13 @@ namespace ReportHistory
             {
                 _runContext = value;
                 // Copies the run's id into the record, so this setter fails if assigned null.
-                Context.RunId().Value = (Guid)_runContext.GetId();
+                History.RunId().Value = (Guid)_runContext.GetId();
             }
         }
         public string StatusMessage
         {
-            get => Context.ReportName().Value;
-            set => Context.ReportName().Value = value;
+            get => History.ReportName().Value;
+            set => History.ReportName().Value = value;
         }
         public bool IsStarted
         {
@@ -110,8 +110,7 @@ namespace ReportHistory
         /// </summary>
         public void Cancel()
         {
-            var finishedAt = FinishedAt;
-            if (finishedAt.HasValue)
+            if (FinishedAt.HasValue)
                 return;
             if (_process != null)
             {
@@ -133,7 +132,7 @@ namespace ReportHistory
         {
             _process = process;
             IsStarted = true;
-            Context.CreateStart().Value = DateTime.Now;
+            History.CreateStart().Value = DateTime.Now;
             return true;
         }
         public void OnProgress(Process process, ProcessStatus status)
@@ -149,7 +148,7 @@ namespace ReportHistory
             FinishedAt = DateTime.Now;
             Output = output;
             Error = error;
-            Context.CreateEnd().Value = DateTime.Now;
+            History.CreateEnd().Value = DateTime.Now;
             try
             {
                 if (Error == null)
@@ -168,15 +167,14 @@ namespace ReportHistory
                     }
                     // Success is set before the files are stored; if storing throws, the catch
                     // below overwrites it with status 2 and the exception text.
-                    Context.CreateResult().Value = 1;
+                    History.CreateResult().Value = 1;
                     // If the output is neither ReportResults nor ReportLog, Results stays null,
                     // this loop throws, and the run is saved as failed.
                     foreach (var reportResult in Results)
                     {
-                        var resultEntity = (ReportCreateFile)Context.ReportCreateFiles().AddNew();
-                        var file = (ReportCreateFile)resultEntity;
+                        var file = (ReportCreateFile)History.ReportCreateFiles().AddNew();
                         file.FileName().Value = reportResult.FileName;
-                        ((ObjectField)file.Content()).SetValue(reportResult.Content);
+                        file.Content().SetValue(reportResult.Content);
                         // Files are grouped by the date of completion, e.g.
                         // CreatedReports\2024-05-01 under a "yyyy-MM-dd" folder.
                         file.ServerPath().Value = Path.Combine(@"CreatedReports", DateTime.Now.ToString("yyyy-MM-dd"));
@@ -185,20 +183,20 @@ namespace ReportHistory
                 else
                 {
                     if (CancelRequested)
-                        Context.CreateResult().Value = 3;
+                        History.CreateResult().Value = 3;
                     else
                     {
-                        Context.CreateResult().Value = 2;
-                        Context.ErrorText().Value = Error.Message;
+                        History.CreateResult().Value = 2;
+                        History.ErrorText().Value = Error.Message;
                     }
                 }
             }
             catch(Exception ex)
             {
-                Context.CreateResult().Value = 2;
-                Context.ErrorText().Value = ex.Message;
+                History.CreateResult().Value = 2;
+                History.ErrorText().Value = ex.Message;
             }
-            ((EntityLookup)Context).Save();
+            History.Save();
         }
         /// <summary>
         /// Compact JSON of the log: name, process id and one object per report.

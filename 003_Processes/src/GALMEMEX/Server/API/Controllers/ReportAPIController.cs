@@ -68,7 +68,7 @@ namespace GALMEMEX.Server.API.Controllers
                 if (rmi == null) return NotFound();
 
                 rpi.StatusMessage = rmi.NAME;
-                rpi.Context.ReportMenuId().SetValue(rmi.REPORT_MENU_ITEM_ID);
+                rpi.History.ReportMenuId().SetValue(rmi.REPORT_MENU_ITEM_ID);
 
                 if (rmi.ToEntity() != null)
                 {
@@ -89,13 +89,13 @@ namespace GALMEMEX.Server.API.Controllers
                         {
                             var formatter = (ReportFormatter)repexp.Formatters()[0];
 
-                            rpi.Context.FileExtension().SetValue(Path.GetExtension(formatter.Template().IsNull() ? ((ReportFormatterEntity)formatter).FileName().AsString() : formatter.Template().AsString()).Substring(1));
+                            rpi.History.FileExtension().SetValue(Path.GetExtension(formatter.Template().IsNull() ? ((ReportFormatterEntity)formatter).FileName().AsString() : formatter.Template().AsString()).Substring(1));
 
                             ReportGenerator.GenerateReportSync(repexp, new ReportFormatter[] { formatter }, uqoValues, false, null, null, rpi);
                         }
                         else
                         {
-                            rpi.Context.FileExtension().SetValue("json");
+                            rpi.History.FileExtension().SetValue("json");
 
                             JsonReportGenerator.GenerateReportSync(repexp.ToDTO(), uqoValues, false, null, null, rpi);
                         }
@@ -117,7 +117,7 @@ namespace GALMEMEX.Server.API.Controllers
                         }
                         if (genericReport.CreateTemplates().OfType<CreateTemplate>().Sum(x => !x.IsFileOutput().IsTrue() ? 0 : x.Relations().OfType<TemplateRelation>().Count(y => !y.IsMaster().IsTrue())) > 1) 
                         {
-                            rpi.Context.FileExtension().SetValue("zip");
+                            rpi.History.FileExtension().SetValue("zip");
                         }
                         else
                         {
@@ -129,7 +129,7 @@ namespace GALMEMEX.Server.API.Controllers
 
                                 if (relation != null)
                                 {
-                                    rpi.Context.FileExtension().SetValue(Path.GetExtension(relation.Template().IsNull() ? ((TemplateRelationEntity)relation).FileName().AsString() : relation.Template().AsString()).Substring(1));
+                                    rpi.History.FileExtension().SetValue(Path.GetExtension(relation.Template().IsNull() ? ((TemplateRelationEntity)relation).FileName().AsString() : relation.Template().AsString()).Substring(1));
                                 }
                             }
                         }
@@ -173,14 +173,14 @@ namespace GALMEMEX.Server.API.Controllers
             }
             else
             {
-                var status = new EntityQuery("GALMEMEX.REPORT_CREATE_HISTORY", new EqualExpression(ReportCreateHistoryEntity.ReportCreateHistoryIdProperty, new ConstantExpression(id)));
-                status.MaxRows = 1;
+                var query = new EntityQuery("GALMEMEX.REPORT_CREATE_HISTORY", new EqualExpression(ReportCreateHistoryEntity.ReportCreateHistoryIdProperty, new ConstantExpression(id)));
+                query.MaxRows = 1;
                 var attributes = new ItemFilter();
-                attributes.Add((EntityKey)ReportCreateHistoryEntity.CreateResultProperty);
-                attributes.Add((EntityKey)ReportCreateHistoryEntity.ErrorTextProperty);
+                attributes.Add(ReportCreateHistoryEntity.CreateResultProperty);
+                attributes.Add(ReportCreateHistoryEntity.ErrorTextProperty);
                 attributes.Add(new PropertyPath(new Expression[] { ReportCreateHistoryEntity.ReportCreateFilesProperty, ReportCreateFile.ContentKey }));
-                status.ApplySelection(attributes);
-                var hst = status.GetItems();
+                query.ApplySelection(attributes);
+                var hst = query.GetItems();
                 if (hst.Count > 0)
                 {
                     return Ok(getReportStatus((ReportCreateHistoryEntity)hst[0]));
@@ -235,20 +235,20 @@ namespace GALMEMEX.Server.API.Controllers
             }
             else
             {
-                var status = new EntityQuery("GALMEMEX.REPORT_CREATE_HISTORY", new EqualExpression(ReportCreateHistoryEntity.ReportCreateHistoryIdProperty, new ConstantExpression(id)));
-                status.MaxRows = 1;
+                var query = new EntityQuery("GALMEMEX.REPORT_CREATE_HISTORY", new EqualExpression(ReportCreateHistoryEntity.ReportCreateHistoryIdProperty, new ConstantExpression(id)));
+                query.MaxRows = 1;
                 var attributes = new ItemFilter();
-                attributes.Add((EntityKey)ReportCreateHistoryEntity.ReportNameProperty);
-                attributes.Add((EntityKey)ReportCreateHistoryEntity.CreateResultProperty);
+                attributes.Add(ReportCreateHistoryEntity.ReportNameProperty);
+                attributes.Add(ReportCreateHistoryEntity.CreateResultProperty);
                 attributes.Add(new PropertyPath(new Expression[] { ReportCreateHistoryEntity.ReportCreateFilesProperty, ReportCreateFile.ContentKey }));
-                status.ApplySelection(attributes);
-                var hst = status.GetItems();
+                query.ApplySelection(attributes);
+                var hst = query.GetItems();
 
                 if (hst.Count > 0)
                 {
-                    var entity = ((ReportCreateHistoryEntity)hst[0]);
+                    var entity = (ReportCreateHistoryEntity)hst[0];
                     processName = entity.ReportName().AsString();
-                    results.AddRange(entity.ReportCreateFiles().OfType<ReportCreateFile>().Select(x => new VCLib.Common.Collections.ReportResult(((ReportCreateFile)x).FileName().AsString(), (byte[])(((ReportCreateFile)x).Content()).Value)));
+                    results.AddRange(entity.ReportCreateFiles().OfType<ReportCreateFile>().Select(x => new VCLib.Common.Collections.ReportResult(x.FileName().AsString(), (byte[])x.Content().Value)));
                 }
                 else
                 {
@@ -264,11 +264,11 @@ namespace GALMEMEX.Server.API.Controllers
             {
                 MemoryStream ms = new MemoryStream();
 
-                using (var result = new ZipArchive(ms, ZipArchiveMode.Create, true))
+                using (var archive = new ZipArchive(ms, ZipArchiveMode.Create, true))
                 {
                     foreach (var item in results)
                     {
-                        using (var entry = result.CreateEntry(item.FileName, CompressionLevel.Optimal).Open())
+                        using (var entry = archive.CreateEntry(item.FileName, CompressionLevel.Optimal).Open())
                         {
                             entry.Write(item.Content, 0, item.Content.Length);
                         }
@@ -285,10 +285,10 @@ namespace GALMEMEX.Server.API.Controllers
         [HttpPost("file/{id}")]
         public IActionResult DownloadReportFile(Guid id)
         {
-            var status = new EntityQuery("GALMEMEX.REPORT_CREATE_FILE", new EqualExpression(ReportCreateFile.ReportCreateHistoryKey, new ConstantExpression(id)));
-            status.MaxRows = 1;
-            status.ApplySelection(new ItemFilter((EntityKey)ReportCreateFile.ContentKey));
-            var hst = status.GetItems();
+            var query = new EntityQuery("GALMEMEX.REPORT_CREATE_FILE", new EqualExpression(ReportCreateFile.ReportCreateHistoryKey, new ConstantExpression(id)));
+            query.MaxRows = 1;
+            query.ApplySelection(new ItemFilter(ReportCreateFile.ContentKey));
+            var hst = query.GetItems();
             if (hst.Count > 0)
             {
                 var file = (ReportCreateFile)hst[0];
@@ -534,9 +534,9 @@ namespace GALMEMEX.Server.API.Controllers
             {
                 status["error"] = rpi.Error.Message;
             }
-            if (rpi.Results != null && rpi.Context.ReportCreateFiles().Count > 0)
+            if (rpi.Results != null && rpi.History.ReportCreateFiles().Count > 0)
             {
-                status["files"] = new JArray(from file in rpi.Context.ReportCreateFiles().OfType<ReportCreateFile>() select JObject.FromObject(new NamedKey<object, string>(((EntityLookup)file).GetId(), ((ReportCreateFile)file).FileName().AsString())));
+                status["files"] = new JArray(from file in rpi.History.ReportCreateFiles().OfType<ReportCreateFile>() select JObject.FromObject(new NamedKey<object, string>(file.GetId(), file.FileName().AsString())));
             }
 
             return status;
@@ -556,7 +556,7 @@ namespace GALMEMEX.Server.API.Controllers
             }
             if (rch.ReportCreateFiles().Count > 0)
             {
-                status["files"] = new JArray(from file in rch.ReportCreateFiles().OfType<ReportCreateFile>() select JObject.FromObject(new NamedKey<object, string>(((EntityLookup)file).GetId(), ((ReportCreateFile)file).FileName().AsString())));
+                status["files"] = new JArray(from file in rch.ReportCreateFiles().OfType<ReportCreateFile>() select JObject.FromObject(new NamedKey<object, string>(file.GetId(), file.FileName().AsString())));
             }
 
             return status;
