@@ -45,7 +45,7 @@ namespace GalmemexModule
         /// Parses "key=value;key2=value2". Keys are trimmed and lower-cased, a key without a value
         /// maps to an empty string, and a repeated key keeps its last value.
         /// </summary>
-        private Dictionary<string, string> ToObject(string settings)
+        private Dictionary<string, string> ParseSettings(string settings)
         {
             Dictionary<string, string> result = new Dictionary<string, string>();
             foreach (var pair in settings.Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries))

@@ -116,9 +116,9 @@ namespace RemoteReporting
 
                                 // FinishedAt is compared with local time; a task finished at
                                 // 12:00:00 is dropped by the first pass after 12:01:30.
-                                double secondDate = (DateTime.Now - callItem.Value.FinishedAt.Value).TotalSeconds;
+                                double elapsedSeconds = (DateTime.Now - callItem.Value.FinishedAt.Value).TotalSeconds;
 
-                                if (secondDate > 90)
+                                if (elapsedSeconds > 90)
                                 {
                                     listForRemove.Add(callItem.Key);
                                 }

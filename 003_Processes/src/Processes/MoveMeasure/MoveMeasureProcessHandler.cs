@@ -96,9 +96,9 @@ namespace Processes.MoveMeasure
 
                             foreach (var measureInfo in templateInfo)
                             {
-                                ProcessStageMeasureEntity trailVolume = (ProcessStageMeasureEntity)groupStage.ProcessStageMeasures().AddNew();
-                                trailVolume.Measure = (MeasureEntity)group.Context.Find("GALMEMEX.MEASURE", measureInfo.Item1);
-                                trailVolume.Volume.SetValue(measureInfo.Item3);
+                                ProcessStageMeasureEntity stageMeasure = (ProcessStageMeasureEntity)groupStage.ProcessStageMeasures().AddNew();
+                                stageMeasure.Measure = (MeasureEntity)group.Context.Find("GALMEMEX.MEASURE", measureInfo.Item1);
+                                stageMeasure.Volume.SetValue(measureInfo.Item3);
                             }
                         }
 

@@ -35,10 +35,10 @@ namespace Processes.Save
                             {
                                 // The stored record is read fresh by id, so a client that sends
                                 // Closed as false cannot reopen a group that is already closed.
-                                var processStageGroup = (ProcessStageGroupEntity) EntityLookup.ReadEntity("GALMEMEX.PROCESS_STAGE_GROUP", group.GetId());
-                                processStageGroup.ApplySelection(new ItemFilter(ProcessStageGroupEntity.IsClosedField));
-                                processStageGroup.Load();
-                                if (processStageGroup.IsClosed.IsTrue())
+                                var storedGroup = (ProcessStageGroupEntity) EntityLookup.ReadEntity("GALMEMEX.PROCESS_STAGE_GROUP", group.GetId());
+                                storedGroup.ApplySelection(new ItemFilter(ProcessStageGroupEntity.IsClosedField));
+                                storedGroup.Load();
+                                if (storedGroup.IsClosed.IsTrue())
                                     throw new Exception("Сохранение невозможно! Этап закрыт.");
 
                                 // Closing data is stamped only on the save where Closed changes to
@@ -101,8 +101,8 @@ namespace Processes.Save
                 // A null reference here means the template links nowhere.
                 if (stage.StageTemplate().GetReference(StageTemplateEntity.NextStageProperty) == null)
                 {
-                    foreach (ProcessStageMeasureEntity trailVolume in stage.ProcessStageMeasures())
-                        trailVolume.Measure.IsFinished.SetValue(true);
+                    foreach (ProcessStageMeasureEntity stageMeasure in stage.ProcessStageMeasures())
+                        stageMeasure.Measure.IsFinished.SetValue(true);
                 }
             }
         }
